@@ -1,0 +1,10 @@
+namespace CalriRen.Serial
+{
+    /// <summary>
+    /// Voltage holds a display sentence, not a number.
+    /// </summary>
+    public class VoltageReponse : BaseComResponse
+    {
+        public string Voltage { get; set; } = string.Empty;
+    }
+}
