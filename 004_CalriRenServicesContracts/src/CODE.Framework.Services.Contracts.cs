@@ -551,7 +551,15 @@ namespace CalriRen.Services.Contracts {
     public enum CryptographyType {
         None,
         CalriRen,
-        ICare
+        ICare,
+
+        /// <summary>
+        /// Other names the callers use for the two schemes above; they share those values.
+        /// </summary>
+        ICareOrMobile = ICare,
+        iCare = ICare,
+        Custom = CalriRen,
+        BlowFish = CalriRen
     }
 
     public enum DataBaseType
@@ -670,7 +678,10 @@ namespace CalriRen.Services.Contracts {
         Spanish_Spain,
 
         [Description("sv-SE")]
-        Swedish_Sweden
+        Swedish_Sweden,
+
+        [Description("en-US")]
+        EnglishUs
     }
 
     #endregion

@@ -73,6 +73,10 @@ namespace CalriRen.Services.Contracts
         List,
         Detail,
         Prescription,
-        Programs
+        Programs,
+        ProtocolBankList,
+        ProtocolBankDetail,
+        PrescriptionActual,
+        ProgramActual
     }
 }
