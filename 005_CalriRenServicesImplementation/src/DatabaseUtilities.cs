@@ -1,7 +1,6 @@
 using CODE.Framework.Core.Utilities;
 using CODE.Framework.Services.Client;
 using CalriRen.Services.Contracts;
-using CalriRen.Services.Contracts.Database.Validation;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -929,7 +928,7 @@ namespace CalriRen.Services.Implementation
         /// </summary>
         /// <param name="connection"></param>
         /// <returns>Boolean</returns>
-        public static bool ConnectionIsValid(SQLiteConnection connection)
+        public static bool ConnectionIsValid(this SQLiteConnection connection)
         {
             if (connection is null)
                 throw new Exception("Provided Command has a NULL connection.");

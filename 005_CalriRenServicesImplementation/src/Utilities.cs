@@ -32,7 +32,7 @@ namespace CalriRen.Services.Implementation
         /// True only if every record is non-blank and found in the list, ignoring case. A single
         /// blank record makes the result false.
         /// </summary>
-        public static bool ListContains(List<string> list, params string[] records)
+        public static bool ListContains(this List<string> list, params string[] records)
         {
             if (!(list != null && records != null) || records.Length < 1) throw new Exception("Input parameters were NULL or EMPTY.");
 
