@@ -1366,7 +1366,7 @@ namespace CalriRen.Services.Implementation
             return true;
         }
         #endregion
-        public static void LoadMultiUserDatabase(bool multiuser, string newRoot)
+        public static void LoadMultiUserDatabase(bool multiuser, string newRoot = "")
         {
             // Both the mode and the root must differ for anything to change; switching the mode
             // alone while keeping the same root is ignored.

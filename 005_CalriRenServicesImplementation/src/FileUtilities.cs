@@ -28,7 +28,7 @@ namespace CalriRen.Services.Implementation
         /// Creates the parent folder and removes an existing file so the caller can write a new
         /// one. Returns false if a locked file could not be deleted.
         /// </summary>
-        public static bool MakeFilePathwayAvailable(string filePath)
+        public static bool MakeFilePathwayAvailable(this string filePath)
         {
             if (string.IsNullOrWhiteSpace(filePath)) throw new Exception("Provided failpath was NULL or WhiteSpace.");
 

@@ -30,7 +30,7 @@ namespace CalriRen.WPF.Models
         /// Notifies the base model that a field has changed so actions are updated
         /// </summary>
         /// <param name="fieldName">The name of the field that has changed</param>
-        public void FieldHasChanged(string fieldName)
+        public void FieldHasChanged([System.Runtime.CompilerServices.CallerMemberName] string fieldName = "")
         {
             HasChanges = true;
             // Setting HasChanges already invalidates actions, but invalidating again after the

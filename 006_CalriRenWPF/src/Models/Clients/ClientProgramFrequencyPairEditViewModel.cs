@@ -8,7 +8,6 @@ using CalriRen.Services.Implementation;
 using CalriRen.WPF.Common;
 using CalriRen.WPF.Models.Home;
 using CalriRen.WPF.Properties;
-using CalriRen.WPF.Responses;
 
 namespace CalriRen.WPF.Models.Clients
 {

@@ -153,7 +153,7 @@ namespace CalriRen.WPF.Models.Clients
 			// both limits, so each field adds at most one line.
 			if (errors > 0)
 				Controller.Message(
-					$"The following input field{(errors > 1 ? "s are" : " is")} invalid:{System.Environment.NewLine + errorMessage.ToDotPointList(indent:1)}",
+					$"The following input field{(errors > 1 ? "s are" : " is")} invalid:{System.Environment.NewLine + errorMessage.ToDotPointList(indentDepth:1)}",
 					"Invalid input", icon: MessageBoxImages.Warning);
 
 			return errors == 0;

@@ -11,6 +11,8 @@ using System.Windows.Media;
 
 namespace CalriRen.WPF.Models.FrequencyPair
 {
+    using Common = CalriRen.WPF.Common;
+
     /// <summary>
     /// Dialog model for one frequency pair. For a standard protocol it is view-only; otherwise it
     /// adds or edits a pair and passes it to the parent protocol on save.

@@ -11,6 +11,8 @@ using System.Windows.Media;
 
 namespace CalriRen.WPF.Models.FrequencyPair
 {
+    using Common = CalriRen.WPF.Common;
+
     /// <summary>
     /// Dialog model that applies chosen values to every pair of a protocol. Only fields the user
     /// has set are passed on as values; the rest go as -1.

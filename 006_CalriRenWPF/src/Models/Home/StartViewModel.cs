@@ -891,8 +891,6 @@ namespace CalriRen.WPF.Models.Home
         /// </summary>
         private void ImportNewProtocols()
         {
-            // Runtime protocol files are only imported into a Sqlite database.
-            if (DatabaseUtilities.DataBaseType != DatabaseUtilities.DatabaseTypes.Sqlite) return;
             var runtimeFilePaths = new List<string>();
             try
             {

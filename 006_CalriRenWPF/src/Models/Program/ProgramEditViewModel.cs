@@ -22,7 +22,6 @@ namespace CalriRen.WPF.Models.Program
     using Services.Implementation;
     using CODE.Framework.Services.Client;
     using GongSolutions.Wpf.DragDrop.Utilities;
-    using Microsoft.WindowsAPICodePack.Dialogs;
     using Properties;
 
     /// <summary>

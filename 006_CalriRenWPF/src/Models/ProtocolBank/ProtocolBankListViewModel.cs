@@ -153,7 +153,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
                             var viewModel = new ProtocolBankEditViewModel();
 
                             Mapper.Map(protocol, viewModel);
-                            viewModel.Duration = protocol.GetProtocolDuration().HourMinuteFormat();
+                            viewModel.Duration = Utilities.HourMinuteFormat(protocol.GetProtocolDuration());
                             Protocols.Add(viewModel);
                         }
                     }
