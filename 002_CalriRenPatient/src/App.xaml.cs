@@ -24,7 +24,6 @@ namespace CalriRen.Patient
         /// </summary>
         public App()
         {
-            SetAddRemoveProgramsIcon();
             Startup += ApplicationStartup;
         }
         #endregion
@@ -39,6 +38,7 @@ namespace CalriRen.Patient
             if (!createdNew)
             {
                 Application.Current.Shutdown();
+                return;
             }
 
             base.OnStartup(e);
@@ -70,40 +70,5 @@ namespace CalriRen.Patient
             CalriRen.Patient.Models.Home.StartViewModel.Current.LoadActions();
         }
         #endregion
-
-        /// <summary>
-        /// This will change Control Panel's program icon to Software's icon
-        /// </summary>
-        private void SetAddRemoveProgramsIcon()
-        {
-            //We only want to do this for deployed stuff, not if running from VS or something
-            if (System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed &&
-                System.Deployment.Application.ApplicationDeployment.CurrentDeployment.IsFirstRun)
-            {
-                try
-                {
-                    var imagePath = Path.Combine(System.Windows.Forms.Application.StartupPath, "calrirennew.ico");
-                    if (!File.Exists(imagePath)) return;
-
-                    var uninstallRegistryRootKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall");
-                    if (uninstallRegistryRootKey == null) return;
-
-                    var subKeyNames = uninstallRegistryRootKey.GetSubKeyNames();
-                    foreach (var subKeyName in subKeyNames)
-                    {
-                        var registryKey = uninstallRegistryRootKey.OpenSubKey(subKeyName, true);
-                        var displayNameRaw = registryKey.GetValue("DisplayName");
-                        if (displayNameRaw == null || displayNameRaw.ToString() != "CalriRen 3.0 - Patient") continue;
-
-                        registryKey.SetValue("DisplayIcon", imagePath);
-                        break;
-                    }
-                }
-                catch (Exception ex)
-                {
-                    LoggingMediator.Log("\r\nError while setting Program Icon.", ex, LogEventType.Exception);
-                }
-            }
-        }
     }
 }

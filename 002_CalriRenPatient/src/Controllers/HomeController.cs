@@ -2,7 +2,6 @@ using CODE.Framework.Wpf.Mvvm;
 using CalriRen.Patient.Models.Home;
 using System.Windows;
 using CalriRen.Services.Contracts;
-using CalriRen.Patient.Classes;
 
 namespace CalriRen.Patient.Controllers
 {

@@ -293,7 +293,7 @@ namespace CalriRen.Patient.Models.Home
       {
         if (string.IsNullOrWhiteSpace(ControllerDialogLinkAddress)) { return; }
 
-        Process.Start(ControllerDialogLinkAddress);
+        Process.Start(new ProcessStartInfo(ControllerDialogLinkAddress) { UseShellExecute = true });
         ControllerDialogVisibility = Visibility.Collapsed;
         _dialogTaskCompletionSource?.TrySetResult(true);
       }, id: "ControllerDialogLink");
@@ -866,7 +866,7 @@ namespace CalriRen.Patient.Models.Home
       protocols.ForEach(a => { dotList.Add($"{a.Sequence,2} | {a.ProtocolName}"); });
 
       // The PadRight calls on "" draw separator lines of 45 dashes.
-      string info = $"\r\nCalriRen 3.0 Patient:\r\n{System.DateTime.Now}\r\n{"".PadRight(45, '-')}\r\nPatient  | {message}:\r\n{"".PadRight(45, '-')}\r\n{dotList.ToDotPointList("|", tabCount: 1)}\r\n{"".PadRight(45, '-')}";
+      string info = $"\r\nCalriRen 3.0 Patient:\r\n{System.DateTime.Now}\r\n{"".PadRight(45, '-')}\r\nPatient  | {message}:\r\n{"".PadRight(45, '-')}\r\n{dotList.ToDotPointList("|", indentDepth: 1)}\r\n{"".PadRight(45, '-')}";
 
       LoggingMediator.Log(info, LogEventType.Success);
     }
@@ -922,7 +922,7 @@ namespace CalriRen.Patient.Models.Home
             {
               File.WriteAllBytes(path, response.ReportBytes);
               // Opens the PDF with the default viewer registered in the shell.
-              Process.Start(path);
+              Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch
             {

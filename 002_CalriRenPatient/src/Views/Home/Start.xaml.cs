@@ -1,0 +1,10 @@
+namespace CalriRen.Patient.Views.Home
+{
+    public partial class Start
+    {
+        public Start()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalriRen.Patient.Views.User
+{
+    public partial class Profile
+    {
+        public Profile()
+        {
+            InitializeComponent();
+        }
+    }
+}
