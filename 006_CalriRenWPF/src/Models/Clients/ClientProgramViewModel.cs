@@ -605,7 +605,8 @@ namespace CalriRen.WPF.Models.Clients
                                 Polarity = y.Polarity,
                                 Mode = y.Mode,
                                 DateCreated = y.DateCreated,
-                                DateModified = y.DateModified
+                                DateModified = y.DateModified,
+                                Edited = y.Edited
                             }).ToList(),
                             Duration = x.Duration
                         })
@@ -786,7 +787,7 @@ namespace CalriRen.WPF.Models.Clients
                             // viewer) becomes a failed response instead of an exception.
                             // Process.Start opens the file with the shell's default PDF handler.
                             File.WriteAllBytes(path, reportResponse.ReportBytes);
-                            Process.Start(path);
+                            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                         }
                         catch
                         {

@@ -26,7 +26,7 @@ namespace CalriRen.WPF.Models.Common
         {
             // Process.Start passes Link to the shell, which opens it with the associated
             // application.
-            Process.Start(Link);
+            Process.Start(new ProcessStartInfo(Link) { UseShellExecute = true });
 
             Result = MessageBoxResults.OK;
             Controller.CloseViewForModel(this);

@@ -36,7 +36,7 @@ namespace CalriRen.WPF.Models.Common
         /// </summary>
         private void OpenLink()
         {
-            Process.Start(LinkAddress);
+            Process.Start(new ProcessStartInfo(LinkAddress) { UseShellExecute = true });
 
             Result = MessageBoxResults.OK;
             Controller.CloseViewForModel(this);

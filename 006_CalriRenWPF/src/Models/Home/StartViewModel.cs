@@ -490,21 +490,9 @@ namespace CalriRen.WPF.Models.Home
         /// <returns>If OLE DB installed or not.</returns>
         public bool OleDBInstalled()
         {
-            var result = false;
-            try
-            {
-                // The presence of this TypeLib key is the only check for an installed OLE DB
-                // provider.
-                var oledbKey = Registry.ClassesRoot.OpenSubKey(@"TypeLib\{50BAEECA-ED25-11D2-B97B-000000000000}");
-                result = oledbKey != null;
-                Registry.ClassesRoot.Close();
-            }
-            catch (Exception e)
-            {
-                LoggingMediator.Log("Failed to check for VFPOLEDB:", e, LogEventType.Exception);
-            }
-
-            return result;
+            // The FoxPro tables are read by the System.Data.OleDb stand-in (stubs/), which needs no
+            // installed VFPOLEDB provider.
+            return true;
         }
 
         /// <summary>
@@ -520,13 +508,13 @@ namespace CalriRen.WPF.Models.Home
                     var currentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location ?? "");
                     var oleDBSetupPath = Path.Combine(currentDirectory, "VFPOLEDBSetup.msi");
 
-                    // On .NET Framework, shell execute is the default, so the .msi file is opened
-                    // by its associated installer.
+                    // Shell execute opens the .msi file with its associated installer.
                     Process process = new Process
                     {
                         StartInfo =
                         {
-                            FileName = oleDBSetupPath
+                            FileName = oleDBSetupPath,
+                            UseShellExecute = true
                         }
                     };
 

@@ -661,7 +661,7 @@ namespace CalriRen.WPF.Models.Program
                             File.WriteAllBytes(path, response.ReportBytes);
                             // Opens the PDF with whatever program the shell associates with .pdf
                             // files.
-                            Process.Start(path);
+                            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
                         }
                         catch
                         {

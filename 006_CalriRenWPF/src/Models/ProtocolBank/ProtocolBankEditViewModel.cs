@@ -571,6 +571,8 @@ namespace CalriRen.WPF.Models.ProtocolBank
                 fvm.Current = current < 0 ? fvm.Current : current;
                 fvm.Duration = duration < 0 ? fvm.Duration : duration;
                 fvm.Polarity = polarity < 0 ? fvm.Polarity : (Polarity)polarity;
+                // The service stores only pairs flagged Edited.
+                fvm.Edited = true;
             }
             HasChanges = true;
         }

@@ -496,7 +496,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
                                     if (FileUtilities.MakeFilePathwayAvailable(filePath))
                                     {
                                         File.WriteAllBytes(filePath, reportResponse.ReportBytes);
-                                        System.Diagnostics.Process.Start(filePath);
+                                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
                                     }
                                 }
                                 catch
