@@ -167,7 +167,7 @@ namespace CalriRen.Serial
                         cancellationTokenSource.Cancel();
                         return;
                     }
-                }, cts, cts.Token);
+                }, cts);
 
                 tasks.Add(task);
             }
@@ -515,7 +515,7 @@ namespace CalriRen.Serial
                 }
 
                 // The D timeout grows with the expected pair count; with the default 0, GetString
-                // waits zero ms before data and at most 300 ms while reading.
+                // waits one 100 ms poll before data and at most 300 ms while reading.
                 response = SendString("D", sp, numberOfFrequencyPairs);
                 if (!response.Contains("OK", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -849,8 +849,8 @@ namespace CalriRen.Serial
                 // The request is used as a format string, so braces in protocol names are read as
                 // placeholders and can throw.
                 string response = string.Format(new CultureInfo(DefaultCulture), request);
-                // Timeout in ms is the longest wait for the first byte; reading may go on for
-                // another 300 ms.
+                // Timeout in ms is the longest wait for the first byte (plus one 100 ms poll);
+                // reading may go on for another 300 ms.
                 int timeout = 200;
 
                 // An empty request throws here and is logged, returning an empty reply.
@@ -914,16 +914,15 @@ namespace CalriRen.Serial
             try
             {
                 int count = 0;
-                // Polls every 100 ms; a maxWait of 0 or less skips the wait and goes straight to
-                // reading.
-                while (sp.BytesToRead == 0 && count < maxWait)
+                // Polls every 100 ms until past maxWait, so a maxWait of 0 still waits one poll.
+                while (sp.BytesToRead == 0 && count <= maxWait)
                 {
                     Thread.Sleep(100);
                     count += 100;
                 }
 
                 // No first byte within maxWait gives an empty reply.
-                if (count >= maxWait) return string.Empty;
+                if (sp.BytesToRead == 0) return string.Empty;
 
                 count = 0;
                 StringBuilder builder = new StringBuilder();
