@@ -1077,7 +1077,7 @@ namespace CalriRen.Services.Implementation
                 if (DatabaseUtilities.InitialiseNetworkDataBase(out bool created))
                 {
                     response.Success = true;
-                    response.Initialised = false;
+                    response.Initialised = true;
 
                     string locationDetails = string.Empty;
                     locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.DataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ConnectionString}'";
@@ -1202,9 +1202,9 @@ namespace CalriRen.Services.Implementation
                 File.Delete(backupLocation);
 
             // all completed, finish up
-            response.Updated = true;
+            response.Updated = response.Success = true;
             LoggingMediator.Log($"\r\nSuccessfully Updated Standard Protocols to version: '{latestFile.Key}', '{latestFile.Value.Item1}'", LogEventType.Success);
-            return new StandardProtocolUpdateResponse { Success = true };
+            return response;
         }
 
         private bool UpdateStandardProtocolVersion(KeyValuePair<int, (DateTime, string)> latest)
@@ -1462,7 +1462,7 @@ namespace CalriRen.Services.Implementation
                     }
                 }
 
-                string connectionString = request.IsMultiUser ? DatabaseUtilities.CreateConnectionString(Path.Combine(request.NetworkDatabasePath, "Northgate Supply", "CalriRen", DatabaseUtilities.DataBaseName) + ".db") : string.Empty;
+                string connectionString = request.IsMultiUser ? DatabaseUtilities.CreateConnectionString(Path.Combine(request.NetworkDatabasePath, DatabaseUtilities.DistributorName, "CalriRen", DatabaseUtilities.DataBaseName) + ".db") : string.Empty;
                 var scriptsRan = new List<string>();
 
                 using (SQLiteConnection connection = DatabaseUtilities.ConnectToLocalDatabase(connectionString))
@@ -1825,7 +1825,7 @@ namespace CalriRen.Services.Implementation
 
                     connection.Close();
 
-                    if (response.IsMultiUser && (string.IsNullOrWhiteSpace(response.NetworkDataBaseLocation) || !DatabaseUtilities.DatabaseExists(Path.Combine(response.NetworkDataBaseLocation, "Northgate Supply", "CalriRen", DatabaseUtilities.DataBaseName))))
+                    if (response.IsMultiUser && (string.IsNullOrWhiteSpace(response.NetworkDataBaseLocation) || !DatabaseUtilities.DatabaseExists(Path.Combine(response.NetworkDataBaseLocation, DatabaseUtilities.DistributorName, "CalriRen", DatabaseUtilities.DataBaseName))))
                     {
                         response.IsMultiUser = false;
                         response.NetworkDataBaseLocation = string.Empty;
@@ -1878,7 +1878,7 @@ namespace CalriRen.Services.Implementation
                 return new SaveMultiUserPreferenceResponse { Success = false, FailureInformation = "A network database location must be provided when setting Multi-User as active." };
             }
 
-            if (!request.NewDatabase && request.IsMultiUser && (!Directory.Exists(request.NetworkDataBaseLocation) || !File.Exists(Path.Combine(request.NetworkDataBaseLocation, "Northgate Supply", "CalriRen", DatabaseUtilities.DataBaseName) + ".db")))
+            if (!request.NewDatabase && request.IsMultiUser && (!Directory.Exists(request.NetworkDataBaseLocation) || !File.Exists(Path.Combine(request.NetworkDataBaseLocation, DatabaseUtilities.DistributorName, "CalriRen", DatabaseUtilities.DataBaseName) + ".db")))
             {
                 return new SaveMultiUserPreferenceResponse { Success = false, FailureInformation = $"Provided network database location did not exist." };
             }
@@ -1904,7 +1904,7 @@ namespace CalriRen.Services.Implementation
                     }
                 }
 
-                if (request.IsMultiUser && File.Exists(Path.Combine(request.NetworkDataBaseLocation, "Northgate Supply", "CalriRen", DatabaseUtilities.DataBaseName) + ".db"))
+                if (request.IsMultiUser && File.Exists(Path.Combine(request.NetworkDataBaseLocation, DatabaseUtilities.DistributorName, "CalriRen", DatabaseUtilities.DataBaseName) + ".db"))
                 {
                     var runtimeScriptResponse = RuntimeScripts(new RuntimeScriptsRequest { IsMultiUser = true, NetworkDatabasePath = request.NetworkDataBaseLocation });
 
@@ -2097,7 +2097,8 @@ namespace CalriRen.Services.Implementation
             try
             {
                 var response = new SaveStandardProtocolVersionResponse();
-                using (SQLiteConnection connection = DatabaseUtilities.ConnectToLocalDatabase(DatabaseUtilities.MultiUser ? DatabaseUtilities.ConnectionString : string.Empty))
+                // Kept in the local database, where GetStandardProtocolVersion reads it.
+                using (SQLiteConnection connection = DatabaseUtilities.ConnectToLocalDatabase(string.Empty))
                 using (SQLiteCommand command = connection.CreateCommand())
                 {
                     connection.Open();

@@ -358,7 +358,7 @@ namespace CalriRen.Services.Implementation
         public static bool BackupCurrentDataBase(out string backupPath)
         {
             backupPath = string.Empty;
-            string file = GetLocalDatabasePath(DataBaseType == DataBaseType.Practitioner ? DataBaseName : ClientDataBaseName);
+            string file = GetDatabasePath(DataBaseType == DataBaseType.Practitioner ? DataBaseName : ClientDataBaseName);
             string connectionString = $"Data Source={file};Version=3";
 
             using (SQLiteConnection connection = new SQLiteConnection(connectionString))
@@ -371,8 +371,8 @@ namespace CalriRen.Services.Implementation
             }
 
             string fileName = Path.GetFileNameWithoutExtension(file);
-            // The backup goes to GetAppDataPath, which is the network folder in multi-user mode,
-            // while the source file is always the local database path.
+            // The database in use (the network one in multi-user mode) is copied beside itself,
+            // where RestoreBackupDatabase puts it back.
             backupPath = AppendDatabaseExtension(Path.Combine(GetAppDataPath(), $"backup_{fileName}_{DateTime.Now:yyyyMMddTHHmmss}"));
 
             try
