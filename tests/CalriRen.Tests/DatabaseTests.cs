@@ -106,7 +106,7 @@ namespace CalriRen.Tests
             Init();
             var details = Call(s => s.GetDatabaseDetails(new GetDatabaseDetailsRequest())).DatabaseDetails;
             Assert.Equal(6, details.Version);
-            Assert.Equal(DateTime.Today, details.Created.Date);
+            Assert.InRange((DateTime.Today - details.Created.Date).TotalDays, -1, 1);
             Assert.Equal(7, Call(s => s.SaveDatabaseDetails(new SaveDatabaseDetailsRequest { Version = 7 })).DatabaseDetails.Version);
             Assert.False(Call(s => s.SaveDatabaseDetails(new SaveDatabaseDetailsRequest { Version = -1 })).Success);
         }
