@@ -737,11 +737,9 @@ namespace CalriRen.Serial
 
                     foreach (var frequency in protocol.FrequencyPairs)
                     {
-                        // Decimals go out with the point removed, e.g. 12.5 becomes "125" and
-                        // 12.50 becomes "1250", so the number of digits after the point reaches
-                        // the device.
-                        string freq1 = frequency.Freq1.ToString(CultureInfo.InvariantCulture).Replace(".", string.Empty);
-                        string freq2 = frequency.Freq2.ToString(CultureInfo.InvariantCulture).Replace(".", string.Empty);
+                        // Frequencies go out in hundredths with the point removed, e.g. 12.5 becomes "1250".
+                        string freq1 = frequency.Freq1.ToString("0.00", CultureInfo.InvariantCulture).Replace(".", string.Empty);
+                        string freq2 = frequency.Freq2.ToString("0.00", CultureInfo.InvariantCulture).Replace(".", string.Empty);
 
                         // Only the first letter of the waveshape and polarity is sent; an empty
                         // string throws here.

@@ -69,7 +69,7 @@ namespace CalriRen.Tests
             new ProtocolModel { Line1 = "Sleep", Line2 = "Evening", FrequencyPairs =
             {
                 new FrequencyPairModel { Sequence = 1, Waveshape = "Square", Freq1 = 12.50m, Freq2 = 3.25m, Current = 100, Duration = 180, Polarity = "Positive" },
-                new FrequencyPairModel { Sequence = 2, Waveshape = "Triangle", Freq1 = 40.00m, Freq2 = 1.10m, Current = 200, Duration = 300, Polarity = "Alternating" },
+                new FrequencyPairModel { Sequence = 2, Waveshape = "Triangle", Freq1 = 40m, Freq2 = 1.1m, Current = 200, Duration = 300, Polarity = "Alternating" },
                 new FrequencyPairModel { Sequence = 3, Waveshape = "Square", Freq1 = 7.83m, Freq2 = 0.50m, Current = 50, Duration = 60, Polarity = "Negative" },
             } },
             new ProtocolModel { Line1 = "Pain", FrequencyPairs =

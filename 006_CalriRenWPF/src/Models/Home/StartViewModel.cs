@@ -490,9 +490,21 @@ namespace CalriRen.WPF.Models.Home
         /// <returns>If OLE DB installed or not.</returns>
         public bool OleDBInstalled()
         {
-            // The FoxPro tables are read by the System.Data.OleDb stand-in (stubs/), which needs no
-            // installed VFPOLEDB provider.
-            return true;
+            var result = false;
+            try
+            {
+                // The presence of this TypeLib key is the only check for an installed OLE DB
+                // provider.
+                var oledbKey = Registry.ClassesRoot.OpenSubKey(@"TypeLib\{50BAEECA-ED25-11D2-B97B-000000000000}");
+                result = oledbKey != null;
+                Registry.ClassesRoot.Close();
+            }
+            catch (Exception e)
+            {
+                LoggingMediator.Log("Failed to check for VFPOLEDB:", e, LogEventType.Exception);
+            }
+
+            return result;
         }
 
         /// <summary>
