@@ -2940,7 +2940,7 @@ namespace CalriRen.Services.Implementation
                     {
                         response = connection.DeleteProtocolsRecord(request.Protocols.Select(x => x.ID).ToList(), out int count);
                         if (response != null && response.Success && count > 0)
-                            foreach (ProtocolInformation protocol in request.Protocols)
+                            foreach (ProtocolInformation protocol in request.Protocols.Where(x => !x.IsStandard))
                                 connection.DeleteFrequencyPairsByProtocolID(protocol.ID, out int _);
                     }
                     else
@@ -2995,6 +2995,7 @@ namespace CalriRen.Services.Implementation
                     connection.Close();
                 }
 
+                response.Success = true;
                 return response;
             }
             catch (Exception ex)
@@ -3705,8 +3706,8 @@ namespace CalriRen.Services.Implementation
                 {
                     connection.Open();
 
-                    // all client protocols + frequencies will be deleted via cascade
-                    command.CommandText = "DELETE FROM Client";
+                    // all client protocols + frequencies are deleted with the client (no cascade: foreign keys are off)
+                    command.CommandText = "DELETE FROM Client; DELETE FROM ClientProtocol; DELETE FROM ClientFrequencyPair";
                     command.ExecuteNonQuery();
                     command.CommandText = "DELETE FROM sqlite_sequence WHERE name = 'Client'";
                     command.ExecuteNonQuery();

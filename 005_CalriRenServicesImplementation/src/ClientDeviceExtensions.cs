@@ -370,13 +370,9 @@ VALUES
 
                             if (clientDevice != null)
                             {
-                                // The "en-US" culture only affects Format itself; the trimmed
-                                // device string is used as the format string. Any literal braces
-                                // in a DeviceID or DeviceName would make Format throw, which rolls
-                                // back the whole batch through the catch.
-                                deviceid.Value = string.Format(cultureProvider, clientDevice.DeviceID.ToNonEmptyTrimmedString());
+                                deviceid.Value = string.Format(cultureProvider, "{0}", clientDevice.DeviceID.ToNonEmptyTrimmedString());
                                 clientid.Value = clientDevice.ClientID;
-                                deviceName.Value = string.Format(cultureProvider, clientDevice.DeviceName.ToNonEmptyTrimmedString());
+                                deviceName.Value = string.Format(cultureProvider, "{0}", clientDevice.DeviceName.ToNonEmptyTrimmedString());
 
                                 int tempinserted;
                                 if (command.ExecuteNonQuery(out tempinserted))
@@ -489,9 +485,9 @@ WHERE ID=@ID";
                                 if (clientDevice.ID > 0)
                                 {
                                     id.Value = clientDevice.ID;
-                                    deviceid.Value = string.Format(cultureProvider, clientDevice.DeviceID.ToNonEmptyTrimmedString());
+                                    deviceid.Value = string.Format(cultureProvider, "{0}", clientDevice.DeviceID.ToNonEmptyTrimmedString());
                                     clientid.Value = clientDevice.ClientID;
-                                    deviceName.Value = string.Format(cultureProvider, clientDevice.DeviceName.ToNonEmptyTrimmedString());
+                                    deviceName.Value = string.Format(cultureProvider, "{0}", clientDevice.DeviceName.ToNonEmptyTrimmedString());
 
                                     int inserted;
                                     if (command.ExecuteNonQuery(out inserted))

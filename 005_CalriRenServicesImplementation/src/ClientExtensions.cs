@@ -500,25 +500,25 @@ VALUES
                             }
 
                             // Add to DB
-                            patNum.Value = string.Format(culture, client.PatientNumber.ToNonEmptyTrimmedString(), null);
-                            firstName.Value = string.Format(culture, client.FirstName.ToNonEmptyTrimmedString(), null);
-                            lastName.Value = string.Format(culture, client.LastName.ToNonEmptyTrimmedString(), null);
-                            address.Value = string.Format(culture, client.Address.ToNonEmptyTrimmedString(), null);
-                            city.Value = string.Format(culture, client.City.ToNonEmptyTrimmedString(), null);
-                            state.Value = string.Format(culture, client.State.ToNonEmptyTrimmedString(), null);
-                            zip.Value = string.Format(culture, client.ZipCode.ToNonEmptyTrimmedString(), null);
-                            country.Value = string.Format(culture, client.Country.ToNonEmptyTrimmedString(), null);
+                            patNum.Value = string.Format(culture, "{0}", client.PatientNumber.ToNonEmptyTrimmedString());
+                            firstName.Value = string.Format(culture, "{0}", client.FirstName.ToNonEmptyTrimmedString());
+                            lastName.Value = string.Format(culture, "{0}", client.LastName.ToNonEmptyTrimmedString());
+                            address.Value = string.Format(culture, "{0}", client.Address.ToNonEmptyTrimmedString());
+                            city.Value = string.Format(culture, "{0}", client.City.ToNonEmptyTrimmedString());
+                            state.Value = string.Format(culture, "{0}", client.State.ToNonEmptyTrimmedString());
+                            zip.Value = string.Format(culture, "{0}", client.ZipCode.ToNonEmptyTrimmedString());
+                            country.Value = string.Format(culture, "{0}", client.Country.ToNonEmptyTrimmedString());
                             // The script dates go through DateTime.ToString(), so unset dates are
                             // stored as DateTime.MinValue text, not NULL.
-                            scrDate.Value = string.Format(culture, client.ScriptDate.ToString(), null);
-                            scrExp.Value = string.Format(culture, client.ScriptExpires.ToString(), null);
-                            homePhone.Value = string.Format(culture, client.HomePhone.ToNonEmptyTrimmedString(), null);
-                            workPhone.Value = string.Format(culture, client.WorkPhone.ToNonEmptyTrimmedString(), null);
-                            cellPhone.Value = string.Format(culture, client.CellPhone.ToNonEmptyTrimmedString(), null);
+                            scrDate.Value = string.Format(culture, "{0}", client.ScriptDate.ToString());
+                            scrExp.Value = string.Format(culture, "{0}", client.ScriptExpires.ToString());
+                            homePhone.Value = string.Format(culture, "{0}", client.HomePhone.ToNonEmptyTrimmedString());
+                            workPhone.Value = string.Format(culture, "{0}", client.WorkPhone.ToNonEmptyTrimmedString());
+                            cellPhone.Value = string.Format(culture, "{0}", client.CellPhone.ToNonEmptyTrimmedString());
                             hours.Value = client.Hours;
                             minutes.Value = client.Minutes;
-                            doctor.Value = string.Format(culture, client.DoctorName.ToNonEmptyTrimmedString(), null);
-                            email.Value = string.Format(culture, client.Email.ToNonEmptyTrimmedString(), null);
+                            doctor.Value = string.Format(culture, "{0}", client.DoctorName.ToNonEmptyTrimmedString());
+                            email.Value = string.Format(culture, "{0}", client.Email.ToNonEmptyTrimmedString());
 
                             // A failed insert is only logged here. The rollback decision is made
                             // after the loop, by comparing the counts.
@@ -691,23 +691,23 @@ WHERE ID=@ID";
                             {
                                 // Add to DB
                                 id.Value = client.ID;
-                                patNum.Value = string.Format(culture, client.PatientNumber.ToNonEmptyTrimmedString(), null);
-                                firstName.Value = string.Format(culture, client.FirstName.ToNonEmptyTrimmedString(), null);
-                                lastName.Value = string.Format(culture, client.LastName.ToNonEmptyTrimmedString(), null);
-                                address.Value = string.Format(culture, client.Address.ToNonEmptyTrimmedString(), null);
-                                city.Value = string.Format(culture, client.City.ToNonEmptyTrimmedString(), null);
-                                state.Value = string.Format(culture, client.State.ToNonEmptyTrimmedString(), null);
-                                zip.Value = string.Format(culture, client.ZipCode.ToNonEmptyTrimmedString(), null);
-                                country.Value = string.Format(culture, client.Country.ToNonEmptyTrimmedString(), null);
-                                scrDate.Value = string.Format(culture, client.ScriptDate.ToString(), null);
-                                scrExp.Value = string.Format(culture, client.ScriptExpires.ToString(), null);
-                                homePhone.Value = string.Format(culture, client.HomePhone.ToNonEmptyTrimmedString(), null);
-                                workPhone.Value = string.Format(culture, client.WorkPhone.ToNonEmptyTrimmedString(), null);
-                                cellPhone.Value = string.Format(culture, client.CellPhone.ToNonEmptyTrimmedString(), null);
+                                patNum.Value = string.Format(culture, "{0}", client.PatientNumber.ToNonEmptyTrimmedString());
+                                firstName.Value = string.Format(culture, "{0}", client.FirstName.ToNonEmptyTrimmedString());
+                                lastName.Value = string.Format(culture, "{0}", client.LastName.ToNonEmptyTrimmedString());
+                                address.Value = string.Format(culture, "{0}", client.Address.ToNonEmptyTrimmedString());
+                                city.Value = string.Format(culture, "{0}", client.City.ToNonEmptyTrimmedString());
+                                state.Value = string.Format(culture, "{0}", client.State.ToNonEmptyTrimmedString());
+                                zip.Value = string.Format(culture, "{0}", client.ZipCode.ToNonEmptyTrimmedString());
+                                country.Value = string.Format(culture, "{0}", client.Country.ToNonEmptyTrimmedString());
+                                scrDate.Value = string.Format(culture, "{0}", client.ScriptDate.ToString());
+                                scrExp.Value = string.Format(culture, "{0}", client.ScriptExpires.ToString());
+                                homePhone.Value = string.Format(culture, "{0}", client.HomePhone.ToNonEmptyTrimmedString());
+                                workPhone.Value = string.Format(culture, "{0}", client.WorkPhone.ToNonEmptyTrimmedString());
+                                cellPhone.Value = string.Format(culture, "{0}", client.CellPhone.ToNonEmptyTrimmedString());
                                 hours.Value = client.Hours;
                                 minutes.Value = client.Minutes;
-                                doctor.Value = string.Format(culture, client.DoctorName.ToNonEmptyTrimmedString(), null);
-                                email.Value = string.Format(culture, client.Email.ToNonEmptyTrimmedString(), null);
+                                doctor.Value = string.Format(culture, "{0}", client.DoctorName.ToNonEmptyTrimmedString());
+                                email.Value = string.Format(culture, "{0}", client.Email.ToNonEmptyTrimmedString());
 
                                 // An ID that matches no row adds 0 here, so clientsUpdated falls
                                 // short of clients.Count.
@@ -793,11 +793,11 @@ WHERE ID=@ID";
                     var clientId = new SQLiteParameter("@ID", DbType.Int32) { Value = clientID };
                     // Renewing the expiry also resets ScriptDate to the current time, not just
                     // ScriptExpires.
-                    var scrDate = new SQLiteParameter("@ScriptDate", DbType.String) { Value = string.Format(culture, DateTime.Now.ToString(), null) };
+                    var scrDate = new SQLiteParameter("@ScriptDate", DbType.String) { Value = string.Format(culture, "{0}", DateTime.Now.ToString()) };
                     // The expiry is stored as text in the same DateTime.ToString() form as the
                     // other dates, so the readers can parse it back.
-                    var scrExp = new SQLiteParameter("@ScriptExpires", DbType.String) { Value = string.Format(culture, scriptExpiration.ToString(), null) };
-                    var dateModified = new SQLiteParameter("@DateModified", DbType.String) { Value = string.Format(culture, DateTime.Now.ToString(), null) };
+                    var scrExp = new SQLiteParameter("@ScriptExpires", DbType.String) { Value = string.Format(culture, "{0}", scriptExpiration.ToString()) };
+                    var dateModified = new SQLiteParameter("@DateModified", DbType.String) { Value = string.Format(culture, "{0}", DateTime.Now.ToString()) };
 
                     cmd.Parameters.AddParamRange(clientId, scrDate, scrExp, dateModified);
 
@@ -899,7 +899,7 @@ WHERE ID=@ID";
                     if (client.PatientNumber.IsNullOrWhiteSpace() == false)
                     {
                         var culture = new CultureInfo("en-US");
-                        cmd.Parameters.Add(new SQLiteParameter("@PatientNumber", DbType.String) { Value = string.Format(culture, client.PatientNumber.Trim(), null) });
+                        cmd.Parameters.Add(new SQLiteParameter("@PatientNumber", DbType.String) { Value = string.Format(culture, "{0}", client.PatientNumber.Trim()) });
                         cmd.CommandText = @"SELECT COUNT(1)
 FROM Client
 WHERE PatientNumber=@PatientNumber";
@@ -1019,8 +1019,8 @@ FROM Client";
                 using (var cmd = new SQLiteCommand(connection))
                 {
                     var culture = new CultureInfo("en-US");
-                    cmd.Parameters.Add(new SQLiteParameter("@FirstName", DbType.String) { Value = string.Format(culture, client.FirstName.Trim(), null) });
-                    cmd.Parameters.Add(new SQLiteParameter("@LastName", DbType.String) { Value = string.Format(culture, client.LastName.Trim(), null) });
+                    cmd.Parameters.Add(new SQLiteParameter("@FirstName", DbType.String) { Value = string.Format(culture, "{0}", client.FirstName.Trim()) });
+                    cmd.Parameters.Add(new SQLiteParameter("@LastName", DbType.String) { Value = string.Format(culture, "{0}", client.LastName.Trim()) });
 
                     // This is an exact match on the trimmed names. Unlike GetClientByDetails, it
                     // does no substring matching.

@@ -511,11 +511,11 @@ VALUES
 
 							codeParam.Value = string.Format(cultureInfo, frequencyPair.ProtocolCode.ToNonEmptyTrimmedString());
 
-							var protocolName = string.Format(cultureInfo, frequencyPair.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
+							var protocolName = string.Format(cultureInfo, "{0}", frequencyPair.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
 							// Names longer than 15 characters are cut to their first 16, e.g. a
 							// 20-character name keeps 16.
 							if (protocolName.Length > 15) protocolName = protocolName.Substring(0, 16);
-							nameParam.Value = string.Format(cultureInfo, protocolName);
+							nameParam.Value = string.Format(cultureInfo, "{0}", protocolName);
 
 							fullNameParam.Value = (frequencyPair.ProtocolFullName ?? String.Empty).Trim();
 							standardParam.Value = frequencyPair.IsStandard;
@@ -813,9 +813,9 @@ WHERE ID=@ID";
 									idParam.Value = frequencyPair.ID;
 									codeParam.Value = string.Format(cultureInfo, frequencyPair.ProtocolCode.ToNonEmptyTrimmedString());
 
-									var protocolName = string.Format(cultureInfo, frequencyPair.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
+									var protocolName = string.Format(cultureInfo, "{0}", frequencyPair.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
 									if (protocolName.Length > 15) protocolName = protocolName.Substring(0, 16);
-									nameParam.Value = string.Format(cultureInfo, protocolName);
+									nameParam.Value = string.Format(cultureInfo, "{0}", protocolName);
 
 									fullNameParam.Value = (frequencyPair.ProtocolFullName ?? String.Empty).Trim();
 									clonedParam.Value = frequencyPair.ClonedFromID;
@@ -1064,7 +1064,7 @@ FROM Protocol";
 					int result = 0;
 					using (var reader = command.ExecuteReader()) {
 						reader.Read();
-						result = reader.GetInt32(0);
+						result = reader.IsDBNull(0) ? 0 : reader.GetInt32(0);
 					}
 
 					// ToString("0000") never yields blank text, so Key is true whenever this line
