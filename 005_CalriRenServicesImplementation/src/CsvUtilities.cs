@@ -46,8 +46,9 @@ namespace CalriRen.Services.Implementation
                     using (var csv = new CsvReader(reader, CultureInfo.InvariantCulture, false))
                     {
                         // The column count picks the row shape: more than six columns are read as
-                        // protocol-plus-frequency rows, anything else as protocol-only rows.
-                        if (csv.ColumnCount > 6)
+                        // protocol-plus-frequency rows, anything else as protocol-only rows;
+                        // the header is read first so the count is known.
+                        if (csv.Read() && csv.ReadHeader() && csv.HeaderRecord.Length > 6)
                         {
                             var csvRows = csv.GetRecords<CsvProtocolAndFrequencyRow>();
                             foreach (var row in csvRows)
