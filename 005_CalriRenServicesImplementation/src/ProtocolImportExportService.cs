@@ -809,7 +809,6 @@ namespace CalriRen.Services.Implementation
                 newProtocol.ProtocolName = newProtocol.ProtocolName.Trim();
                 newProtocol.ProtocolFullName = newProtocol.ProtocolFullName.Trim();
                 newProtocol.IsStandard = request.StandardImport;
-                newProtocol.IsStandard = false;
                 newProtocol.ClonedFromID = 0;
                 newProtocol.DateModified = DateTime.Now;
                 if (newProtocol.DateCreated <= (DateTime)SqlDateTime.MinValue)
@@ -829,7 +828,7 @@ namespace CalriRen.Services.Implementation
                     LogInformation(protocol.ProtocolName, $"Protocol '{protocol.ProtocolName}': " + secCheck + ".", information);
                     return false;
                 }
-                var saveResp = ProtocolExtensions.InsertProtocolRecords(connection, new List<ProtocolInformation>() { protocol }, out int returnValue);
+                var saveResp = ProtocolExtensions.InsertProtocolRecords(connection, new List<ProtocolInformation>() { newProtocol }, out int returnValue);
                 if (saveResp == null || !saveResp.Success)
                 {
                     LogInformation(protocol.ProtocolName, $"Unable to successfully insert Protocol '{protocol.ProtocolName}'. It was not imported.", information);
@@ -868,11 +867,11 @@ namespace CalriRen.Services.Implementation
         }
 
         /// <summary>
-        /// Entries are keyed by file path or protocol name, and each key holds one message.
+        /// Entries are keyed by file path or protocol name; a repeated key gets its message appended.
         /// </summary>
         private static void LogInformation(string filePath, string errorMessage, Dictionary<string, string> info)
         {
-            info.Add(filePath, errorMessage);
+            info[filePath] = info.TryGetValue(filePath, out var earlier) ? earlier + "\r\n" + errorMessage : errorMessage;
         }
 
         /// <summary>
