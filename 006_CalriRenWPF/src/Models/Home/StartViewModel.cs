@@ -520,13 +520,13 @@ namespace CalriRen.WPF.Models.Home
                     var currentDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location ?? "");
                     var oleDBSetupPath = Path.Combine(currentDirectory, "VFPOLEDBSetup.msi");
 
-                    // On .NET Framework, shell execute is the default, so the .msi file is opened
-                    // by its associated installer.
+                    // Shell execute opens the .msi file with its associated installer.
                     Process process = new Process
                     {
                         StartInfo =
                         {
-                            FileName = oleDBSetupPath
+                            FileName = oleDBSetupPath,
+                            UseShellExecute = true
                         }
                     };
 
@@ -891,8 +891,6 @@ namespace CalriRen.WPF.Models.Home
         /// </summary>
         private void ImportNewProtocols()
         {
-            // Runtime protocol files are only imported into a Sqlite database.
-            if (DatabaseUtilities.DataBaseType != DatabaseUtilities.DatabaseTypes.Sqlite) return;
             var runtimeFilePaths = new List<string>();
             try
             {
