@@ -50,7 +50,7 @@ namespace CalriRen.Services.Implementation
         /// <summary>
         /// dt must not be null, since ToString is called on it directly.
         /// </summary>
-        public static DateTime GetValidDate(object dt)
+        public static DateTime GetValidDate(this object dt)
         {
             var output = dt.ToString();
 
@@ -217,7 +217,7 @@ namespace CalriRen.Services.Implementation
             return new KeyValuePair<bool, string>(true, "");
         }
 
-        public static KeyValuePair<bool, string> ValidClientFrequencyPair(ClientFrequencyPairInformation fp)
+        public static KeyValuePair<bool, string> ValidClientFrequencyPair(this ClientFrequencyPairInformation fp)
         {
             if (fp == null) return new KeyValuePair<bool, string>(false, "Frequency Pair was invalid (no data).");
             if (fp.ClientID < 1)
@@ -238,7 +238,7 @@ namespace CalriRen.Services.Implementation
             return ValidFrequencyPairInternal(fp.Sequence, fp.Frequency1, fp.Frequency2, fp.Current, fp.Duration);
         }
 
-        public static KeyValuePair<bool, string> ValidFrequencyPair(FrequencyPairInformation fp)
+        public static KeyValuePair<bool, string> ValidFrequencyPair(this FrequencyPairInformation fp)
         {
             if (fp == null) return new KeyValuePair<bool, string>(false, "Frequency Pair was invalid (no data).");
 
@@ -274,7 +274,7 @@ namespace CalriRen.Services.Implementation
             return new KeyValuePair<bool, string>(true, string.Empty);
         }
 
-        public static KeyValuePair<bool, string> ValidClientProtocol(ClientProtocolInformation cp)
+        public static KeyValuePair<bool, string> ValidClientProtocol(this ClientProtocolInformation cp)
         {
             if (cp == null) return new KeyValuePair<bool, string>(false, "Client Protocol was invalid (no data).");
             if (cp.ClientID < 1)
@@ -292,7 +292,7 @@ namespace CalriRen.Services.Implementation
             return ValidProtocolInternal(cp.ProtocolName, cp.Sequence.ToString(), string.Empty);
         }
 
-        public static KeyValuePair<bool, string> ValidProtocol(ProtocolInformation p)
+        public static KeyValuePair<bool, string> ValidProtocol(this ProtocolInformation p)
         {
             if (p == null) return new KeyValuePair<bool, string>(false, "Protocol was invalid (no data).");
 
@@ -306,7 +306,7 @@ namespace CalriRen.Services.Implementation
             return ValidProtocolInternal(p.ProtocolName, string.Empty, p.ProtocolCode);
         }
 
-        public static KeyValuePair<bool, string> ValidClientNote(ClientNoteInformation note)
+        public static KeyValuePair<bool, string> ValidClientNote(this ClientNoteInformation note)
         {
             if (note == null) return new KeyValuePair<bool, string>(false, "Client Note was invalid (no data).");
 
@@ -327,7 +327,7 @@ namespace CalriRen.Services.Implementation
         /// the lowest must be 1 and the highest must equal the count. For example, 1,2,3 passes and
         /// 2,3,4 fails.
         /// </summary>
-        public static string SequenceCheck(List<FrequencyPairInformation> fps)
+        public static string SequenceCheck(this List<FrequencyPairInformation> fps)
         {
             if (fps == null) return "No associated Frequency Pairs";
             if (fps.Count < 1) return string.Empty;
@@ -341,7 +341,7 @@ namespace CalriRen.Services.Implementation
             return string.Empty;
         }
 
-        public static string SequenceCheck(List<ClientFrequencyPairInformation> fps)
+        public static string SequenceCheck(this List<ClientFrequencyPairInformation> fps)
         {
             if (fps == null) return "No associated Client Frequency Pairs";
             if (fps.Count < 1) return string.Empty;
@@ -361,7 +361,7 @@ namespace CalriRen.Services.Implementation
         /// For example, "Relax#3" gives "Relax#4", "Step2" gives "Step#3" and "Relax" gives
         /// "Relax#1". Returns empty when the trailing digits do not fit in an int.
         /// </summary>
-        public static string UniqueProtocolName(string currentName, List<ClientProtocolInformation> protocols = null)
+        public static string UniqueProtocolName(this string currentName, List<ClientProtocolInformation> protocols = null)
         {
             if (currentName.IsNullOrWhiteSpace())
             {
@@ -467,7 +467,7 @@ namespace CalriRen.Services.Implementation
             return duration;
         }
 
-        public static int GetProtocolDuration(List<FrequencyPairInformation> frequencyPairs)
+        public static int GetProtocolDuration(this List<FrequencyPairInformation> frequencyPairs)
         {
             if (frequencyPairs == null || frequencyPairs.Count < 1) return 0;
 
