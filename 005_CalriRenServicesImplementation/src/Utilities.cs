@@ -142,7 +142,7 @@ namespace CalriRen.Services.Implementation
             };
         }
 
-        public static bool ValidProtocolName(string protocolName)
+        public static bool ValidProtocolName(this string protocolName)
         {
             return (!string.IsNullOrWhiteSpace(protocolName)) && ValidCharacters(protocolName);
         }
@@ -454,7 +454,7 @@ namespace CalriRen.Services.Implementation
         /// Sums pair durations in minutes, the unit HourMinuteFormat expects. Null or empty input
         /// gives 0.
         /// </summary>
-        public static int GetProtocolDuration(ProtocolInformation protocol)
+        public static int GetProtocolDuration(this ProtocolInformation protocol)
         {
             if (protocol == null || protocol.FrequencyPairs == null || protocol.FrequencyPairs.Count < 1) return 0;
 

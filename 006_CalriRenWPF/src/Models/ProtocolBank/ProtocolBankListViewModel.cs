@@ -153,7 +153,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
                             var viewModel = new ProtocolBankEditViewModel();
 
                             Mapper.Map(protocol, viewModel);
-                            viewModel.Duration = protocol.GetProtocolDuration().HourMinuteFormat();
+                            viewModel.Duration = Utilities.HourMinuteFormat(protocol.GetProtocolDuration());
                             Protocols.Add(viewModel);
                         }
                     }
@@ -496,7 +496,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
                                     if (FileUtilities.MakeFilePathwayAvailable(filePath))
                                     {
                                         File.WriteAllBytes(filePath, reportResponse.ReportBytes);
-                                        System.Diagnostics.Process.Start(filePath);
+                                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
                                     }
                                 }
                                 catch
