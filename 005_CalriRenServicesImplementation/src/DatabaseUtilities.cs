@@ -1266,7 +1266,7 @@ namespace CalriRen.Services.Implementation
                                     {
                                         ProtocolCode =
                                             $"{rand.Next(1, 5)}{rand.Next(1, 5)}{rand.Next(1, 5)}{rand.Next(1, 5)}{rand.Next(1, 5)}",
-                                        ProtocolName = $"Protocol {idx * rand.Next(1, 5) + rand.Next(1, 5)}",
+                                        ProtocolName = $"Protocol {idx + 1}",
                                         IsStandard = rand.Next(1, 3) % 2 == 0
                                     });
                             }
