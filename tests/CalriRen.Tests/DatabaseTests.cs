@@ -248,6 +248,16 @@ namespace CalriRen.Tests
         }
 
         [Fact]
+        public void GenerateTestDataFillsTheEmptyTables()
+        {
+            Init();
+            var response = Call(s => s.GenerateTestData(new GenerateTestDataRequest()));
+            Assert.True(response.Success);
+            Assert.Contains("Client table. Inserted 100 records", response.GeneratedMessage);
+            Assert.Equal(50, Call(s => s.GetProtocolsList(new GetProtocolsListRequest())).Protocols.Count);
+        }
+
+        [Fact]
         public void RestoreAsThePractitionerAppDoesArchivesTheCurrentDatabase()
         {
             Init();
