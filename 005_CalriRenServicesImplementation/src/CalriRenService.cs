@@ -3707,8 +3707,10 @@ namespace CalriRen.Services.Implementation
                 {
                     connection.Open();
 
-                    // all client protocols + frequencies are deleted with the client (no cascade: foreign keys are off)
-                    command.CommandText = "DELETE FROM Client; DELETE FROM ClientProtocol; DELETE FROM ClientFrequencyPair";
+                    command.CommandText = "DELETE FROM Client";
+                    command.ExecuteNonQuery();
+                    // foreign keys are off, so the client's protocols and frequencies are deleted here, not by cascade
+                    command.CommandText = "DELETE FROM ClientProtocol; DELETE FROM ClientFrequencyPair";
                     command.ExecuteNonQuery();
                     command.CommandText = "DELETE FROM sqlite_sequence WHERE name = 'Client'";
                     command.ExecuteNonQuery();
