@@ -46,7 +46,7 @@ namespace CalriRen.Serial
         {
             get
             {
-                return ContractUtilities.GetCultureCode(Cultures.EnglishUs);
+                return ContractUtilities.GetCultureCode(Cultures.English_UnitedStates);
             }
         }
 

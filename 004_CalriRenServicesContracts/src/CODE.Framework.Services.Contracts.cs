@@ -678,10 +678,7 @@ namespace CalriRen.Services.Contracts {
         Spanish_Spain,
 
         [Description("sv-SE")]
-        Swedish_Sweden,
-
-        [Description("en-US")]
-        EnglishUs
+        Swedish_Sweden
     }
 
     #endregion
