@@ -7,7 +7,6 @@ namespace CODE.Framework.Core.Utilities
 {
     public enum LogEventType
     {
-        Undefined,
         Information,
         Warning,
         Exception,
@@ -18,24 +17,19 @@ namespace CODE.Framework.Core.Utilities
         SystemMessages
     }
 
-    public interface ILogger
-    {
-        void Log(string message, LogEventType type);
-    }
-
     /// <summary>
     /// Appends each entry as "timestamp [type] message" to one file in the given folder.
     /// </summary>
-    public class SingleFileLogger : ILogger
+    public class SingleFileLogger
     {
         private static readonly object _fileLock = new object();
 
+        private readonly string _filePath;
+
         public SingleFileLogger(string folder, string fileName)
         {
-            FilePath = Path.Combine(folder, fileName);
+            _filePath = Path.Combine(folder, fileName);
         }
-
-        public string FilePath { get; }
 
         public void Log(string message, LogEventType type)
         {
@@ -43,8 +37,8 @@ namespace CODE.Framework.Core.Utilities
             {
                 try
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                    File.AppendAllText(FilePath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{type}] {message}{Environment.NewLine}");
+                    Directory.CreateDirectory(Path.GetDirectoryName(_filePath));
+                    File.AppendAllText(_filePath, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{type}] {message}{Environment.NewLine}");
                 }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                 {
@@ -56,9 +50,9 @@ namespace CODE.Framework.Core.Utilities
 
     public static class LoggingMediator
     {
-        private static readonly List<ILogger> _loggers = new List<ILogger>();
+        private static readonly List<SingleFileLogger> _loggers = new List<SingleFileLogger>();
 
-        public static void AddLogger(ILogger logger)
+        public static void AddLogger(SingleFileLogger logger)
         {
             lock (_loggers) _loggers.Add(logger);
         }
@@ -70,7 +64,7 @@ namespace CODE.Framework.Core.Utilities
 
         public static void Log(string message, LogEventType type = LogEventType.Information)
         {
-            ILogger[] loggers;
+            SingleFileLogger[] loggers;
             lock (_loggers) loggers = _loggers.ToArray();
             foreach (var logger in loggers)
                 logger.Log(message, type);

@@ -16,11 +16,6 @@ namespace CODE.Framework.Services.Client
         /// </summary>
         public static void AddServiceHost(Type serviceType, Type contractType)
         {
-            if (serviceType == null) throw new ArgumentNullException(nameof(serviceType));
-            if (contractType == null) throw new ArgumentNullException(nameof(contractType));
-            if (!contractType.IsAssignableFrom(serviceType))
-                throw new ArgumentException($"{serviceType.FullName} does not implement {contractType.FullName}.", nameof(serviceType));
-
             Hosts.AddOrUpdate(contractType, _ => new ServiceHost(serviceType),
                 (_, existing) => existing.ServiceType == serviceType ? existing : new ServiceHost(serviceType));
         }
@@ -74,7 +69,6 @@ namespace CODE.Framework.Services.Client
         /// </summary>
         public static void Call<TContract>(Action<TContract> action) where TContract : class
         {
-            if (action == null) throw new ArgumentNullException(nameof(action));
             if (!ServiceGardenLocal.Hosts.TryGetValue(typeof(TContract), out var host))
                 throw new InvalidOperationException($"No service host is registered for contract {typeof(TContract).FullName}. Call ServiceGardenLocal.AddServiceHost first.");
             action((TContract)host.GetInstance());

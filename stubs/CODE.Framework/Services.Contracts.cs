@@ -5,10 +5,7 @@ namespace CODE.Framework.Services.Contracts
 {
     public enum RestMethods
     {
-        Get,
-        Post,
-        Put,
-        Delete
+        Post
     }
 
     [AttributeUsage(AttributeTargets.Method)]

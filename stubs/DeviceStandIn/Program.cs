@@ -2,8 +2,7 @@
 // Start it in the folder where Communications runs (needs Debian's socat: apt-get install -y socat):
 //   dotnet run --project stubs/DeviceStandIn -- --port COM7 --serial 12345 --battery 3.1 --charge 80 --usage "1,2,45m,3.1V,250101 0900,250101 0945"
 // --port COM<n> runs `socat -d -d pty,raw,echo=0,link=COM<n> pty,raw,echo=0,link=<temp>` and opens <temp>, so that
-// new SerialPort("COM<n>") opens the other end; --pty /dev/pts/N instead opens one end of a pair made beforehand with
-// that socat command. "ready" is printed once it listens; Ctrl-C or SIGTERM stops it and its socat.
+// new SerialPort("COM<n>") opens the other end. "ready" is printed once it listens; Ctrl-C or SIGTERM stops it and its socat.
 // --battery (volts) and --charge (percent) make the B reply; without them B answers ??.
 // --usage: records joined by ';', each "program,status,duration,voltage,start,end" (status 2 = completed).
 // Every reply ends with CR LF then OK (or ?? for a refused command). S locks the device until !=MCT<serial>.
@@ -149,10 +148,9 @@ namespace CalriRen.DeviceStandIn
             for (int i = 0; i + 1 < args.Length; i += 2) options[args[i].TrimStart('-')] = args[i + 1];
             options.TryGetValue("serial", out var serial);
             options.TryGetValue("port", out var port);
-            options.TryGetValue("pty", out var pty);
-            if (string.IsNullOrWhiteSpace(serial) || string.IsNullOrEmpty(port) == string.IsNullOrEmpty(pty))
+            if (string.IsNullOrWhiteSpace(serial) || string.IsNullOrEmpty(port))
             {
-                Console.Error.WriteLine("usage: DeviceStandIn (--port COM<n> | --pty /dev/pts/N) --serial <sn> [--battery <volts> --charge <percent>] [--usage \"p,status,duration,voltage,start,end;...\"]");
+                Console.Error.WriteLine("usage: DeviceStandIn --port COM<n> --serial <sn> [--battery <volts> --charge <percent>] [--usage \"p,status,duration,voltage,start,end;...\"]");
                 return 2;
             }
             var usage = new List<string[]>();
@@ -173,29 +171,25 @@ namespace CalriRen.DeviceStandIn
             options.TryGetValue("charge", out var charge);
             var device = new Device(serial, battery, charge, usage);
 
-            Process socat = null;
-            if (!string.IsNullOrEmpty(port))
+            var pty = Path.Combine(Path.GetTempPath(), $"calriren-device-{Environment.ProcessId}");
+            var start = new ProcessStartInfo("socat");
+            foreach (var a in new[] { "-d", "-d", $"pty,raw,echo=0,link={port}", $"pty,raw,echo=0,link={pty}" }) start.ArgumentList.Add(a);
+            var socat = Process.Start(start);
+            var waited = Stopwatch.StartNew();
+            while (!File.Exists(pty) && !socat.HasExited && waited.ElapsedMilliseconds < 5000) System.Threading.Thread.Sleep(50);
+            if (!File.Exists(pty))
             {
-                pty = Path.Combine(Path.GetTempPath(), $"calriren-device-{Environment.ProcessId}");
-                var start = new ProcessStartInfo("socat");
-                foreach (var a in new[] { "-d", "-d", $"pty,raw,echo=0,link={port}", $"pty,raw,echo=0,link={pty}" }) start.ArgumentList.Add(a);
-                socat = Process.Start(start);
-                var waited = Stopwatch.StartNew();
-                while (!File.Exists(pty) && !socat.HasExited && waited.ElapsedMilliseconds < 5000) System.Threading.Thread.Sleep(50);
-                if (!File.Exists(pty))
-                {
-                    Console.Error.WriteLine("socat did not make the pseudo-terminal pair");
-                    if (!socat.HasExited) socat.Kill();
-                    return 1;
-                }
-                // SIGTERM lets socat remove its links.
-                void Stop() { if (!socat.HasExited) { kill(socat.Id, 15); socat.WaitForExit(2000); } }
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop();
-                _signals = [PosixSignalRegistration.Create(PosixSignal.SIGINT, c => Stop()), PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => Stop())];
+                Console.Error.WriteLine("socat did not make the pseudo-terminal pair");
+                if (!socat.HasExited) socat.Kill();
+                return 1;
             }
+            // SIGTERM lets socat remove its links.
+            void Stop() { if (!socat.HasExited) { kill(socat.Id, 15); socat.WaitForExit(2000); } }
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Stop();
+            _signals = [PosixSignalRegistration.Create(PosixSignal.SIGINT, c => Stop()), PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => Stop())];
 
             using var stream = new FileStream(pty, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
-            Console.WriteLine($"ready: {(port ?? pty)} serial {serial}");
+            Console.WriteLine($"ready: {port} serial {serial}");
             var command = new StringBuilder();
             var input = new byte[1024];
             while (true)

@@ -13,13 +13,11 @@ namespace Microsoft.Reporting.WebForms
 {
     public enum ProcessingMode
     {
-        Local,
-        Remote
+        Local
     }
 
     public class Warning
     {
-        public string Message { get; set; }
     }
 
     public class ReportParameter

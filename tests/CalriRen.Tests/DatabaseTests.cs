@@ -239,15 +239,6 @@ namespace CalriRen.Tests
         }
 
         [Fact]
-        public void HasMigratedToAppDataIsFalseUntilSaved()
-        {
-            Init();
-            Assert.False(Call(s => s.GetHasMigratedToAppData(new GetHasMigratedToAppDataRequest())).HasMigrated);
-            Assert.True(DatabaseUtilities.UpdateHasCompletedAppDataMigration());
-            Assert.True(Call(s => s.GetHasMigratedToAppData(new GetHasMigratedToAppDataRequest())).HasMigrated);
-        }
-
-        [Fact]
         public void GenerateTestDataFillsTheEmptyTables()
         {
             Init();

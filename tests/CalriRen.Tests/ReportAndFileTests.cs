@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using CalriRen.Services.Contracts;
 using CalriRen.Services.Implementation;
-using CODE.Framework.Services.Client;
 using Xunit;
 
 namespace CalriRen.Tests
@@ -23,10 +22,6 @@ namespace CalriRen.Tests
             DatabaseUtilities.RootPath = Path.Combine(DatabaseUtilities.RootPath, folder);
             Assert.True(Call(s => s.InitialiseDataBase(new InitialiseDataBaseRequest())).Initialised);
         }
-
-        static T Report<T>(Func<IReportService, T> op) { T r = default; ServiceClient.Call<IReportService>(s => r = op(s)); return r; }
-
-        static T Files<T>(Func<IProtocolImportExportService, T> op) { T r = default; ServiceClient.Call<IProtocolImportExportService>(s => r = op(s)); return r; }
 
         /// <summary>The text the PDF shows, its lines run together (the stand-in wraps long rows).</summary>
         static string Pdf(BaseReportResponse r)
@@ -69,7 +64,7 @@ namespace CalriRen.Tests
         string Export(List<ProtocolInformation> protocols, CryptographyType type, string name = "bank")
         {
             var path = Path.Combine(Root, name + ".ccprot");
-            Assert.True(Files(s => s.ExportProtocol(new ProtocolExportRequest { FilePath = path, Protocols = protocols, CryptographyType = type })).Success);
+            Assert.True(Call((IProtocolImportExportService s) => s.ExportProtocol(new ProtocolExportRequest { FilePath = path, Protocols = protocols, CryptographyType = type })).Success);
             return path;
         }
 
@@ -77,7 +72,7 @@ namespace CalriRen.Tests
         public void ProtocolListReportListsTheBankWithDurations()
         {
             Saved("Alpha");
-            var pdf = Pdf(Report(s => s.GetProtocolListReport(new GetProtocolsListReportRequest())));
+            var pdf = Pdf(Call((IReportService s) => s.GetProtocolListReport(new GetProtocolsListReportRequest())));
             Assert.Contains("Protocol Bank List", pdf);
             Assert.Contains("0001 | Alpha | 12m", pdf);
         }
@@ -87,28 +82,28 @@ namespace CalriRen.Tests
         {
             var bank = Saved("Alpha", "Beta");
             bank[0].IsSelect = true;
-            var pdf = Pdf(Report(s => s.GetProtocolDetailReport(new GetProtocolsDetailReportRequest { Protocols = bank })));
+            var pdf = Pdf(Call((IReportService s) => s.GetProtocolDetailReport(new GetProtocolsDetailReportRequest { Protocols = bank })));
             Assert.Contains("0001 | Alpha |  | 2 | Gentle | 30 | 40.25 | 200 | 7", pdf);
             Assert.DoesNotContain("Beta", pdf);
             bank[0].IsSelect = false;
-            Assert.Contains("Print checkbox", Report(s => s.GetProtocolDetailReport(new GetProtocolsDetailReportRequest { Protocols = bank })).FailureInformation);
+            Assert.Contains("Print checkbox", Call((IReportService s) => s.GetProtocolDetailReport(new GetProtocolsDetailReportRequest { Protocols = bank })).FailureInformation);
         }
 
         [Fact]
         public void ProtocolUsageReportListsTheUsageRecords()
         {
             var request = new GetProtocolUsageReportRequest { Protocols = { new UsageInformation { ProtocolNumber = 3, ProtocolName = "Alpha", Frequency1 = 10.5m, Voltage = "3.1", StartTime = "10:00", StopTime = "10:05", Status = "Done" } } };
-            var pdf = Pdf(Report(s => s.GetProtocolUsageReport(request)));
+            var pdf = Pdf(Call((IReportService s) => s.GetProtocolUsageReport(request)));
             Assert.Contains("0 | 3 |  |  | Alpha | -1 | N/A |  | Gentle | 10.50 |", pdf);
             Assert.Contains("| 3.1 | 10:00 | 10:05 | Done", pdf);
-            Assert.False(Report(s => s.GetProtocolUsageReport(new GetProtocolUsageReportRequest())).Success);
+            Assert.False(Call((IReportService s) => s.GetProtocolUsageReport(new GetProtocolUsageReportRequest())).Success);
         }
 
         [Fact]
         public void PrescriptionReportCarriesTheClientAndEveryPair()
         {
             var client = Client();
-            var pdf = Pdf(Report(s => s.GetProtocolPrescriptionReport(new GetProtocolsPrescriptionReportRequest { Client = client, Protocols = Programs(client.ID), Note = "Rest" })));
+            var pdf = Pdf(Call((IReportService s) => s.GetProtocolPrescriptionReport(new GetProtocolsPrescriptionReportRequest { Client = client, Protocols = Programs(client.ID), Note = "Rest" })));
             Assert.Contains("ClientName: Lovelace, Ada", pdf);
             Assert.Contains("ExpirationDate: " + new DateTime(2031, 1, 2).ToShortDateString(), pdf);
             Assert.Contains("Notes: Rest", pdf);
@@ -119,17 +114,17 @@ namespace CalriRen.Tests
         public void ClientProtocolsReportShowsEachPairsOwnDuration()
         {
             var client = Client();
-            var pdf = Pdf(Report(s => s.GetClientProtocolsReport(new GetClientProtocolsReportRequest { Client = client, Protocols = Programs(client.ID), PatientReport = false })));
+            var pdf = Pdf(Call((IReportService s) => s.GetClientProtocolsReport(new GetClientProtocolsReportRequest { Client = client, Protocols = Programs(client.ID), PatientReport = false })));
             Assert.Contains("Client Programs", pdf);
             Assert.Contains("Doctor: Dr Who", pdf);
             Assert.Contains("| 1 | Alpha | 2 | Y | Gentle | 30 | 40.25 | 200 | 7m |", pdf);
-            Assert.False(Report(s => s.GetClientProtocolsReport(new GetClientProtocolsReportRequest { Client = client })).Success);
+            Assert.False(Call((IReportService s) => s.GetClientProtocolsReport(new GetClientProtocolsReportRequest { Client = client })).Success);
         }
 
         [Fact]
         public void PatientPrescriptionReportWithoutExpiryUsesToday()
         {
-            var pdf = Pdf(Report(s => s.GetPatientPrescriptionReport(new GetPatientPrescriptionReportRequest { Client = new ClientInformation { ID = 1 }, Protocols = Programs(1) })));
+            var pdf = Pdf(Call((IReportService s) => s.GetPatientPrescriptionReport(new GetPatientPrescriptionReportRequest { Client = new ClientInformation { ID = 1 }, Protocols = Programs(1) })));
             Assert.Contains("ExpirationDate: " + DateTime.Today.ToShortDateString(), pdf);
             Assert.Contains("Duration: 12m", pdf);
             Assert.Contains("| 1 | Alpha | 1 | Y | Sharp | 10.5 | 20 | 100 | 12m | Negative | Auto | daily", pdf);
@@ -139,9 +134,9 @@ namespace CalriRen.Tests
         public void CsvWithPairsReadsBackTheProtocolsAndPairs()
         {
             var path = Path.Combine(Root, "csv", "bank.csv");
-            Assert.True(Report(s => s.SaveProtocolsToCsv(new SaveProtocolsToCsvRequest { FilePath = path, Protocols = Saved("Alpha", "Beta"), IncludeFrequencyPairs = true })).Success);
+            Assert.True(Call((IReportService s) => s.SaveProtocolsToCsv(new SaveProtocolsToCsvRequest { FilePath = path, Protocols = Saved("Alpha", "Beta"), IncludeFrequencyPairs = true })).Success);
             Assert.Equal(5, File.ReadAllLines(path).Length);
-            var read = Report(s => s.GetProtocolsFromCsv(new GetProtocolsFromCsvRequest { FilePath = path })).Protocols;
+            var read = Call((IReportService s) => s.GetProtocolsFromCsv(new GetProtocolsFromCsvRequest { FilePath = path })).Protocols;
             Assert.Equal(new[] { "0001 Alpha", "0002 Beta" }, read.Select(p => p.ProtocolCode + " " + p.ProtocolName));
             Assert.All(read, p => Assert.Equal(Pairs(Protocol("")), Pairs(p)));
         }
@@ -150,9 +145,9 @@ namespace CalriRen.Tests
         public void CsvWithoutPairsReadsBackTheProtocolsOnly()
         {
             var path = Path.Combine(Root, "bank.csv");
-            Assert.True(Report(s => s.SaveProtocolsToCsv(new SaveProtocolsToCsvRequest { FilePath = path, Protocols = Saved("Alpha"), IncludeFrequencyPairs = false })).Success);
+            Assert.True(Call((IReportService s) => s.SaveProtocolsToCsv(new SaveProtocolsToCsvRequest { FilePath = path, Protocols = Saved("Alpha"), IncludeFrequencyPairs = false })).Success);
             Assert.StartsWith("ID,Code,Name,IsStandard,ProtocolDateCreated", File.ReadAllText(path));
-            var read = Report(s => s.GetProtocolsFromCsv(new GetProtocolsFromCsvRequest { FilePath = path })).Protocols.Single();
+            var read = Call((IReportService s) => s.GetProtocolsFromCsv(new GetProtocolsFromCsvRequest { FilePath = path })).Protocols.Single();
             Assert.Equal("Alpha", read.ProtocolName);
             Assert.Empty(read.FrequencyPairs);
         }
@@ -162,10 +157,10 @@ namespace CalriRen.Tests
         {
             var path = Path.Combine(Root, "bad.csv");
             File.WriteAllText(path, "FID,Waveshape,Polarity,Ctop,Sequence,Freq1,Freq2,Current,Duration,FPDateCreated,ID,Code,Name,IsStandard,ProtocolDateCreated\n1,Sharp,Negative,,1,10,20,5,5,2024/01/01 00:00,1,A,Alpha,0,2024/01/01 00:00\n");
-            var read = Report(s => s.GetProtocolsFromCsv(new GetProtocolsFromCsvRequest { FilePath = path }));
+            var read = Call((IReportService s) => s.GetProtocolsFromCsv(new GetProtocolsFromCsvRequest { FilePath = path }));
             Assert.False(read.Success);
             Assert.Empty(read.Protocols ?? new List<ProtocolInformation>());
-            Assert.False(Report(s => s.GetProtocolsFromCsv(new GetProtocolsFromCsvRequest { FilePath = path + ".none" })).Success);
+            Assert.False(Call((IReportService s) => s.GetProtocolsFromCsv(new GetProtocolsFromCsvRequest { FilePath = path + ".none" })).Success);
         }
 
         [Theory]
@@ -175,22 +170,22 @@ namespace CalriRen.Tests
         {
             var path = Export(Saved("Alpha", "Beta"), type);
             Fresh("fresh");
-            var imported = Files(s => s.ImportProtocol(new ProtocolImportRequest { FilePath = path }));
+            var imported = Call((IProtocolImportExportService s) => s.ImportProtocol(new ProtocolImportRequest { FilePath = path }));
             Assert.True(imported.Success);
             Assert.Equal(new[] { "Alpha", "Beta" }, imported.Protocols.Select(p => p.ProtocolName));
             Assert.All(Bank(), p => Assert.Equal(Pairs(Protocol("")), Pairs(p)));
-            Assert.Contains("Renamed Protocol to: 'Alpha#1.'", Files(s => s.ImportProtocol(new ProtocolImportRequest { FilePath = path })).ImportInformation);
+            Assert.Contains("Renamed Protocol to: 'Alpha#1.'", Call((IProtocolImportExportService s) => s.ImportProtocol(new ProtocolImportRequest { FilePath = path })).ImportInformation);
         }
 
         [Fact]
         public void ProtocolFileErrorsFailTheExportOrImport()
         {
-            var none = Files(s => s.ExportProtocol(new ProtocolExportRequest { FilePath = Path.Combine(Root, "x"), CryptographyType = CryptographyType.Custom }));
+            var none = Call((IProtocolImportExportService s) => s.ExportProtocol(new ProtocolExportRequest { FilePath = Path.Combine(Root, "x"), CryptographyType = CryptographyType.Custom }));
             Assert.Equal("Please select at least one Protocol to export.", none.FailureInformation);
-            Assert.False(Files(s => s.ExportProtocol(new ProtocolExportRequest { FilePath = Path.Combine(Root, "x"), Protocols = { Protocol("A", "1") } })).Success);
-            Assert.False(Files(s => s.ImportProtocol(new ProtocolImportRequest { FilePath = Path.Combine(Root, "none.ccprot") })).Success);
+            Assert.False(Call((IProtocolImportExportService s) => s.ExportProtocol(new ProtocolExportRequest { FilePath = Path.Combine(Root, "x"), Protocols = { Protocol("A", "1") } })).Success);
+            Assert.False(Call((IProtocolImportExportService s) => s.ImportProtocol(new ProtocolImportRequest { FilePath = Path.Combine(Root, "none.ccprot") })).Success);
             File.WriteAllText(Path.Combine(Root, "bad.ccprot"), "not an encrypted file");
-            Assert.False(Files(s => s.ImportProtocol(new ProtocolImportRequest { FilePath = Path.Combine(Root, "bad.ccprot") })).Success);
+            Assert.False(Call((IProtocolImportExportService s) => s.ImportProtocol(new ProtocolImportRequest { FilePath = Path.Combine(Root, "bad.ccprot") })).Success);
         }
 
         [Fact]
@@ -198,8 +193,8 @@ namespace CalriRen.Tests
         {
             var client = Client();
             var path = Path.Combine(Root, "rx.txt");
-            Assert.True(Files(s => s.ExportClientPrescription(new ClientProtocolExportRequest { FilePath = path, Client = client, Protocols = Programs(client.ID), CryptographyType = CryptographyType.ICare })).Success);
-            var imported = Files(s => s.ImportClientPrescription(new ClientProtocolImportRequest { ClientID = 5, FilePath = Path.ChangeExtension(path, "ccpres") }));
+            Assert.True(Call((IProtocolImportExportService s) => s.ExportClientPrescription(new ClientProtocolExportRequest { FilePath = path, Client = client, Protocols = Programs(client.ID), CryptographyType = CryptographyType.ICare })).Success);
+            var imported = Call((IProtocolImportExportService s) => s.ImportClientPrescription(new ClientProtocolImportRequest { ClientID = 5, FilePath = Path.ChangeExtension(path, "ccpres") }));
             Assert.True(imported.Success, imported.FailureInformation);
             Assert.Equal("Lovelace", imported.Client.LastName);
             var program = imported.Protocols.Single();
@@ -212,10 +207,10 @@ namespace CalriRen.Tests
         {
             var client = Client();
             var path = Path.Combine(Root, "rx.ccpres");
-            Assert.True(Files(s => s.ExportClientPrescription(new ClientProtocolExportRequest { FilePath = path, Client = client, Protocols = Programs(client.ID), CryptographyType = CryptographyType.BlowFish })).Success);
+            Assert.True(Call((IProtocolImportExportService s) => s.ExportClientPrescription(new ClientProtocolExportRequest { FilePath = path, Client = client, Protocols = Programs(client.ID), CryptographyType = CryptographyType.BlowFish })).Success);
             Fresh("patient");
             for (int i = 0; i < 2; i++)
-                Assert.True(Files(s => s.ImportClientPrescription(new ClientProtocolImportRequest { ClientID = 1, FilePath = path, IsPatient = true })).Success);
+                Assert.True(Call((IProtocolImportExportService s) => s.ImportClientPrescription(new ClientProtocolImportRequest { ClientID = 1, FilePath = path, IsPatient = true })).Success);
             Assert.Equal(new DateTime(2031, 1, 2), Call(s => s.GetClient(new GetClientRequest { ID = 1 })).Client.ScriptExpires);
             var programs = Call(s => s.GetClientProtocolsByID(new GetClientProtocolsByIDRequest { ID = 1 })).Protocols;
             Assert.Equal("Alpha 2", string.Join(",", programs.Select(p => p.ProtocolName + " " + p.Frequencies.Count)));
@@ -225,12 +220,12 @@ namespace CalriRen.Tests
         public void PrescriptionFileErrorsFailTheExportOrImport()
         {
             var client = Client();
-            Assert.False(Files(s => s.ExportClientPrescription(new ClientProtocolExportRequest { FilePath = Path.Combine(Root, "rx"), Client = client, CryptographyType = CryptographyType.ICare })).Success);
-            Assert.False(Files(s => s.ImportClientPrescription(new ClientProtocolImportRequest { ClientID = 0, FilePath = Path.Combine(Root, "rx.ccpres") })).Success);
-            Assert.False(Files(s => s.ImportClientPrescription(new ClientProtocolImportRequest { ClientID = 1, FilePath = Path.Combine(Root, "rx.ccpres") })).Success);
+            Assert.False(Call((IProtocolImportExportService s) => s.ExportClientPrescription(new ClientProtocolExportRequest { FilePath = Path.Combine(Root, "rx"), Client = client, CryptographyType = CryptographyType.ICare })).Success);
+            Assert.False(Call((IProtocolImportExportService s) => s.ImportClientPrescription(new ClientProtocolImportRequest { ClientID = 0, FilePath = Path.Combine(Root, "rx.ccpres") })).Success);
+            Assert.False(Call((IProtocolImportExportService s) => s.ImportClientPrescription(new ClientProtocolImportRequest { ClientID = 1, FilePath = Path.Combine(Root, "rx.ccpres") })).Success);
             var protocols = Export(Saved("Alpha"), CryptographyType.Custom);
             File.Move(protocols, Path.Combine(Root, "rx.ccpres"));
-            Assert.StartsWith("Unable to import outdated", Files(s => s.ImportClientPrescription(new ClientProtocolImportRequest { ClientID = 1, FilePath = Path.Combine(Root, "rx.ccpres") })).FailureInformation);
+            Assert.StartsWith("Unable to import outdated", Call((IProtocolImportExportService s) => s.ImportClientPrescription(new ClientProtocolImportRequest { ClientID = 1, FilePath = Path.Combine(Root, "rx.ccpres") })).FailureInformation);
         }
 
         [Fact]
@@ -238,7 +233,7 @@ namespace CalriRen.Tests
         {
             var files = new[] { Export(Saved("Alpha", "Beta"), CryptographyType.Custom), Export(Bank().Take(1).ToList(), CryptographyType.Custom, "alpha"), Path.Combine(Root, "none.ccprot") };
             Fresh("fresh");
-            ImportProtocolsResponse Import() => Files(s => s.ImportProtocols(new ImportProtocolsRequest { StandardImport = true, RuntimeFiles = files.Select(f => new RuntimeFileImportInformation { FilePath = f }).ToList() }));
+            ImportProtocolsResponse Import() => Call((IProtocolImportExportService s) => s.ImportProtocols(new ImportProtocolsRequest { StandardImport = true, RuntimeFiles = files.Select(f => new RuntimeFileImportInformation { FilePath = f }).ToList() }));
             var first = Import();
             Assert.Equal(new[] { true, false, false }, first.RuntimeFiles.Select(f => f.FullyImported));
             Assert.All(Bank(), p => Assert.True(p.IsStandard && Pairs(p) == Pairs(Protocol(""))));
@@ -246,7 +241,7 @@ namespace CalriRen.Tests
             Assert.True(again.Success);
             Assert.Contains("Duplicate Standard Protocol.", again.ImportInformation);
             Assert.Equal(2, Bank().Count);
-            Assert.False(Files(s => s.ImportProtocols(new ImportProtocolsRequest { RuntimeFiles = null })).Success);
+            Assert.False(Call((IProtocolImportExportService s) => s.ImportProtocols(new ImportProtocolsRequest { RuntimeFiles = null })).Success);
         }
     }
 }

@@ -29,10 +29,12 @@ namespace CalriRen.Tests
             DatabaseUtilities.RootPath = Root;
         }
 
-        protected static T Call<T>(Func<ICalriRenService, T> operation)
+        protected static T Call<T>(Func<ICalriRenService, T> operation) => Call<ICalriRenService, T>(operation);
+
+        protected static T Call<TContract, T>(Func<TContract, T> operation) where TContract : class
         {
             T response = default;
-            ServiceClient.Call<ICalriRenService>(s => response = operation(s));
+            ServiceClient.Call<TContract>(s => response = operation(s));
             return response;
         }
 

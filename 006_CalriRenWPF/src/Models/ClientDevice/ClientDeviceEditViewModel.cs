@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using CODE.Framework.Core.Utilities;
 using CODE.Framework.Wpf.Mvvm;
 using CalriRen.Services.Contracts;
@@ -28,8 +27,6 @@ namespace CalriRen.WPF.Models.ClientDevice
             Actions.Add(new ViewAction("Close", false, (a, o) => DoCancel(), standardIcon: StandardIcons.Close));
             HasChanges = false;
         }
-
-        protected override void NotifyChanged([CallerMemberName] string propertyName = "") => base.NotifyChanged(propertyName);
 
         private void DoSave()
         {

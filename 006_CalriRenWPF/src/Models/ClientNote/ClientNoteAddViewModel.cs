@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using CODE.Framework.Services.Client;
 using CODE.Framework.Wpf.Mvvm;
 using CalriRen.Services.Contracts;
@@ -32,8 +31,6 @@ namespace CalriRen.WPF.Models.ClientNote
             Actions.Add(new ViewAction("Save", false, (a, o) => DoSave(), (a, o) => HasChanges, standardIcon: StandardIcons.Save));
             Actions.Add(new ViewAction("Close", false, (a, o) => DoClose(this), standardIcon: StandardIcons.Close));
         }
-
-        protected override void NotifyChanged([CallerMemberName] string propertyName = "") => base.NotifyChanged(propertyName);
 
         private void DoSave()
         {
