@@ -175,10 +175,10 @@ namespace CalriRen.WPF.Models.Clients
             SaveClientResponse response = null;
             var request = new SaveClientRequest();
             Map(this, request.Client);
-            // Both script dates are overwritten with the current time on every save, whatever
-            // values were mapped.
-            request.Client.ScriptDate = DateTime.Now;
-            request.Client.ScriptExpires = DateTime.Now;
+            // The loaded client's script dates are kept; only a client without them (a new
+            // client) gets the current time.
+            request.Client.ScriptDate ??= DateTime.Now;
+            request.Client.ScriptExpires ??= DateTime.Now;
             // Copies into a plain list so the request does not hold the bound observable
             // collection.
             request.Client.Notes = new List<ClientNoteInformation>(Notes);
@@ -638,6 +638,13 @@ namespace CalriRen.WPF.Models.Clients
                 FieldHasChanged(nameof(Email));
             }
         }
+
+        /// <summary>
+        /// The loaded client's prescription dates (null for a new client), carried through Map so a
+        /// save keeps them.
+        /// </summary>
+        public DateTime? ScriptDate { get; set; }
+        public DateTime? ScriptExpires { get; set; }
 
         #endregion
         #region Private methods
