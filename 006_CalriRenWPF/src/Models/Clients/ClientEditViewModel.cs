@@ -197,13 +197,13 @@ namespace CalriRen.WPF.Models.Clients
                 Message("Data has changed. Save changes?", Resources.MessageHeader_SaveChanges, MessageBoxButtons.YesNoCancel, MessageBoxImages.Warning,
                     MessageBoxResults.OK, s =>
                     {
-                        // If the dialog returns no message box, nothing happens and the screen
-                        // stays open.
-                        if (s?.ModelMessageBox == null) return;
+                        // Cancel (or closing the box) leaves the screen open.
+                        if (s?.ModelMessageBox == null || s.ModelMessageBox.Result == MessageBoxResults.Cancel) return;
                         // DoSave only starts the save, and DoClose runs right away without waiting
                         // for its response.
                         if (s.ModelMessageBox.Result == MessageBoxResults.Yes)
                             DoSave();
+                        StartViewModel.Current.EditPageOpen = false;
                         DoClose(this);
                     });
             else
