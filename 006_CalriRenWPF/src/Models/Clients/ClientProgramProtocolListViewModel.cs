@@ -111,7 +111,8 @@ namespace CalriRen.WPF.Models.Clients
         {
             if (SelectedProtocol != null)
             {
-                if (DoSelect(SelectedProtocol))
+                // The IsSelect setter calls DoSelect, which records the pick.
+                if (!SelectedProtocol.IsSelect)
                 {
                     SelectedProtocol.IsSelect = true;
                 }
