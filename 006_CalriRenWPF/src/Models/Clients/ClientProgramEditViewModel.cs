@@ -29,6 +29,8 @@ namespace CalriRen.WPF.Models.Clients
         private ObservableCollection<ClientProtocolFrequencyPairViewModel> _frequencies = new ObservableCollection<ClientProtocolFrequencyPairViewModel>();
         private ClientProtocolFrequencyPairViewModel _selectedFrequency;
         private string _protocolName = string.Empty;
+        private string _protocolFullName = string.Empty;
+        private bool _isPrint;
         private string _instr2 = string.Empty;
         private string _note = string.Empty;
         private string _duration;
@@ -360,8 +362,26 @@ namespace CalriRen.WPF.Models.Clients
         public int ClientID { get; set; } = -1;
         public int ProtocolID { get; set; } = -1;
         public int Sequence { get; set; } = -1;
-        public string ProtocolFullName { get; set; } = string.Empty;
-        public bool IsPrint { get; set; }
+        public string ProtocolFullName
+        {
+            get => _protocolFullName;
+            set
+            {
+                _protocolFullName = value;
+                FieldHasChanged();
+            }
+        }
+
+        public bool IsPrint
+        {
+            get => _isPrint;
+            set
+            {
+                _isPrint = value;
+                FieldHasChanged();
+            }
+        }
+
         public DateTime DateCreated { get; set; }
         public DateTime DateModified { get; set; }
 
