@@ -455,9 +455,9 @@ namespace CalriRen.WPF.Models.Clients
             var result = dialog.ShowDialog();
             if (result.HasValue && result.Value)
             {
-                // FilterIndex is 1-based. The first entry of the built filter selects ICare
-                // encryption; any other entry selects BlowFish.
-                var cryptographyType = dialog.FilterIndex == 1 ? CryptographyType.ICare : CryptographyType.BlowFish;
+                // FilterIndex is 1-based. The second entry of the built filter (iCare) selects
+                // ICare encryption; any other entry selects BlowFish.
+                var cryptographyType = dialog.FilterIndex == 2 ? CryptographyType.ICare : CryptographyType.BlowFish;
                 var export = new List<ClientProtocolInformation>();
                 var client = new ClientInformation();
                 Mapper.Map(this, client);
