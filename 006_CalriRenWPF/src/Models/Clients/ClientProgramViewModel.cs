@@ -387,6 +387,8 @@ namespace CalriRen.WPF.Models.Clients
                         Mapper.Map(fp, freqPair);
                         freqPair.ID = -1;
                         freqPair.ProtocolID = -1;
+                        // The service stores only pairs flagged Edited.
+                        freqPair.Edited = true;
                         request.Protocol.FrequencyPairs.Add(freqPair);
                     }
 
