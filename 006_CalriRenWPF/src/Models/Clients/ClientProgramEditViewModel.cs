@@ -207,8 +207,6 @@ namespace CalriRen.WPF.Models.Clients
             }
             Frequencies.Remove(pair);
             Mapper.Map(frequencyPairVM, pair);
-            // The pair belongs to this protocol's client.
-            pair.ClientID = ClientID;
             pair.Edited = true;
             Frequencies.Add(pair);
             Frequencies = new ObservableCollection<ClientProtocolFrequencyPairViewModel>(Frequencies.OrderBy(x => x.Sequence));

@@ -31,9 +31,10 @@ namespace CalriRen.WPF.Models.Clients
 
             Actions.Add(new ViewAction("Close", execute: new Action<IViewAction, object>((a, o) => DoCancel()), standardIcon: StandardIcons.Close));
 
-            // Both take the parent's ID. When editing, Mapper.Map below may overwrite them.
+            // The parent protocol's ID and its client's ID. When editing, Mapper.Map below may
+            // overwrite them.
             ProtocolID = _parent.ID;
-            ClientID = _parent.ID;
+            ClientID = _parent.ClientID;
 
             // A pair counts as new only when all three sentinels hold together: negative ID,
             // ProtocolID -1 and Current -1. Any other combination is treated as an existing pair
