@@ -385,6 +385,8 @@ namespace CalriRen.WPF.Models.User
                     // Fetch Standard protocols
                     AsyncWorker.Execute(() => FetchStandardProtocols(includeFrequencyPairs), response => ExportToCSV(response, includeFrequencyPairs), this);
                 }
+                else
+                    StartViewModel.Current.LoadingVisibilityToggle(false);
             }
         }
 
