@@ -29,6 +29,8 @@ namespace CalriRen.WPF.Models.Clients
         private ObservableCollection<ClientProtocolFrequencyPairViewModel> _frequencies = new ObservableCollection<ClientProtocolFrequencyPairViewModel>();
         private ClientProtocolFrequencyPairViewModel _selectedFrequency;
         private string _protocolName = string.Empty;
+        private string _protocolFullName = string.Empty;
+        private bool _isPrint;
         private string _instr2 = string.Empty;
         private string _note = string.Empty;
         private string _duration;
@@ -205,8 +207,6 @@ namespace CalriRen.WPF.Models.Clients
             }
             Frequencies.Remove(pair);
             Mapper.Map(frequencyPairVM, pair);
-            // The pair belongs to this protocol's client.
-            pair.ClientID = ClientID;
             pair.Edited = true;
             Frequencies.Add(pair);
             Frequencies = new ObservableCollection<ClientProtocolFrequencyPairViewModel>(Frequencies.OrderBy(x => x.Sequence));
@@ -360,8 +360,26 @@ namespace CalriRen.WPF.Models.Clients
         public int ClientID { get; set; } = -1;
         public int ProtocolID { get; set; } = -1;
         public int Sequence { get; set; } = -1;
-        public string ProtocolFullName { get; set; } = string.Empty;
-        public bool IsPrint { get; set; }
+        public string ProtocolFullName
+        {
+            get => _protocolFullName;
+            set
+            {
+                _protocolFullName = value;
+                FieldHasChanged();
+            }
+        }
+
+        public bool IsPrint
+        {
+            get => _isPrint;
+            set
+            {
+                _isPrint = value;
+                FieldHasChanged();
+            }
+        }
+
         public DateTime DateCreated { get; set; }
         public DateTime DateModified { get; set; }
 

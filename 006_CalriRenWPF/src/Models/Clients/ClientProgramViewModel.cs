@@ -387,6 +387,8 @@ namespace CalriRen.WPF.Models.Clients
                         Mapper.Map(fp, freqPair);
                         freqPair.ID = -1;
                         freqPair.ProtocolID = -1;
+                        // The service stores only pairs flagged Edited.
+                        freqPair.Edited = true;
                         request.Protocol.FrequencyPairs.Add(freqPair);
                     }
 
@@ -455,9 +457,9 @@ namespace CalriRen.WPF.Models.Clients
             var result = dialog.ShowDialog();
             if (result.HasValue && result.Value)
             {
-                // FilterIndex is 1-based. The first entry of the built filter selects ICare
-                // encryption; any other entry selects BlowFish.
-                var cryptographyType = dialog.FilterIndex == 1 ? CryptographyType.ICare : CryptographyType.BlowFish;
+                // FilterIndex is 1-based. The second entry of the built filter (iCare) selects
+                // ICare encryption; any other entry selects BlowFish.
+                var cryptographyType = dialog.FilterIndex == 2 ? CryptographyType.ICare : CryptographyType.BlowFish;
                 var export = new List<ClientProtocolInformation>();
                 var client = new ClientInformation();
                 Mapper.Map(this, client);
@@ -584,6 +586,7 @@ namespace CalriRen.WPF.Models.Clients
                             ClientID = x.ClientID,
                             ProtocolID = x.ProtocolID,
                             ProtocolName = x.ProtocolName,
+                            ProtocolFullName = x.ProtocolFullName,
                             Instr2 = x.Instr2,
                             Note = x.Note,
                             Sequence = x.Sequence,
@@ -1187,6 +1190,7 @@ namespace CalriRen.WPF.Models.Clients
                         ClientID = x.ClientID,
                         ProtocolID = x.ProtocolID,
                         ProtocolName = x.ProtocolName,
+                        ProtocolFullName = x.ProtocolFullName,
                         Instr2 = x.Instr2,
                         Note = x.Note,
                         Sequence = x.Sequence,
