@@ -242,8 +242,11 @@ namespace CalriRen.Services.Implementation
             {
                 if (DatabaseExists(ClientDataBaseName))
                 {
-                    // The client database is always rebuilt from scratch, so any data in an
-                    // existing client file is deleted.
+                    if (GetExistingTableNames(ClientConnectionString).ListContains("Profile", "Client", "ClientNote", "ClientDevice", "Protocol", "FrequencyPair", "ClientProtocol", "ClientFrequencyPair", "Usage", "Downloads"))
+                    {
+                        return true;
+                    }
+                    // An existing client file that lacks any of the tables is deleted and created again.
                     DeleteDataBase(GetDatabasePath(ClientDataBaseName));
                 }
 
@@ -400,7 +403,7 @@ namespace CalriRen.Services.Implementation
 
             try
             {
-                string file = GetDatabasePath(DataBaseName);
+                string file = GetDatabasePath(DataBaseType == DataBaseType.Practitioner ? DataBaseName : ClientDataBaseName);
 
                 if (File.Exists(file))
                 {

@@ -78,14 +78,18 @@ namespace CalriRen.Tests
         }
 
         [Fact]
-        public void InitialiseClientDataBaseCreatesTheClientDatabaseOnEveryStart()
+        public void InitialiseClientDataBaseCreatesTheClientDatabaseOnceAndRestoresItsBackup()
         {
             AppType(DataBaseType.Client);
             Assert.True(Call(s => s.InitialiseClientDataBase(new InitialiseClientDataBaseRequest())).New);
             Assert.True(Call(s => s.SaveComPortPreference(new SaveComPortPreferenceRequest { Port = 4 })).Success);
             var second = Call(s => s.InitialiseClientDataBase(new InitialiseClientDataBaseRequest()));
-            Assert.True(second.Initialised && second.New);
-            Assert.Equal(0, Call(s => s.GetComPortPreference(new GetComPortPreferenceRequest())).Port);
+            Assert.True(second.Initialised && !second.New);
+            Assert.Equal(4, Call(s => s.GetComPortPreference(new GetComPortPreferenceRequest())).Port);
+            Assert.True(DatabaseUtilities.BackupCurrentDataBase(out string backup));
+            Call(s => s.SaveComPortPreference(new SaveComPortPreferenceRequest { Port = 6 }));
+            Assert.True(DatabaseUtilities.RestoreBackupDatabase(backup));
+            Assert.Equal(4, Call(s => s.GetComPortPreference(new GetComPortPreferenceRequest())).Port);
         }
 
         [Fact]
