@@ -1227,7 +1227,7 @@ namespace CalriRen.Services.Implementation
                                     cds.Add(new ClientDeviceInformation
                                     {
                                         DeviceID = $"DV{rand.Next(1111, 9999)}",
-                                        ClientID = index,
+                                        ClientID = index + 1,
                                         DeviceName = $"Client Device #{deviceCount}"
                                     });
 

@@ -259,6 +259,7 @@ namespace CalriRen.Tests
             Assert.True(response.Success);
             Assert.Contains("Client table. Inserted 100 records", response.GeneratedMessage);
             Assert.Equal(50, Call(s => s.GetProtocolsList(new GetProtocolsListRequest())).Protocols.Count);
+            Assert.Equal(Enumerable.Range(1, 100), Call(s => s.GetClientDevices(new GetClientDevicesRequest())).Devices.Select(d => d.ClientID).Distinct().OrderBy(id => id));
         }
 
         [Fact]
