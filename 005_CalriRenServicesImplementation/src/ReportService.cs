@@ -129,7 +129,7 @@ namespace CalriRen.Services.Implementation
                                       {
                                           ProtocolCode = p.ProtocolCode,
                                           ProtocolName = p.ProtocolName,
-                                          Type = p.IsStandard ? "User" : "",
+                                          Type = p.IsStandard ? "" : "User",
                                           Sequence = pair.Sequence.ToString(),
                                           Waveshape = pair.Waveshape.ToWaveshapeString(),
                                           Frequency1 = pair.Frequency1.ToString(),
@@ -150,7 +150,7 @@ namespace CalriRen.Services.Implementation
                                          {
                                              ProtocolCode = p.ProtocolCode,
                                              ProtocolName = p.ProtocolName,
-                                             Type = p.IsStandard ? "User" : "",
+                                             Type = p.IsStandard ? "" : "User",
                                              Sequence = string.Empty,
                                              Waveshape = string.Empty,
                                              Frequency1 = string.Empty,

@@ -88,7 +88,7 @@ namespace CalriRen.Tests
             var bank = Saved("Alpha", "Beta");
             bank[0].IsSelect = true;
             var pdf = Pdf(Report(s => s.GetProtocolDetailReport(new GetProtocolsDetailReportRequest { Protocols = bank })));
-            Assert.Contains("0001 | Alpha |  | 2 | Gentle | 30 | 40.25 | 200 | 7", pdf);
+            Assert.Contains("0001 | Alpha | User | 2 | Gentle | 30 | 40.25 | 200 | 7", pdf);
             Assert.DoesNotContain("Beta", pdf);
             bank[0].IsSelect = false;
             Assert.Contains("Print checkbox", Report(s => s.GetProtocolDetailReport(new GetProtocolsDetailReportRequest { Protocols = bank })).FailureInformation);
