@@ -914,7 +914,7 @@ WHERE ID=@ID";
 			using (var command = new SQLiteCommand(connection)) {
 				try {
 					command.CommandText = @"DELETE FROM Protocol
-    WHERE $IDS$
+    WHERE ($IDS$)
     AND IsStandard=0";
 					command.Parameters.Clear();
 

@@ -52,7 +52,7 @@ namespace CalriRen.Tests
             Assert.Equal(2, edited.FrequencyPairs.Count);
 
             Assert.True(Call(s => s.DeleteProtocol(new DeleteProtocolRequest { ID = relax.ID })).Success);
-            Assert.True(Call(s => s.DeleteProtocols(new DeleteProtocolsRequest { Protocols = list.Skip(1).ToList() })).Success);
+            Assert.True(Call(s => s.DeleteProtocols(new DeleteProtocolsRequest { Protocols = list.Skip(1).Reverse().ToList() })).Success);
             Assert.Equal("Std", Call(s => s.GetProtocolsList(new GetProtocolsListRequest())).Protocols.Single().ProtocolName);
             Assert.Equal(2, Call(s => s.GetFrequencyPairs(new GetFrequencyPairsRequest())).FrequencyPairs.Count);
             Assert.True(Call(s => s.ClearProtocols(new ClearProtocolsRequest())).Success);
