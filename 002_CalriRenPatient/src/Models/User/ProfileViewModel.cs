@@ -55,7 +55,7 @@ namespace CalriRen.Patient.Models.User
                 FirstName = client.FirstName;
                 LastName = client.LastName;
                 DoctorName = client.DoctorName;
-                ScriptExpiry = client.ScriptDate != null ? client.ScriptDate.Value.ToShortDateString() : string.Empty;
+                ScriptExpiry = client.ScriptExpires != null ? client.ScriptExpires.Value.ToShortDateString() : string.Empty;
 
                 GetComPortPreference();
             }
