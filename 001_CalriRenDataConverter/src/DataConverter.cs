@@ -93,10 +93,11 @@ namespace CalriRen.DataConverter
             catch (Exception ex)
             {
                 LoggingMediator.Log(ex, LogEventType.Error);
+                _showLog = true;
+                // If the ImportLog constructor threw, _importLog is still null and this line throws too.
+                _importLog.FinaliseLog(ex.Message);
             }
 
-            // If the ImportLog constructor throws, _importLog is still null here and this line
-            // throws too.
             return new KeyValuePair<string, bool>(_importLog.LogLocation, _showLog);
         }
 

@@ -82,6 +82,15 @@ namespace CalriRen.Tests
         }
 
         [Fact]
+        public void AStepThatThrowsShowsTheFinalisedLog()
+        {
+            File.Delete(Path.Combine(fox, "client.dbf"));
+            var result = Convert();
+            Assert.True(result.Value);
+            Assert.Contains("client.dbf", File.ReadAllText(result.Key));
+        }
+
+        [Fact]
         public void NameClashesSkipTheClientRenumberThePatientAndRenameADifferentProtocol()
         {
             Fox("client", Client, new object[] { 1, "Ann", "Lee", "1001", 0, 5 });
