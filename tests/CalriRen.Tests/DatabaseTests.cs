@@ -78,14 +78,18 @@ namespace CalriRen.Tests
         }
 
         [Fact]
-        public void InitialiseClientDataBaseCreatesTheClientDatabaseOnEveryStart()
+        public void InitialiseClientDataBaseCreatesTheClientDatabaseOnceAndRestoresItsBackup()
         {
             AppType(DataBaseType.Client);
             Assert.True(Call(s => s.InitialiseClientDataBase(new InitialiseClientDataBaseRequest())).New);
             Assert.True(Call(s => s.SaveComPortPreference(new SaveComPortPreferenceRequest { Port = 4 })).Success);
             var second = Call(s => s.InitialiseClientDataBase(new InitialiseClientDataBaseRequest()));
-            Assert.True(second.Initialised && second.New);
-            Assert.Equal(0, Call(s => s.GetComPortPreference(new GetComPortPreferenceRequest())).Port);
+            Assert.True(second.Initialised && !second.New);
+            Assert.Equal(4, Call(s => s.GetComPortPreference(new GetComPortPreferenceRequest())).Port);
+            Assert.True(DatabaseUtilities.BackupCurrentDataBase(out string backup));
+            Call(s => s.SaveComPortPreference(new SaveComPortPreferenceRequest { Port = 6 }));
+            Assert.True(DatabaseUtilities.RestoreBackupDatabase(backup));
+            Assert.Equal(4, Call(s => s.GetComPortPreference(new GetComPortPreferenceRequest())).Port);
         }
 
         [Fact]
@@ -246,6 +250,7 @@ namespace CalriRen.Tests
             Assert.True(response.Success);
             Assert.Contains("Client table. Inserted 100 records", response.GeneratedMessage);
             Assert.Equal(50, Call(s => s.GetProtocolsList(new GetProtocolsListRequest())).Protocols.Count);
+            Assert.Equal(Enumerable.Range(1, 100), Call(s => s.GetClientDevices(new GetClientDevicesRequest())).Devices.Select(d => d.ClientID).Distinct().OrderBy(id => id));
         }
 
         [Fact]
