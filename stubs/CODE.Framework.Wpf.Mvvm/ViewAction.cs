@@ -78,7 +78,15 @@ namespace CODE.Framework.Wpf.Mvvm
                 : IconImage != StandardIcons.None ? IconImage : iconGlyphKey;
         }
 
-        public event EventHandler CanExecuteChanged;
+        /// <summary>
+        /// As WPF's own commands: bound controls ask CanExecute again whenever WPF suggests a requery (after
+        /// input, focus changes, or InvalidateRequerySuggested).
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add => CommandManager.RequerySuggested += value;
+            remove => CommandManager.RequerySuggested -= value;
+        }
 
         public string Caption { get; set; }
 
@@ -119,13 +127,18 @@ namespace CODE.Framework.Wpf.Mvvm
         /// <summary>
         /// Tells bound controls to ask CanExecute again (on the UI thread).
         /// </summary>
-        public void InvalidateCanExecute()
+        public void InvalidateCanExecute() => RequeryAll();
+
+        /// <summary>
+        /// Asks WPF to requery every bound command, this action's and any other (on the UI thread).
+        /// </summary>
+        internal static void RequeryAll()
         {
             var dispatcher = Application.Current?.Dispatcher;
             if (dispatcher != null && !dispatcher.CheckAccess())
-                dispatcher.BeginInvoke(new Action(InvalidateCanExecute));
+                dispatcher.BeginInvoke(new Action(CommandManager.InvalidateRequerySuggested));
             else
-                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+                CommandManager.InvalidateRequerySuggested();
         }
 
         public override string ToString() => Caption;

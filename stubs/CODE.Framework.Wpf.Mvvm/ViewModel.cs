@@ -61,13 +61,10 @@ namespace CODE.Framework.Wpf.Mvvm
         }
 
         /// <summary>
-        /// Makes every action re-evaluate whether it can execute.
+        /// Makes every action re-evaluate whether it can execute: those in Actions and those the model
+        /// keeps in properties, as all are bound commands WPF requeries.
         /// </summary>
-        public void InvalidateAllActions()
-        {
-            foreach (var action in Actions.ToList())
-                action.InvalidateCanExecute();
-        }
+        public void InvalidateAllActions() => ViewAction.RequeryAll();
     }
 
     /// <summary>
