@@ -317,6 +317,19 @@ namespace CODE.Framework.Wpf.Mvvm
             if (owner != null && owner.IsVisible) window.Owner = owner;
             result.Window = window;
             WindowViews.Add(result);
+            // The window's X goes through the model's Close action, as its Close button does: the window
+            // stays open and closes only if that action closes the view (CloseViewForModel). The action
+            // runs once the closing has been cancelled, as a window cannot be closed while closing.
+            window.Closing += (s, e) =>
+            {
+                var close = (result.Model as ViewModel)?.Actions["Close"];
+                if (close == null || ReferenceEquals(window.Tag, ClosedByCode)) return;
+                e.Cancel = true;
+                window.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (close.CanExecute(null)) close.Execute(null);
+                }));
+            };
             window.Closed += (s, e) =>
             {
                 WindowViews.Remove(result);
