@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Media;
 using System.Runtime.CompilerServices;
-using System.Windows;
 using CODE.Framework.Core.Utilities;
 using CODE.Framework.Services.Client;
 using CODE.Framework.Wpf.Mvvm;
@@ -13,7 +12,6 @@ using CalriRen.Services.Implementation;
 using CalriRen.WPF.Models.Home;
 using CalriRen.WPF.Properties;
 using CalriRen.WPF.Utility;
-using GongSolutions.Wpf.DragDrop;
 
 namespace CalriRen.WPF.Models.Clients
 {
@@ -22,7 +20,7 @@ namespace CalriRen.WPF.Models.Clients
     /// does for a bank protocol. Save stores the protocol with SaveClientProtocol and asks the client
     /// program to reload.
     /// </summary>
-    public class ClientProgramEditViewModel : BaseEditViewModel, IDropTarget
+    public class ClientProgramEditViewModel : BaseEditViewModel
     {
         private readonly ClientProgramViewModel _parent;
         private readonly List<ClientProtocolFrequencyPairViewModel> _forDelete = new List<ClientProtocolFrequencyPairViewModel>();
@@ -302,23 +300,6 @@ namespace CalriRen.WPF.Models.Clients
         {
             Duration = Utilities.HourMinuteFormat(Frequencies.Sum(x => x.Duration));
             InvalidateAllActions();
-        }
-
-        public void DragOver(IDropInfo dropInfo)
-        {
-            dropInfo.DropTargetAdorner = DropTargetAdorners.Highlight;
-            dropInfo.Effects = DragDropEffects.Move;
-        }
-
-        public void Drop(IDropInfo dropInfo)
-        {
-            if (!(dropInfo.Data is ClientProtocolFrequencyPairViewModel item)) return;
-            Frequencies.Remove(item);
-            if (Frequencies.Count <= dropInfo.InsertIndex) Frequencies.Add(item);
-            else Frequencies.Insert(dropInfo.InsertIndex, item);
-            Resequence();
-            HasChanges = true;
-            SelectedFrequency = item;
         }
 
         public ObservableCollection<ClientProtocolFrequencyPairViewModel> Frequencies
