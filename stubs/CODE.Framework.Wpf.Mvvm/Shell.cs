@@ -11,11 +11,13 @@ namespace CODE.Framework.Wpf.Mvvm
 {
     /// <summary>
     /// Main window: the start model's actions as buttons on top, the start view below, and the newest normal
-    /// view (if any) over the start view.
+    /// view (if any) under the start view, which then takes only the height it needs, so the start view's
+    /// own window buttons stay in reach.
     /// </summary>
     public class Shell : Window
     {
         private readonly Border _normalViewHost = new Border { Background = SystemColors.WindowBrush, Visibility = Visibility.Collapsed };
+        private readonly FrameworkElement _startView;
 
         internal Shell(FrameworkElement startView, object model, string title)
         {
@@ -24,6 +26,11 @@ namespace CODE.Framework.Wpf.Mvvm
             Height = 768;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             var area = new Grid();
+            area.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            area.RowDefinitions.Add(new RowDefinition());
+            _startView = startView;
+            Grid.SetRowSpan(startView, 2);
+            Grid.SetRow(_normalViewHost, 1);
             area.Children.Add(startView);
             area.Children.Add(_normalViewHost);
             Content = CreateHost(area, model, Dock.Top);
@@ -42,6 +49,7 @@ namespace CODE.Framework.Wpf.Mvvm
             var newest = NormalViews.LastOrDefault(v => v.Window == null);
             _normalViewHost.Child = newest?.Host;
             _normalViewHost.Visibility = newest == null ? Visibility.Collapsed : Visibility.Visible;
+            Grid.SetRowSpan(_startView, newest == null ? 2 : 1);
         }
 
         /// <summary>
