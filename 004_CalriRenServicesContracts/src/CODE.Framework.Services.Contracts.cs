@@ -505,16 +505,20 @@ namespace CalriRen.Services.Contracts {
         public static string GetCultureCode(Cultures culture)
         {
             // The table is built only while it is empty, so the reflection over the enum runs once
-            // and later calls only do a dictionary read.
-            if (CulturesLookup.Count == 0)
+            // and later calls only do a dictionary read. The lock keeps two first callers from
+            // filling it together, and no caller reads it before the fill is done.
+            lock (CulturesLookup)
             {
-                foreach (Cultures foundCulture in Enum.GetValues(typeof(Cultures)))
+                if (CulturesLookup.Count == 0)
                 {
-                    // Get the cultures of the associated defined cultures names
-                    string cultureCode = GetEnumDescription(foundCulture);
+                    foreach (Cultures foundCulture in Enum.GetValues(typeof(Cultures)))
+                    {
+                        // Get the cultures of the associated defined cultures names
+                        string cultureCode = GetEnumDescription(foundCulture);
 
-                    // Add this culture to the list of available cultures
-                    CulturesLookup.Add(foundCulture, cultureCode);
+                        // Add this culture to the list of available cultures
+                        CulturesLookup.Add(foundCulture, cultureCode);
+                    }
                 }
             }
 
