@@ -169,7 +169,7 @@ namespace CalriRen.Patient.Models.User
                 if (value)
                 {
                     AutoFind = false;
-                    SaveComPortPreference(1);
+                    SaveComPortPreference(SelectedPort);
                 }
                 ComPortVisibility = value ? Visibility.Visible : Visibility.Collapsed;
             }
