@@ -324,6 +324,7 @@ namespace CalriRen.Patient.Models.Home
           await ControllerDialog(messageBoxTitle, "Trouble accessing directories. Please restart CalriRen 3.0.\r\n\r\n CalriRen 3.0 will now close.", "", "", Visibility.Visible);
           isRunning = false;
           Application.Current.Shutdown();
+          return;
         }
         else if (response.Success && response.HasWriteAccess)
         {
@@ -666,14 +667,22 @@ namespace CalriRen.Patient.Models.Home
           List<ClientProtocolInformation> protocols = response.Protocols.OrderBy(x => x.Sequence).ToList();
           AsyncWorker.Execute(() =>
           {
-            // The handler is attached to the shared _comm instance on each send.
-            _comm.StatusUpdated += (s, status) =>
+            // The handler is attached to the shared _comm instance for this send only.
+            EventHandler<string> statusUpdated = (s, status) =>
             {
               SendProtocolsStatus = status;
             };
+            _comm.StatusUpdated += statusUpdated;
 
-            // The cast holds because the expiry date was checked for null before the send began.
-            return _comm.SendProtocols(ProtocolModelMapper.MapProtocols(protocols), (DateTime)ExpirationDate);
+            try
+            {
+              // The cast holds because the expiry date was checked for null before the send began.
+              return _comm.SendProtocols(ProtocolModelMapper.MapProtocols(protocols), (DateTime)ExpirationDate);
+            }
+            finally
+            {
+              _comm.StatusUpdated -= statusUpdated;
+            }
           }, response2 =>
           {
             if (response2 == null || !response2.Success)
