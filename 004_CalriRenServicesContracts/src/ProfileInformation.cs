@@ -7,6 +7,7 @@ namespace CalriRen.Services.Contracts
     /// Office profile: license, address and phones, plus up to ten doctor names held in the fixed
     /// fields Doctor1 to Doctor10.
     /// </summary>
+    [DataContract]
     public class ProfileInformation
     {
         [DataMember(IsRequired = true)]

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using CalriRen.Services.Contracts;
+using CODE.Framework.Core.Utilities;
 using Xunit;
 
 namespace CalriRen.Tests
@@ -12,6 +13,14 @@ namespace CalriRen.Tests
         public void PingServiceAnswersThroughTheHostedService()
         {
             Assert.True(Call(s => s.PingService(new BaseRequest())).Success);
+        }
+
+        [Fact]
+        public void ProfileSentAsJsonMustCarryItsRequiredMembers()
+        {
+            var json = JsonHelper.SerializeToRestJson(new ProfileInformation { ID = 1, Office = "Main" });
+            Assert.Equal("Main", JsonHelper.DeserializeFromRestJson<ProfileInformation>(json).Office);
+            Assert.ThrowsAny<Exception>(() => JsonHelper.DeserializeFromRestJson<ProfileInformation>(json.Replace("\"Office\":\"Main\",", "")));
         }
 
         [Fact]
