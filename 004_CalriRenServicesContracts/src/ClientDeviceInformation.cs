@@ -7,6 +7,7 @@ namespace CalriRen.Services.Contracts
     /// One device of a client, linked by ClientID; DeviceID is a separate string key, not the
     /// integer ID.
     /// </summary>
+    [DataContract]
     public class ClientDeviceInformation
     {
         [DataMember(IsRequired = true)]

@@ -7,6 +7,7 @@ namespace CalriRen.Services.Contracts
     /// A client's copy of a frequency pair, tied to a protocol by ProtocolID and to a client by
     /// ClientID. It adds ClientID, Active and Mode to the fields of FrequencyPairInformation.
     /// </summary>
+    [DataContract]
     public class ClientFrequencyPairInformation
     {
         [DataMember(IsRequired = true)]
