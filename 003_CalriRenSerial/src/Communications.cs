@@ -556,16 +556,16 @@ namespace CalriRen.Serial
 
                         pair.Waveshape = pairDetail[2].ToString(CultureInfo.InvariantCulture);
 
-                        // Frequencies are parsed with the current culture; SetTime has already set
-                        // en-US on this thread.
-                        result = decimal.TryParse(pairDetail[3].ToString(CultureInfo.InvariantCulture), out decimal freq1);
+                        // The device writes frequencies with a decimal point, so they are parsed
+                        // with the invariant culture whatever the machine's regional settings.
+                        result = decimal.TryParse(pairDetail[3].ToString(CultureInfo.InvariantCulture), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq1);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Freq1 = freq1;
 
-                        result = decimal.TryParse(pairDetail[4].ToString(CultureInfo.InvariantCulture), out decimal freq2);
+                        result = decimal.TryParse(pairDetail[4].ToString(CultureInfo.InvariantCulture), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq2);
                         if (!result)
                         {
                             continue;

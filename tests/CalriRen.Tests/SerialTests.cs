@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -186,6 +187,22 @@ namespace CalriRen.Tests
                 "J" => "(1) [1] 2 5m 3.0V (250101 0900) (250101 0905)\r\n",
                 _ => null,
             }, communications => Assert.Equal("1 A/B: 1.1 S 1.00 2.00 3 4 P | 2 C/: ", Text(communications.GetProtocols())));
+        }
+
+        [Fact]
+        public void GetProtocolsReadsPointDecimalsInACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                AsDevice(c => c switch { "G" => "[01] <line1>A\r\nOK", "D" => "[1] 1 S 12.50 3.25 3 4 P A\r\nOK", _ => null },
+                    communications => Assert.Equal("1 A/: 1.1 S 12.50 3.25 3 4 P", Text(communications.GetProtocols())));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
