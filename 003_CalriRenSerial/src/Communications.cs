@@ -475,7 +475,8 @@ namespace CalriRen.Serial
                     };
                 }
 
-                response = response.Replace("\0", string.Empty).Replace("OK", string.Empty).ToString(CultureInfo.InvariantCulture).Trim();
+                // Only the closing line's OK is removed, so names holding "OK" stay whole.
+                response = response.Replace("\0", string.Empty).Replace("\r\nOK", string.Empty).ToString(CultureInfo.InvariantCulture).Trim();
                 if (string.IsNullOrWhiteSpace(response))
                 {
                     return new ProtocolsResponse()
