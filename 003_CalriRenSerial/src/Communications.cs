@@ -497,8 +497,9 @@ namespace CalriRen.Serial
                         continue;
                     }
 
-                    // The first four characters hold the bracketed number, e.g. "[12]" gives 12. A
-                    // shorter piece throws, and a failed parse leaves the number as 0.
+                    // The split took the '[', so the first four characters hold the two-digit
+                    // number, its ']' and the space before <line1>, e.g. "12] " gives 12. A shorter
+                    // piece throws, and a failed parse leaves the number as 0.
                     string number = subString[0].Substring(0, 4).Replace("[", "").Replace("]", "");
                     bool result = int.TryParse(number.ToString(CultureInfo.InvariantCulture), out int protocolNumber);
 
