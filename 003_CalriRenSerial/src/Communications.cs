@@ -809,7 +809,7 @@ namespace CalriRen.Serial
                 return false;
             }
 
-            SerialPort sp = new(_comPort);
+            using SerialPort sp = new(_comPort);
             sp.Open();
             SendString("D", sp);
 
