@@ -846,9 +846,9 @@ namespace CalriRen.Serial
             //Timeout default is 200
             try
             {
-                // The request is used as a format string, so braces in protocol names are read as
-                // placeholders and can throw.
-                string response = string.Format(new CultureInfo(DefaultCulture), request);
+                // The request is passed as an argument, not as the format string, so braces in
+                // protocol names go out as written.
+                string response = string.Format(new CultureInfo(DefaultCulture), "{0}", request);
                 // Timeout in ms is the longest wait for the first byte (plus one 100 ms poll);
                 // reading may go on for another 300 ms.
                 int timeout = 200;
