@@ -943,7 +943,8 @@ namespace CalriRen.Serial
                     count += 100;
                 }
 
-                if (count >= waitLimit)
+                // A reply whose OK or ?? came with the last read is kept.
+                if (!(builder.ToString().Contains(separator + "OK", StringComparison.InvariantCultureIgnoreCase) || builder.ToString().Contains(separator + "??", StringComparison.InvariantCultureIgnoreCase)))
                 {
                     LoggingMediator.Log($"{Environment.NewLine}GetString - Read OK - MaxWait Reached ({TimeSpan.FromMilliseconds(maxWait)})", LogEventType.Information);
                     return string.Empty;
