@@ -475,7 +475,8 @@ namespace CalriRen.Serial
                     };
                 }
 
-                response = response.Replace("\0", string.Empty).Replace("OK", string.Empty).ToString(CultureInfo.InvariantCulture).Trim();
+                // Only the closing line's OK is removed, so names holding "OK" stay whole.
+                response = response.Replace("\0", string.Empty).Replace("\r\nOK", string.Empty).ToString(CultureInfo.InvariantCulture).Trim();
                 if (string.IsNullOrWhiteSpace(response))
                 {
                     return new ProtocolsResponse()
@@ -496,8 +497,9 @@ namespace CalriRen.Serial
                         continue;
                     }
 
-                    // The first four characters hold the bracketed number, e.g. "[12]" gives 12. A
-                    // shorter piece throws, and a failed parse leaves the number as 0.
+                    // The split took the '[', so the first four characters hold the two-digit
+                    // number, its ']' and the space before <line1>, e.g. "12] " gives 12. A shorter
+                    // piece throws, and a failed parse leaves the number as 0.
                     string number = subString[0].Substring(0, 4).Replace("[", "").Replace("]", "");
                     bool result = int.TryParse(number.ToString(CultureInfo.InvariantCulture), out int protocolNumber);
 
@@ -556,16 +558,16 @@ namespace CalriRen.Serial
 
                         pair.Waveshape = pairDetail[2].ToString(CultureInfo.InvariantCulture);
 
-                        // Frequencies are parsed with the current culture; SetTime has already set
-                        // en-US on this thread.
-                        result = decimal.TryParse(pairDetail[3].ToString(CultureInfo.InvariantCulture), out decimal freq1);
+                        // The device writes frequencies with a decimal point, so they are parsed
+                        // with the invariant culture whatever the machine's regional settings.
+                        result = decimal.TryParse(pairDetail[3].ToString(CultureInfo.InvariantCulture), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq1);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Freq1 = freq1;
 
-                        result = decimal.TryParse(pairDetail[4].ToString(CultureInfo.InvariantCulture), out decimal freq2);
+                        result = decimal.TryParse(pairDetail[4].ToString(CultureInfo.InvariantCulture), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq2);
                         if (!result)
                         {
                             continue;
@@ -807,7 +809,7 @@ namespace CalriRen.Serial
                 return false;
             }
 
-            SerialPort sp = new(_comPort);
+            using SerialPort sp = new(_comPort);
             sp.Open();
             SendString("D", sp);
 
@@ -844,9 +846,9 @@ namespace CalriRen.Serial
             //Timeout default is 200
             try
             {
-                // The request is used as a format string, so braces in protocol names are read as
-                // placeholders and can throw.
-                string response = string.Format(new CultureInfo(DefaultCulture), request);
+                // The request is passed as an argument, not as the format string, so braces in
+                // protocol names go out as written.
+                string response = string.Format(new CultureInfo(DefaultCulture), "{0}", request);
                 // Timeout in ms is the longest wait for the first byte (plus one 100 ms poll);
                 // reading may go on for another 300 ms.
                 int timeout = 200;
@@ -941,7 +943,8 @@ namespace CalriRen.Serial
                     count += 100;
                 }
 
-                if (count >= waitLimit)
+                // A reply whose OK or ?? came with the last read is kept.
+                if (!(builder.ToString().Contains(separator + "OK", StringComparison.InvariantCultureIgnoreCase) || builder.ToString().Contains(separator + "??", StringComparison.InvariantCultureIgnoreCase)))
                 {
                     LoggingMediator.Log($"{Environment.NewLine}GetString - Read OK - MaxWait Reached ({TimeSpan.FromMilliseconds(maxWait)})", LogEventType.Information);
                     return string.Empty;
