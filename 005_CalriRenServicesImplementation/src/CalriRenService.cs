@@ -199,7 +199,7 @@ namespace CalriRen.Services.Implementation
                     if (insertCollection != null)
                         saveResponse = connection.InsertClientDeviceRecords(insertCollection, out int count);
 
-                    if (updateCollection != null)
+                    if (updateCollection != null && (insertCollection == null || saveResponse.Success))
                         saveResponse = connection.UpdateClientDeviceRecords(updateCollection, out int count);
                     connection.Close();
                 }
@@ -446,7 +446,7 @@ namespace CalriRen.Services.Implementation
                     if (insertCollection != null)
                         saveResponse = connection.InsertClientFrequencyPairRecords(insertCollection, out int count, false);
 
-                    if (updateCollection != null)
+                    if (updateCollection != null && (insertCollection == null || saveResponse.Success))
                         saveResponse = connection.UpdateClientFrequencyPairRecords(updateCollection, out int count);
 
                     connection.Close();
@@ -2370,7 +2370,7 @@ namespace CalriRen.Services.Implementation
                     if (insertCollection != null)
                         saveResponse = connection.InsertFrequencyPairRecords(insertCollection, out int count, false);
 
-                    if (updateCollection != null)
+                    if (updateCollection != null && (insertCollection == null || saveResponse.Success))
                         saveResponse = connection.UpdateFrequencyPairRecords(updateCollection, out int count, false);
 
                     connection.Close();

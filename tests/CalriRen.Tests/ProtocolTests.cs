@@ -76,6 +76,7 @@ namespace CalriRen.Tests
             Assert.Equal(720, Call(s => s.GetFrequencyPair(new GetFrequencyPairRequest { ID = pairs[4].ID })).FrequencyPair.Current);
             pairs[4].Current = 5;
             Assert.Equal("SEQ: 5 (Current is fewer than 10).", Call(s => s.SaveFrequencyPairs(new SaveFrequencyPairsRequest { FrequencyPairs = { pairs[4] } })).FailureInformation);
+            Assert.False(Call(s => s.SaveFrequencyPairs(new SaveFrequencyPairsRequest { FrequencyPairs = { new FrequencyPairInformation { ProtocolID = id, Sequence = 6 }, pairs[3] } })).Success);
 
             Assert.True(Call(s => s.DeleteFrequencyPair(new DeleteFrequencyPairRequest { ID = pairs[0].ID })).Success);
             Assert.Equal(4, Call(s => s.GetFrequencyPairs(new GetFrequencyPairsRequest())).FrequencyPairs.Count);
@@ -102,6 +103,7 @@ namespace CalriRen.Tests
             Assert.Equal(9, Call(s => s.GetClientFrequencyPair(new GetClientFrequencyPairRequest { ID = pair.ID })).FrequencyPair.Duration);
             pair.ClientID = -1;
             Assert.False(Call(s => s.SaveClientFrequencyPairs(new SaveClientFrequencyPairsRequest { FrequencyPairs = { pair } })).Success);
+            Assert.False(Call(s => s.SaveClientFrequencyPairs(new SaveClientFrequencyPairsRequest { FrequencyPairs = { new ClientFrequencyPairInformation { ClientID = 1, ProtocolID = saved[1].ID }, saved[1].Frequencies[1] } })).Success);
             Assert.True(Call(s => s.DeleteClientFrequencyPair(new DeleteClientFrequencyPairRequest { ID = pair.ID })).Success);
             Assert.Single(Call(s => s.GetClientFrequencyPairsByProtocolID(new GetClientFrequencyPairsByProtocolIDRequest { ProtocolID = saved[0].ID })).FrequencyPairs);
 
