@@ -671,6 +671,8 @@ namespace CalriRen.Services.Implementation
                         {
                             if (request.Protocol.Edited)
                                 response = connection.UpdateClientProtocolRecords(new List<ClientProtocolInformation> { request.Protocol }, out int count);
+                            else
+                                response.Success = true;
                         }
                         else
                             return new SaveClientProtocolResponse { Success = false, FailureInformation = "Request ID was neither -1 nor greater than 0. Unexpected value provided." };
@@ -760,17 +762,19 @@ namespace CalriRen.Services.Implementation
                 }
                 else
                 {
+                    bool saved = true;
                     foreach (var protocol in request.Protocols)
                     {
                         if (protocol.Deleted)
-                            DeleteClientProtocol(new DeleteClientProtocolRequest { ID = protocol.ID });
+                            saved &= DeleteClientProtocol(new DeleteClientProtocolRequest { ID = protocol.ID }).Success;
                         else
-                            SaveClientProtocol(new SaveClientProtocolRequest { Protocol = protocol });
+                            saved &= SaveClientProtocol(new SaveClientProtocolRequest { Protocol = protocol }).Success;
                     }
 
                     SavePrescriptionDate(new SavePrescriptionDateRequest { ID = request.ClientID, Date = DateTime.Now });
 
-                    response.Success = true;
+                    response.Success = saved;
+                    response.FailureInformation = saved ? string.Empty : failureMessage;
                 }
 
                 return response;

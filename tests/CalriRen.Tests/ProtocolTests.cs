@@ -107,11 +107,18 @@ namespace CalriRen.Tests
             Assert.True(Call(s => s.DeleteClientFrequencyPair(new DeleteClientFrequencyPairRequest { ID = pair.ID })).Success);
             Assert.Single(Call(s => s.GetClientFrequencyPairsByProtocolID(new GetClientFrequencyPairsByProtocolIDRequest { ProtocolID = saved[0].ID })).FrequencyPairs);
 
+            saved[1].Frequencies[0].Duration = 7;
+            saved[1].Frequencies[0].Edited = true;
+            Assert.True(Call(s => s.SaveClientProtocol(new SaveClientProtocolRequest { Protocol = saved[1] })).Success);
+            Assert.Equal(7, Call(s => s.GetClientFrequencyPair(new GetClientFrequencyPairRequest { ID = saved[1].Frequencies[0].ID })).FrequencyPair.Duration);
+
             saved[0].ProtocolName = "Calm";
             saved[0].Edited = true;
             Assert.True(Call(s => s.SaveClientProtocol(new SaveClientProtocolRequest { Protocol = saved[0] })).Success);
             Assert.True(Call(s => s.DeleteClientProtocol(new DeleteClientProtocolRequest { ID = saved[1].ID })).Success);
             Assert.Equal("Calm", Call(s => s.GetClientProtocols(new GetClientProtocolsRequest())).Protocols.Single().ProtocolName);
+            saved[1].Edited = true;
+            Assert.False(Call(s => s.SaveClientProtocols(new SaveClientProtocolsRequest { ClientID = 1, Protocols = { saved[1] } })).Success);
 
             Assert.True(Call(s => s.ImportProtocols(new SaveClientProtocolsRequest { ClientID = 1, Protocols = { ClientProgram(1, "Focus", 2), ClientProgram(1, "Wake", 3) } })).Success);
             Assert.Equal(3, Call(s => s.GetClientProtocolsByID(new GetClientProtocolsByIDRequest { ID = 1 })).Protocols.Count);
