@@ -3732,7 +3732,7 @@ namespace CalriRen.Services.Implementation
                 {
                     var protocolImportResponse = ImportProtocols(new SaveClientProtocolsRequest
                     {
-                        ClientID = request.Prescription.Client.ID,
+                        ClientID = GetClientByDetails(new GetClientByDetailsRequest { PatientNumber = saveClientReq.Client.PatientNumber, LastName = saveClientReq.Client.LastName, DateCreated = saveClientReq.Client.DateCreated.ToShortDateString() }).Client.ID,
                         Protocols = request.Prescription.Protocols
                     });
 

@@ -82,7 +82,7 @@ namespace CalriRen.Tests
             for (var round = 0; round < 2; round++)
             {
                 var prescription = new PrescriptionInformation { Client = NewClient("0009", "Patient" + round) };
-                prescription.Client.ID = 1;
+                prescription.Client.ID = round + 1; // its ID in the practitioner's database, not the patient's
                 prescription.Client.ScriptExpires = new DateTime(2030, 1, 1);
                 prescription.Protocols.Add(ProtocolTests.ClientProgram(1, "Sleep" + round, 1));
                 prescription.Protocols.Add(ProtocolTests.ClientProgram(1, "Calm" + round, 2));
