@@ -1371,9 +1371,8 @@ namespace CalriRen.Services.Implementation
         #endregion
         public static void LoadMultiUserDatabase(bool multiuser, string newRoot = "")
         {
-            // Both the mode and the root must differ for anything to change; switching the mode
-            // alone while keeping the same root is ignored.
-            if (multiuser != MultiUser && newRoot != NetworkRootPath)
+            // A change of the mode or of the root reloads the database and logging location.
+            if (multiuser != MultiUser || newRoot != NetworkRootPath)
             {
                 MultiUser = multiuser;
                 // An empty root falls back to the local root, so multi-user mode with no network

@@ -231,6 +231,8 @@ namespace CalriRen.Tests
             Assert.True(response.IsMultiUser && !response.NetworkLocationReset);
             Assert.Equal(folder, response.NetworkDataBaseLocation);
             Assert.StartsWith(folder, DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName));
+            Assert.True(Call(s => s.SaveMultiUserPreference(new SaveMultiUserPreferenceRequest { IsMultiUser = false, NetworkDataBaseLocation = folder })).Success);
+            Assert.Equal(DatabaseUtilities.GetLocalDatabasePath(DatabaseUtilities.DataBaseName), DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName));
         }
 
         [Fact]
