@@ -1093,7 +1093,7 @@ namespace CalriRen.Services.Implementation
             }
             catch (Exception ex)
             {
-                if (File.Exists(request.FilePath))
+                if (Directory.Exists(request.FilePath))
                 {
                     DatabaseUtilities.LoadMultiUserDatabase(true, request.FilePath);
                     DatabaseUtilities.DeleteDataBase(DatabaseUtilities.ConnectionString);

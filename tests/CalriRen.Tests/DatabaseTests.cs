@@ -105,6 +105,16 @@ namespace CalriRen.Tests
         }
 
         [Fact]
+        public void InitialiseNetworkDatabaseThatThrowsFallsBackToTheLocalDatabase()
+        {
+            string folder = Path.Combine(Root, "net"), logs = Path.Combine(folder, DatabaseUtilities.DistributorName, DatabaseUtilities.AppName, "CalriRen Logs");
+            Directory.CreateDirectory(Path.GetDirectoryName(logs));
+            File.WriteAllText(logs, "");
+            Assert.False(Call(s => s.InitialiseNetworkDatabase(new InitialiseNetworkDatabaseRequest { FilePath = folder })).Success);
+            Assert.False(DatabaseUtilities.MultiUser);
+        }
+
+        [Fact]
         public void DatabaseDetailsStartAtVersionSixAndSaveANewVersion()
         {
             Init();
