@@ -963,6 +963,7 @@ namespace CalriRen.Services.Implementation
                             tableNames.Add(table);
                         }
                     }
+                    reader.Close();
 
                     command.Dispose();
                     connection.Close();
