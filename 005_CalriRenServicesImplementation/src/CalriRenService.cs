@@ -199,7 +199,7 @@ namespace CalriRen.Services.Implementation
                     if (insertCollection != null)
                         saveResponse = connection.InsertClientDeviceRecords(insertCollection, out int count);
 
-                    if (updateCollection != null)
+                    if (updateCollection != null && (insertCollection == null || saveResponse.Success))
                         saveResponse = connection.UpdateClientDeviceRecords(updateCollection, out int count);
                     connection.Close();
                 }
@@ -446,7 +446,7 @@ namespace CalriRen.Services.Implementation
                     if (insertCollection != null)
                         saveResponse = connection.InsertClientFrequencyPairRecords(insertCollection, out int count, false);
 
-                    if (updateCollection != null)
+                    if (updateCollection != null && (insertCollection == null || saveResponse.Success))
                         saveResponse = connection.UpdateClientFrequencyPairRecords(updateCollection, out int count);
 
                     connection.Close();
@@ -671,6 +671,8 @@ namespace CalriRen.Services.Implementation
                         {
                             if (request.Protocol.Edited)
                                 response = connection.UpdateClientProtocolRecords(new List<ClientProtocolInformation> { request.Protocol }, out int count);
+                            else
+                                response.Success = true;
                         }
                         else
                             return new SaveClientProtocolResponse { Success = false, FailureInformation = "Request ID was neither -1 nor greater than 0. Unexpected value provided." };
@@ -760,17 +762,19 @@ namespace CalriRen.Services.Implementation
                 }
                 else
                 {
+                    bool saved = true;
                     foreach (var protocol in request.Protocols)
                     {
                         if (protocol.Deleted)
-                            DeleteClientProtocol(new DeleteClientProtocolRequest { ID = protocol.ID });
+                            saved &= DeleteClientProtocol(new DeleteClientProtocolRequest { ID = protocol.ID }).Success;
                         else
-                            SaveClientProtocol(new SaveClientProtocolRequest { Protocol = protocol });
+                            saved &= SaveClientProtocol(new SaveClientProtocolRequest { Protocol = protocol }).Success;
                     }
 
                     SavePrescriptionDate(new SavePrescriptionDateRequest { ID = request.ClientID, Date = DateTime.Now });
 
-                    response.Success = true;
+                    response.Success = saved;
+                    response.FailureInformation = saved ? string.Empty : failureMessage;
                 }
 
                 return response;
@@ -1089,7 +1093,7 @@ namespace CalriRen.Services.Implementation
             }
             catch (Exception ex)
             {
-                if (File.Exists(request.FilePath))
+                if (Directory.Exists(request.FilePath))
                 {
                     DatabaseUtilities.LoadMultiUserDatabase(true, request.FilePath);
                     DatabaseUtilities.DeleteDataBase(DatabaseUtilities.ConnectionString);
@@ -2370,7 +2374,7 @@ namespace CalriRen.Services.Implementation
                     if (insertCollection != null)
                         saveResponse = connection.InsertFrequencyPairRecords(insertCollection, out int count, false);
 
-                    if (updateCollection != null)
+                    if (updateCollection != null && (insertCollection == null || saveResponse.Success))
                         saveResponse = connection.UpdateFrequencyPairRecords(updateCollection, out int count, false);
 
                     connection.Close();
@@ -3728,7 +3732,7 @@ namespace CalriRen.Services.Implementation
                 {
                     var protocolImportResponse = ImportProtocols(new SaveClientProtocolsRequest
                     {
-                        ClientID = request.Prescription.Client.ID,
+                        ClientID = GetClientByDetails(new GetClientByDetailsRequest { PatientNumber = saveClientReq.Client.PatientNumber, LastName = saveClientReq.Client.LastName, DateCreated = saveClientReq.Client.DateCreated.ToShortDateString() }).Client.ID,
                         Protocols = request.Prescription.Protocols
                     });
 

@@ -105,6 +105,16 @@ namespace CalriRen.Tests
         }
 
         [Fact]
+        public void InitialiseNetworkDatabaseThatThrowsFallsBackToTheLocalDatabase()
+        {
+            string folder = Path.Combine(Root, "net"), logs = Path.Combine(folder, DatabaseUtilities.DistributorName, DatabaseUtilities.AppName, "CalriRen Logs");
+            Directory.CreateDirectory(Path.GetDirectoryName(logs));
+            File.WriteAllText(logs, "");
+            Assert.False(Call(s => s.InitialiseNetworkDatabase(new InitialiseNetworkDatabaseRequest { FilePath = folder })).Success);
+            Assert.False(DatabaseUtilities.MultiUser);
+        }
+
+        [Fact]
         public void DatabaseDetailsStartAtVersionSixAndSaveANewVersion()
         {
             Init();
@@ -231,6 +241,8 @@ namespace CalriRen.Tests
             Assert.True(response.IsMultiUser && !response.NetworkLocationReset);
             Assert.Equal(folder, response.NetworkDataBaseLocation);
             Assert.StartsWith(folder, DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName));
+            Assert.True(Call(s => s.SaveMultiUserPreference(new SaveMultiUserPreferenceRequest { IsMultiUser = false, NetworkDataBaseLocation = folder })).Success);
+            Assert.Equal(DatabaseUtilities.GetLocalDatabasePath(DatabaseUtilities.DataBaseName), DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName));
         }
 
         [Fact]
