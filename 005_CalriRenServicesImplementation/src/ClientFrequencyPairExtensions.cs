@@ -276,8 +276,8 @@ VALUES
 
                         // The en-US culture is passed to string.Format so the stored Ctop,
                         // waveshape and polarity text is formatted the same way whatever the
-                        // machine's culture is. Each of these strings is used as the format string
-                        // itself, so a brace in the text would be read as a format item.
+                        // machine's culture is. The Ctop text goes in as an argument, so braces in
+                        // it are stored as typed.
                         var culture = new System.Globalization.CultureInfo("en-US");
                         foreach (var pair in frequencyPairs)
                         {
@@ -303,7 +303,7 @@ VALUES
 
                             p0.Value = pair.ClientID;
                             p1.Value = pair.ProtocolID;
-                            p2.Value = string.Format(culture, pair.Ctop.ToNonEmptyTrimmedString());
+                            p2.Value = string.Format(culture, "{0}", pair.Ctop.ToNonEmptyTrimmedString());
                             p3.Value = pair.Sequence;
                             p4.Value = pair.Active;
                             p5.Value = string.Format(culture, pair.Waveshape.ToWaveshapeString());
@@ -439,7 +439,7 @@ WHERE ID=@ID";
                                 p0.Value = pair.ID;
                                 p1.Value = pair.ClientID;
                                 p2.Value = pair.ProtocolID;
-                                p3.Value = string.Format(culture, pair.Ctop.ToNonEmptyTrimmedString());
+                                p3.Value = string.Format(culture, "{0}", pair.Ctop.ToNonEmptyTrimmedString());
                                 p4.Value = pair.Sequence;
                                 p5.Value = pair.Active;
                                 p6.Value = string.Format(culture, pair.Waveshape.ToWaveshapeString());

@@ -407,11 +407,9 @@ VALUES
                                 if (isValid.Key)
                                 {
                                     protocolIDParameter.Value = frequencyPair.ProtocolID;
-                                    // The text goes through string.Format as the format string
-                                    // with no arguments. It comes out unchanged unless it contains
-                                    // braces. Braces make Format throw, and the catch then rolls
-                                    // back the whole batch.
-                                    ctopParameter.Value = string.Format(culture, frequencyPair.Ctop.ToNonEmptyTrimmedString());
+                                    // The text goes through string.Format as an argument, so it
+                                    // comes out unchanged, braces included.
+                                    ctopParameter.Value = string.Format(culture, "{0}", frequencyPair.Ctop.ToNonEmptyTrimmedString());
                                     sequenceParameter.Value = frequencyPair.Sequence;
                                     waveshapeParameter.Value = string.Format(culture, frequencyPair.Waveshape.ToWaveshapeString());
                                     freq1Parameter.Value = frequencyPair.Frequency1;

@@ -65,9 +65,12 @@ namespace CalriRen.Tests
         {
             var id = SaveProtocol("Relax").Id;
             Assert.True(Call(s => s.SaveFrequencyPair(new SaveFrequencyPairRequest { FrequencyPair = Pair(3, id) })).Success);
-            Assert.True(Call(s => s.SaveFrequencyPairs(new SaveFrequencyPairsRequest { FrequencyPairs = { Pair(4, id), Pair(5, id) } })).Success);
+            var braced = Pair(4, id);
+            braced.Ctop = "Top {1}";
+            Assert.True(Call(s => s.SaveFrequencyPairs(new SaveFrequencyPairsRequest { FrequencyPairs = { braced, Pair(5, id) } })).Success);
             var pairs = Call(s => s.GetFrequencyPairsByProtocolID(new GetFrequencyPairsByProtocolIDRequest { ProtocolID = id })).FrequencyPairs;
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, pairs.Select(p => p.Sequence));
+            Assert.Equal("Top {1}", pairs[3].Ctop);
             Assert.Equal(52.5m, pairs[4].Frequency1);
             Assert.Equal(1, Call(s => s.GetFrequencyPairByProtocolID(new GetFrequencyPairByProtocolIDRequest { ProtocolID = id })).FrequencyPair.Sequence);
 
@@ -89,6 +92,7 @@ namespace CalriRen.Tests
         {
             Assert.True(Call(s => s.SaveClient(new SaveClientRequest { Client = { PatientNumber = "0001", LastName = "Smith" } })).Success);
             var programs = new List<ClientProtocolInformation> { ClientProgram(1, "Relax", 1), ClientProgram(1, "Sleep", 2) };
+            programs[0].Frequencies[0].Ctop = "Top {1}";
             Assert.True(Call(s => s.SaveClientProtocols(new SaveClientProtocolsRequest { ClientID = 1, Protocols = programs })).Success);
 
             var saved = Call(s => s.GetClientProtocolsByID(new GetClientProtocolsByIDRequest { ID = 1 })).Protocols;
@@ -99,7 +103,8 @@ namespace CalriRen.Tests
             var pair = saved[0].Frequencies[0];
             pair.Duration = 9;
             Assert.True(Call(s => s.SaveClientFrequencyPair(new SaveClientFrequencyPairRequest { FrequencyPair = pair })).Success);
-            Assert.Equal(9, Call(s => s.GetClientFrequencyPair(new GetClientFrequencyPairRequest { ID = pair.ID })).FrequencyPair.Duration);
+            var stored = Call(s => s.GetClientFrequencyPair(new GetClientFrequencyPairRequest { ID = pair.ID })).FrequencyPair;
+            Assert.Equal((9, "Top {1}"), (stored.Duration, stored.Ctop));
             pair.ClientID = -1;
             Assert.False(Call(s => s.SaveClientFrequencyPairs(new SaveClientFrequencyPairsRequest { FrequencyPairs = { pair } })).Success);
             Assert.True(Call(s => s.DeleteClientFrequencyPair(new DeleteClientFrequencyPairRequest { ID = pair.ID })).Success);
