@@ -32,7 +32,7 @@ namespace CalriRen.Services.Implementation
         {
             if (string.IsNullOrWhiteSpace(filePath)) throw new Exception("Provided failpath was NULL or WhiteSpace.");
 
-            var pathAvailable = MakeDirectoryPathwayAvailable(Path.GetDirectoryName(filePath));
+            var pathAvailable = MakeDirectoryPathwayAvailable(Path.GetDirectoryName(Path.GetFullPath(filePath)));
 
             // The lock test comes first so a file held by another program is left in place instead
             // of making File.Delete throw.

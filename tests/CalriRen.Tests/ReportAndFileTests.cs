@@ -145,7 +145,10 @@ namespace CalriRen.Tests
         public void CsvWithoutPairsReadsBackTheProtocolsOnly()
         {
             var path = Path.Combine(Root, "bank.csv");
-            Assert.True(Call((IReportService s) => s.SaveProtocolsToCsv(new SaveProtocolsToCsvRequest { FilePath = path, Protocols = Saved("Alpha"), IncludeFrequencyPairs = false })).Success);
+            var folder = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Root);
+            try { Assert.True(Call((IReportService s) => s.SaveProtocolsToCsv(new SaveProtocolsToCsvRequest { FilePath = "bank.csv", Protocols = Saved("Alpha"), IncludeFrequencyPairs = false })).Success); }
+            finally { Directory.SetCurrentDirectory(folder); }
             Assert.StartsWith("ID,Code,Name,IsStandard,ProtocolDateCreated", File.ReadAllText(path));
             var read = Call((IReportService s) => s.GetProtocolsFromCsv(new GetProtocolsFromCsvRequest { FilePath = path })).Protocols.Single();
             Assert.Equal("Alpha", read.ProtocolName);
