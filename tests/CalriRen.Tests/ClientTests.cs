@@ -113,9 +113,9 @@ namespace CalriRen.Tests
             var second = Call(s => s.GetClientDeviceByDeviceID(new GetClientDeviceByDeviceIDRequest { DeviceID = "D-2" })).Device;
             Assert.Equal("Travel", second.DeviceName);
 
-            second.DeviceName = "Spare";
+            second.DeviceName = "Spare {2}";
             Assert.True(Call(s => s.SaveClientDevices(new SaveClientDevicesRequest { Devices = { second } })).Success);
-            Assert.Equal("Spare", Call(s => s.GetClientDevice(new GetClientDeviceRequest { ID = second.ID })).Device.DeviceName);
+            Assert.Equal("Spare {2}", Call(s => s.GetClientDevice(new GetClientDeviceRequest { ID = second.ID })).Device.DeviceName);
 
             Assert.True(Call(s => s.DeleteClientDevice(new DeleteClientDeviceRequest { ID = byClient[0].ID })).Success);
             Assert.Equal("D-2", Call(s => s.GetClientDevices(new GetClientDevicesRequest())).Devices.Single().DeviceID);
