@@ -240,8 +240,8 @@ namespace CalriRen.Services.Implementation
                 {
                     // Setup the SQL Command
                     command.CommandText = "SELECT\r\n    ID,\r\n    ClientID,\r\n    ProtocolID,\r\n    Instr2,\r\n    Note,\r\n    Name,\r\n    FullName,\r\n    Sequence,\r\n    DateCreated,\r\n    DateModified    \r\nFROM ClientProtocol\r\nWHERE ClientID=@ClientID";
-                    // Every row for the client is returned, in whatever order SQLite hands them
-                    // back.
+                    // Every row for the client is read, in whatever order SQLite hands them
+                    // back, and sorted by sequence below.
                     command.Parameters.Add(new SQLiteParameter("@ClientID", DbType.Int32) { Value = clientId });
 
                     // Using statement to retrieve from the SQLite command
@@ -278,7 +278,7 @@ namespace CalriRen.Services.Implementation
                     }
                 }
 
-                response.Protocols.OrderBy(x => x.Sequence).ToList();
+                response.Protocols = response.Protocols.OrderBy(x => x.Sequence).ToList();
 
                 // If execution reaches this point, success was achieved
                 response.Success = true;
