@@ -673,7 +673,7 @@ namespace CalriRen.Services.Implementation
                     }
                     else
                     {
-                        Directory.CreateDirectory(LogFolderLocation);
+                        Directory.CreateDirectory(Path.GetDirectoryName(LogFolderLocation));
                         Directory.Move(oldLocation, LogFolderLocation);
                     }
                 }
