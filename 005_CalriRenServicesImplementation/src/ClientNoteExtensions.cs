@@ -48,7 +48,8 @@ WHERE ID=@ID";
                     using (SQLiteDataReader reader = command.ExecuteReader())
                     {
                         // Checking if we get anything
-                        reader.Read();
+                        if (!reader.Read())
+                            return new GetNoteResponse() { Success = false, FailureInformation = "Note not found." };
                         // Loading data
                         result.Note = new ClientNoteInformation()
                         {
