@@ -344,7 +344,7 @@ namespace CalriRen.Services.Implementation
                     }
                 }
 
-                response.Protocols.OrderBy(x => x.Sequence).ToList();
+                response.Protocols = response.Protocols.OrderBy(x => x.Sequence).ToList();
 
                 // If execution reaches this point, success was achieved
                 response.Success = true;
