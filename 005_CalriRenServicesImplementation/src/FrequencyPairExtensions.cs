@@ -544,7 +544,7 @@ WHERE ID=@ID";
                                     {
                                         idParameter.Value = frequencyPair.ID;
                                         protocolIDParameter.Value = frequencyPair.ProtocolID;
-                                        ctopParameter.Value = string.Format(culture, frequencyPair.Ctop.ToNonEmptyTrimmedString());
+                                        ctopParameter.Value = string.Format(culture, "{0}", frequencyPair.Ctop.ToNonEmptyTrimmedString());
                                         sequenceParameter.Value = frequencyPair.Sequence;
                                         waveshapeParameter.Value = string.Format(culture, frequencyPair.Waveshape.ToWaveshapeString());
                                         freq1Parameter.Value = frequencyPair.Frequency1;
