@@ -130,7 +130,7 @@ AND DateCreated LIKE @DateCreated";
 		/// </summary>
 		public static GetProtocolByNameResponse GetProtocolByName(this SQLiteConnection connection, GetProtocolByNameRequest request) {
 			DatabaseUtilities.ConnectionIsValid(connection);
-			request.ProtocolName = request.ProtocolName.Trim();
+			request.ProtocolName = request.ProtocolName?.Trim();
 
 			if (request.ProtocolName.IsNullOrWhiteSpace())
 				return new GetProtocolByNameResponse {
@@ -236,7 +236,7 @@ FROM Protocol";
 					}
 				}
 
-				retVal.Protocols.OrderBy(x => x.ProtocolCode).ToList();
+				retVal.Protocols = retVal.Protocols.OrderBy(x => x.ProtocolCode).ToList();
 
 				retVal.Success = true;
 			}
@@ -677,11 +677,10 @@ VALUES
 							fullNameParam.Value = (protocol.ProtocolFullName ?? String.Empty).Trim();
 							standardParam.Value = protocol.IsStandard;
 							clonedParam.Value = protocol.ClonedFromID;
-							// Dates before the year 2000 are kept as given, and any later date is
-							// replaced by the time of this call. A default DateTime (year 1) is
-							// therefore stored as it is.
-							createdParam.Value = protocol.DateCreated.Year < 2000 ? protocol.DateCreated.ToString() : dtCreated;
-							modifiedParam.Value = protocol.DateModified.Year < 2000 ? protocol.DateModified.ToString() : dtModified;
+							// Dates from the year 2000 on are kept as given, and any earlier date
+							// (a default DateTime, year 1) is replaced by the time of this call.
+							createdParam.Value = protocol.DateCreated.Year < 2000 ? dtCreated : protocol.DateCreated.ToString();
+							modifiedParam.Value = protocol.DateModified.Year < 2000 ? dtModified : protocol.DateModified.ToString();
 
 							if (!command.ExecuteNonQuery(out var tempInsert)) {
 								LoggingMediator.Log(
@@ -718,8 +717,8 @@ VALUES
 								durationParam.Value = fp.Duration;
 								polarityParam.Value = string.Format(cultureInfo, fp.Polarity.ToPolarityString());
 
-								createdParam.Value = protocol.DateCreated.Year < 2000 ? protocol.DateCreated.ToString() : dtCreated;
-								modifiedParam.Value = protocol.DateModified.Year < 2000 ? protocol.DateModified.ToString() : dtModified;
+								createdParam.Value = protocol.DateCreated.Year < 2000 ? dtCreated : protocol.DateCreated.ToString();
+								modifiedParam.Value = protocol.DateModified.Year < 2000 ? dtModified : protocol.DateModified.ToString();
 
 								if (command.ExecuteNonQuery(out var tempFPInsert)) {
 									frequencyPairsCount -= tempFPInsert;
@@ -908,6 +907,10 @@ WHERE ID=@ID";
 			// Every ID must be at least 1, or nothing is deleted.
 			if (ids.Any(x => x < 1))
 				return new DeleteProtocolsResponse { Success = false, FailureInformation = "Provided Protocols IDs were invalid." };
+
+			// An empty list has nothing to delete.
+			if (ids.Count == 0)
+				return new DeleteProtocolsResponse { Success = true };
 
 			var retVal = new DeleteProtocolsResponse();
 
