@@ -1232,7 +1232,7 @@ namespace CalriRen.Services.Implementation
             {
                 var validFiles = sqliteFiles.Where(f => Path.GetExtension(f).Equals(".sqlite", StringComparison.OrdinalIgnoreCase));
                 if (!validFiles.Any())
-                    return true;
+                    return false;
 
                 Dictionary<int, (DateTime FileDate, string SqliteFile)> standardProtocolVersions = new Dictionary<int, (DateTime FileDate, string SqliteFile)>();
                 foreach (var sqliteStandardFile in validFiles)
@@ -1257,7 +1257,7 @@ namespace CalriRen.Services.Implementation
                     standardProtocolVersions.Add(version, (date, sqliteStandardFile));
                 }
 
-                var highestVersion = standardProtocolVersions.OrderByDescending(f => f.Value);
+                var highestVersion = standardProtocolVersions.OrderByDescending(f => f.Key);
                 var latestVersion = highestVersion.FirstOrDefault();
                 if (latestVersion.Key < 1 || string.IsNullOrWhiteSpace(latestVersion.Value.Item2))
                 {
@@ -2648,8 +2648,6 @@ namespace CalriRen.Services.Implementation
 
                     connection.Close();
                 }
-
-                response.Success = true;
 
                 return response;
             }
