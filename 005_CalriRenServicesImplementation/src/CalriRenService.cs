@@ -1236,7 +1236,7 @@ namespace CalriRen.Services.Implementation
             {
                 var validFiles = sqliteFiles.Where(f => Path.GetExtension(f).Equals(".sqlite", StringComparison.OrdinalIgnoreCase));
                 if (!validFiles.Any())
-                    return true;
+                    return false;
 
                 Dictionary<int, (DateTime FileDate, string SqliteFile)> standardProtocolVersions = new Dictionary<int, (DateTime FileDate, string SqliteFile)>();
                 foreach (var sqliteStandardFile in validFiles)
@@ -1261,7 +1261,7 @@ namespace CalriRen.Services.Implementation
                     standardProtocolVersions.Add(version, (date, sqliteStandardFile));
                 }
 
-                var highestVersion = standardProtocolVersions.OrderByDescending(f => f.Value);
+                var highestVersion = standardProtocolVersions.OrderByDescending(f => f.Key);
                 var latestVersion = highestVersion.FirstOrDefault();
                 if (latestVersion.Key < 1 || string.IsNullOrWhiteSpace(latestVersion.Value.Item2))
                 {
@@ -2652,8 +2652,6 @@ namespace CalriRen.Services.Implementation
 
                     connection.Close();
                 }
-
-                response.Success = true;
 
                 return response;
             }
