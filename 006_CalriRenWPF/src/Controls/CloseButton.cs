@@ -74,7 +74,9 @@ namespace CalriRen.WPF.Controls
             if (names.Count > 0)
             {
                 // OK and Discard All each record their result on the message box model and close
-                // it.
+                // it. Only Discard All lets the application exit; OK, or closing the warning, keeps
+                // it open.
+                canExit = false;
                 var actions = new List<IViewAction> { 
                     new MessageBoxViewAction("OK", false, (a1, o1) => { if (a1 is MessageBoxViewAction a) { a.Model.Result = MessageBoxResults.OK; Controller.CloseViewForModel(a.Model); canExit = false; }}),
                     new MessageBoxViewAction("Discard All", false, (a2, o2) => { if (a2 is MessageBoxViewAction a) { a.Model.Result = MessageBoxResults.No; Controller.CloseViewForModel(a.Model); canExit = true; }}) 
