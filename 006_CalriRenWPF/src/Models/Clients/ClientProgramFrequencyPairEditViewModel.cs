@@ -90,14 +90,16 @@ namespace CalriRen.WPF.Models.Clients
                     MessageBoxImages.Information, MessageBoxResults.OK,
                     s =>
                     {
-                        // With no message box result the form stays open.
+                        // With no message box result, or Cancel, the form stays open. Yes closes
+                        // it only once the pair is valid and saved.
                         if (s?.ModelMessageBox != null)
                         {
                             if (s.ModelMessageBox.Result == MessageBoxResults.Yes)
                             {
                                 DoSave();
                             }
-                            DoClose(this);
+                            else if (s.ModelMessageBox.Result == MessageBoxResults.No)
+                                DoClose(this);
                         }
                     });
             }

@@ -86,7 +86,8 @@ namespace CalriRen.WPF.Models.Clients
 				Controller.Message("Data has changed. Save changes?", Resources.MessageHeader_SaveChanges, MessageBoxButtons.YesNoCancel, MessageBoxImages.Warning, MessageBoxResults.OK, 
 					s =>
 					{
-						// With no message box result nothing happens and the dialog stays open.
+						// With no message box result, or Cancel, nothing happens and the dialog
+						// stays open.
 						if (s?.ModelMessageBox != null)
 						{
 							if (s.ModelMessageBox.Result == MessageBoxResults.Yes)
@@ -94,7 +95,8 @@ namespace CalriRen.WPF.Models.Clients
 								// DoSave closes the dialog itself only when validation passes.
 								DoSave();
 							}
-							DoClose(this);
+							else if (s.ModelMessageBox.Result == MessageBoxResults.No)
+								DoClose(this);
 						}
 					});
 			else
