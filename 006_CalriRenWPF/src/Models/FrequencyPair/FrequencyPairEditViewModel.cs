@@ -173,14 +173,16 @@ namespace CalriRen.WPF.Models.FrequencyPair
                     MessageBoxResults.Ok,
                     s =>
                     {
-                        // Without a message box result nothing happens and the dialog stays open.
+                        // Without a message box result, or with the box closed unanswered (Cancel),
+                        // nothing happens and the dialog stays open.
                         if (s != null && s.ModelMessageBox != null)
                         {
-                            // Yes saves; No closes without saving.
+                            // Yes saves, closing the dialog only when the fields are valid; No
+                            // closes without saving.
                             if (s.ModelMessageBox.Result == MessageBoxResults.Yes)
                                 DoSave();
-
-                            DoClose(this);
+                            else if (s.ModelMessageBox.Result == MessageBoxResults.No)
+                                DoClose(this);
                         }
                     });
             }

@@ -139,14 +139,15 @@ namespace CalriRen.WPF.Models.FrequencyPair
                     MessageBoxResults.Ok,
                     s =>
                     {
-                        // Without a message box result nothing happens and the dialog stays open.
-                        // Yes saves, No closes without saving.
+                        // Without a message box result, or with the box closed unanswered (Cancel),
+                        // nothing happens and the dialog stays open. Yes saves, closing the dialog
+                        // only when the fields are valid; No closes without saving.
                         if (s != null && s.ModelMessageBox != null)
                         {
                             if (s.ModelMessageBox.Result == MessageBoxResults.Yes)
                                 DoSave();
-
-                            DoClose(this);
+                            else if (s.ModelMessageBox.Result == MessageBoxResults.No)
+                                DoClose(this);
                         }
                     });
             else
