@@ -64,9 +64,9 @@ namespace CalriRen.WPF.Models.Profile
             if (HasChanges)
                 Controller.Message("Data has changed. Save changes?", Resources.MessageHeader_SaveChanges, MessageBoxButtons.YesNoCancel, MessageBoxImages.Warning, MessageBoxResults.OK, messageBoxResult => 
                 {
-                    // A missing result leaves the view open; any answer other than Yes closes it
-                    // without saving.
-                    if (messageBoxResult?.ModelMessageBox is null) return;
+                    // A missing result or Cancel leaves the view open; No closes it without
+                    // saving.
+                    if (messageBoxResult?.ModelMessageBox is null || messageBoxResult.ModelMessageBox.Result == MessageBoxResults.Cancel) return;
                     
                     // DoSave only starts the background save, so the view closes without waiting
                     // for the save to finish or report.
