@@ -489,8 +489,11 @@ namespace CalriRen.WPF.Models.ProtocolBank
         /// <param name="frequencyPairVM">the frequency pair to be added or updated</param>
         public void AddFrequencyPair(FrequencyPairEditViewModel frequencyPairVM)
         {
-            // Rechecks the limit because pairs may have been added while the edit form was open.
-            if (Frequencies.Count >= StartViewModel.Current.MaxFrequencyPairs)
+            // Rechecks the limit for a new pair (an unsaved ID with no pair at its Sequence),
+            // because pairs may have been added while the edit form was open. An edited pair
+            // replaces its own entry, so the limit does not apply to it.
+            if (Frequencies.Count >= StartViewModel.Current.MaxFrequencyPairs && frequencyPairVM?.ID == -1 &&
+                Frequencies.All(y => y.Sequence != frequencyPairVM.Sequence))
             {//protect against race condition.
                 return;
             }
