@@ -742,17 +742,22 @@ namespace CalriRen.WPF.Models.ProtocolBank
             }
             // Expects the dragged data to be a single FrequencyPairViewModel.
             var insertItem = (FrequencyPairViewModel)dropInfo.Data;
+            // InsertIndex counts the rows before the removal, so a pair dragged downward goes one
+            // place earlier in the shortened list.
+            var insertIndex = dropInfo.InsertIndex;
+            var oldIndex = Frequencies.IndexOf(insertItem);
+            if (oldIndex >= 0 && oldIndex < insertIndex) insertIndex--;
             Frequencies.Remove(insertItem);
-            // After the removal the list is one shorter, so an InsertIndex at or past its count
+            // After the removal the list is one shorter, so an insert index at or past its count
             // appends instead.
-            if (Frequencies.Count <= dropInfo.InsertIndex)
+            if (Frequencies.Count <= insertIndex)
             {
                 //protect against drop below last item.
                 Frequencies.Add(insertItem);
             }
             else
             {
-                Frequencies.Insert(dropInfo.InsertIndex, insertItem);
+                Frequencies.Insert(insertIndex, insertItem);
             }
             Resequence();
             NotifyChanged("Frequencies");
