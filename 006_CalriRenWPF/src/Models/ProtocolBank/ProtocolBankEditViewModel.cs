@@ -465,14 +465,19 @@ namespace CalriRen.WPF.Models.ProtocolBank
                     MessageBoxButtons.YesNo, MessageBoxImages.Information,
                     callback: x =>
                     {
-                        // Without a message box result, nothing happens and the form stays open.
+                        // Without a message box result, or with the box closed unanswered
+                        // (Cancel), nothing happens and the form stays open.
                         if (x?.ModelMessageBox != null)
                         {
-                            // Either answer closes the form; Yes first starts the save.
+                            // Yes saves, and a valid, successful save closes the form; No closes
+                            // it without saving.
                             if (x.ModelMessageBox.Result == MessageBoxResults.Yes)
                                 DoSave();
-                            StartViewModel.Current.EditPageOpen = false;
-                            DoClose(this);
+                            else if (x.ModelMessageBox.Result == MessageBoxResults.No)
+                            {
+                                StartViewModel.Current.EditPageOpen = false;
+                                DoClose(this);
+                            }
                         }
                     });
             }
