@@ -746,7 +746,7 @@ namespace CalriRen.WPF.Models.Clients
                             prescriptionRequest.Note = Notes;
 
                             ServiceClient.Call<IReportService>(s => prescriptionResponse = s.GetProtocolPrescriptionReport(prescriptionRequest));
-                            reportResponse = new BaseReportResponse { Success = prescriptionResponse.Success, FailureInformation = prescriptionResponse.FailureInformation, ReportBytes = prescriptionResponse.ReportBytes };
+                            reportResponse = prescriptionResponse == null ? null : new BaseReportResponse { Success = prescriptionResponse.Success, FailureInformation = prescriptionResponse.FailureInformation, ReportBytes = prescriptionResponse.ReportBytes };
                             break;
                         case ReportType.ProgramActual:
                             path = Path.Combine(path, $"{Resources.ReportName_Program}").AppendExtension(".pdf");
@@ -775,13 +775,13 @@ namespace CalriRen.WPF.Models.Clients
                             Mapper.Map(this, programsRequest.Client);
                             programsRequest.Note = Notes;
                             ServiceClient.Call<IReportService>(s => programsResponse = s.GetClientProtocolsReport(programsRequest));
-                            reportResponse = new BaseReportResponse { Success = programsResponse.Success, FailureInformation = programsResponse.FailureInformation, ReportBytes = programsResponse.ReportBytes };
+                            reportResponse = programsResponse == null ? null : new BaseReportResponse { Success = programsResponse.Success, FailureInformation = programsResponse.FailureInformation, ReportBytes = programsResponse.ReportBytes };
                             break;
                     }
 
                     // The path is reassigned inside the worker, and the completion callback reads
-                    // that reassigned value. A report type not handled above leaves reportResponse
-                    // null, so nothing is written.
+                    // that reassigned value. A report type not handled above, or no reply from the
+                    // service, leaves reportResponse null, so nothing is written.
                     if (reportResponse != null && path.MakeFilePathwayAvailable())
                     {
                         try

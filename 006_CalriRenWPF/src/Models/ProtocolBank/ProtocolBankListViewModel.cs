@@ -459,7 +459,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
                             GetProtocolsListReportResponse listResponse = null;
                             var listRequest = new GetProtocolsListReportRequest();
                             ServiceClient.Call<IReportService>(s => { listResponse = s.GetProtocolListReport(listRequest); });
-                            reportResponse = new BaseReportResponse() { Success = listResponse.Success, FailureInformation = listResponse.FailureInformation, ReportBytes = listResponse.ReportBytes };
+                            reportResponse = listResponse == null ? null : new BaseReportResponse() { Success = listResponse.Success, FailureInformation = listResponse.FailureInformation, ReportBytes = listResponse.ReportBytes };
                             break;
                         case ReportType.ProtocolBankDetail:
                             filePath = Path.Combine(filePath, $"{Resources.ReportName_Detail}-{DateTime.Now:yyyyMMddHHmmss}").AppendExtension(".pdf");
@@ -475,7 +475,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
                             }
 
                             ServiceClient.Call<IReportService>(s => { detailResponse = s.GetProtocolDetailReport(detailRequest); });
-                            reportResponse = new BaseReportResponse() { Success = detailResponse.Success, FailureInformation = detailResponse.FailureInformation, ReportBytes = detailResponse.ReportBytes };
+                            reportResponse = detailResponse == null ? null : new BaseReportResponse() { Success = detailResponse.Success, FailureInformation = detailResponse.FailureInformation, ReportBytes = detailResponse.ReportBytes };
                             break;
                     }
 
