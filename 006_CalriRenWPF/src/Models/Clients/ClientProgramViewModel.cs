@@ -1052,7 +1052,8 @@ namespace CalriRen.WPF.Models.Clients
             response =>
             {
                 // The deletion queue is cleared only on success. After a failed save, the
-                // deletions go out with the next one.
+                // deletions go out with the next one; the form is enabled again and the failure
+                // shown.
                 if (response != null && response.Success)
                 {
                     _forDelete.Clear();
@@ -1060,6 +1061,11 @@ namespace CalriRen.WPF.Models.Clients
                     // (SaveExpirationDate calls GetClientProtocols). The reload clears HasChanges
                     // and performs any pending navigation.
                     SaveExpirationDate();
+                }
+                else
+                {
+                    Loading = false;
+                    Controller.Message(response == null ? "Unable to communicate with the service." : response.FailureInformation, Resources.MessageHeader_SaveError);
                 }
             },
             this,
