@@ -1226,6 +1226,13 @@ namespace CalriRen.WPF.Models.Clients
             },
             response =>
             {
+                // A failed load keeps the list as it was and shows the failure.
+                if (!response.Success)
+                {
+                    Loading = false;
+                    Controller.Message(response.FailureInformation, Resources.MessageHeader_ServiceError);
+                    return;
+                }
                 // Protocols are sorted by stored Sequence before Resequence closes any gaps.
                 // HasChanges is then forced back to false, so renumbering on load is not treated
                 // as an edit.
