@@ -500,9 +500,9 @@ namespace CalriRen.WPF.Models.User
                                                     LoggingMediator.Log(ex);
                                                     canSave = false;
                                                 }
-                                                // Success is reported from whether the target file
-                                                // exists after the copy attempt.
-                                                var result = new { BackupSuccess = File.Exists(newLoc), NewLoc = newLoc };
+                                                // Success is reported only when the copy ran without
+                                                // error and the target file exists after it.
+                                                var result = new { BackupSuccess = canSave && File.Exists(newLoc), NewLoc = newLoc };
                                                 return result;
                                             }, response =>
                                                {
@@ -1068,7 +1068,7 @@ namespace CalriRen.WPF.Models.User
                                                     LoggingMediator.Log(ex);
                                                     canSave = false;
                                                 }
-                                                var result = new { BackupSuccess = File.Exists(newLoc), NewLoc = newLoc };
+                                                var result = new { BackupSuccess = canSave && File.Exists(newLoc), NewLoc = newLoc };
                                                 return result;
                                             }, response =>
                                                {
