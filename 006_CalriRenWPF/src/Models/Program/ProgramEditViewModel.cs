@@ -930,7 +930,7 @@ namespace CalriRen.WPF.Models.Program
                 if (!value) return;
 
                 AutoFind = false;
-                SaveComPortPreference(1);
+                SaveComPortPreference(SelectedPort?.Value ?? 1);
             }
         }
         /// <summary>
