@@ -357,9 +357,9 @@ namespace CalriRen.WPF.Models.Program
         /// </summary>
         public void DoManualFind()
         {
-            // Returns silently unless manual mode is on, the form is enabled and a port is
-            // selected.
-            if (!(ManualFind && IsFormEnabled) || SelectedPort == null) return;
+            // Returns silently, with Find Device enabled again, unless manual mode is on, the
+            // form is enabled and a port is selected.
+            if (!(ManualFind && IsFormEnabled) || SelectedPort == null) { CanSearch = true; return; }
 
             IsFormEnabled = false;
             PerformingSearch = true;
