@@ -657,6 +657,7 @@ namespace CalriRen.WPF.Models.Home
                     // Without any response from the service the app cannot tell whether it may
                     // write, so it shuts down.
                     Application.Current.Shutdown();
+                    break;
                 }
                 else if (response.Success && response.HasWriteAccess) break;
 
