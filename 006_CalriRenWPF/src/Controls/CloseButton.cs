@@ -83,7 +83,7 @@ namespace CalriRen.WPF.Controls
                 };
                 Controller.Message("Please Save or Discard the changes made to the following:" + Environment.NewLine + names.ToDotPointList("-", 1),
                     "Warning",
-                    MessageBoxButtons.Ok,
+                    MessageBoxButtons.OK,
                     MessageBoxImages.Shield,
                     MessageBoxResults.OK,
                     null,

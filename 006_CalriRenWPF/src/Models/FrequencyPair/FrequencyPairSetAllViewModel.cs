@@ -209,7 +209,7 @@ namespace CalriRen.WPF.Models.FrequencyPair
                 // message with list of invalids
                 Controller.Message(
                     $@"The following input field{(nbr > 1 ? "s are" : " is")} invalid:{Environment.NewLine}{invalidFields.ToDotPointList("-")}",
-                    "Invalid input", MessageBoxButtons.Ok, MessageBoxImages.Information,
+                    "Invalid input", MessageBoxButtons.OK, MessageBoxImages.Information,
                     MessageBoxResults.Ok, null);
             }
 
