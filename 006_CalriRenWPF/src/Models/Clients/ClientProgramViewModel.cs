@@ -746,7 +746,7 @@ namespace CalriRen.WPF.Models.Clients
                             prescriptionRequest.Note = Notes;
 
                             ServiceClient.Call<IReportService>(s => prescriptionResponse = s.GetProtocolPrescriptionReport(prescriptionRequest));
-                            reportResponse = new BaseReportResponse { Success = prescriptionResponse.Success, FailureInformation = prescriptionResponse.FailureInformation, ReportBytes = prescriptionResponse.ReportBytes };
+                            reportResponse = prescriptionResponse == null ? null : new BaseReportResponse { Success = prescriptionResponse.Success, FailureInformation = prescriptionResponse.FailureInformation, ReportBytes = prescriptionResponse.ReportBytes };
                             break;
                         case ReportType.ProgramActual:
                             path = Path.Combine(path, $"{Resources.ReportName_Program}").AppendExtension(".pdf");
@@ -775,13 +775,13 @@ namespace CalriRen.WPF.Models.Clients
                             Mapper.Map(this, programsRequest.Client);
                             programsRequest.Note = Notes;
                             ServiceClient.Call<IReportService>(s => programsResponse = s.GetClientProtocolsReport(programsRequest));
-                            reportResponse = new BaseReportResponse { Success = programsResponse.Success, FailureInformation = programsResponse.FailureInformation, ReportBytes = programsResponse.ReportBytes };
+                            reportResponse = programsResponse == null ? null : new BaseReportResponse { Success = programsResponse.Success, FailureInformation = programsResponse.FailureInformation, ReportBytes = programsResponse.ReportBytes };
                             break;
                     }
 
                     // The path is reassigned inside the worker, and the completion callback reads
-                    // that reassigned value. A report type not handled above leaves reportResponse
-                    // null, so nothing is written.
+                    // that reassigned value. A report type not handled above, or no reply from the
+                    // service, leaves reportResponse null, so nothing is written.
                     if (reportResponse != null && path.MakeFilePathwayAvailable())
                     {
                         try
@@ -1052,7 +1052,8 @@ namespace CalriRen.WPF.Models.Clients
             response =>
             {
                 // The deletion queue is cleared only on success. After a failed save, the
-                // deletions go out with the next one.
+                // deletions go out with the next one; the form is enabled again and the failure
+                // shown.
                 if (response != null && response.Success)
                 {
                     _forDelete.Clear();
@@ -1060,6 +1061,11 @@ namespace CalriRen.WPF.Models.Clients
                     // (SaveExpirationDate calls GetClientProtocols). The reload clears HasChanges
                     // and performs any pending navigation.
                     SaveExpirationDate();
+                }
+                else
+                {
+                    Loading = false;
+                    Controller.Message(response == null ? "Unable to communicate with the service." : response.FailureInformation, Resources.MessageHeader_SaveError);
                 }
             },
             this,
@@ -1220,6 +1226,13 @@ namespace CalriRen.WPF.Models.Clients
             },
             response =>
             {
+                // A failed load keeps the list as it was and shows the failure.
+                if (!response.Success)
+                {
+                    Loading = false;
+                    Controller.Message(response.FailureInformation, Resources.MessageHeader_ServiceError);
+                    return;
+                }
                 // Protocols are sorted by stored Sequence before Resequence closes any gaps.
                 // HasChanges is then forced back to false, so renumbering on load is not treated
                 // as an edit.

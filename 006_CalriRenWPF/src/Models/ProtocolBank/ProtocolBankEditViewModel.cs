@@ -465,14 +465,19 @@ namespace CalriRen.WPF.Models.ProtocolBank
                     MessageBoxButtons.YesNo, MessageBoxImages.Information,
                     callback: x =>
                     {
-                        // Without a message box result, nothing happens and the form stays open.
+                        // Without a message box result, or with the box closed unanswered
+                        // (Cancel), nothing happens and the form stays open.
                         if (x?.ModelMessageBox != null)
                         {
-                            // Either answer closes the form; Yes first starts the save.
+                            // Yes saves, and a valid, successful save closes the form; No closes
+                            // it without saving.
                             if (x.ModelMessageBox.Result == MessageBoxResults.Yes)
                                 DoSave();
-                            StartViewModel.Current.EditPageOpen = false;
-                            DoClose(this);
+                            else if (x.ModelMessageBox.Result == MessageBoxResults.No)
+                            {
+                                StartViewModel.Current.EditPageOpen = false;
+                                DoClose(this);
+                            }
                         }
                     });
             }
@@ -489,8 +494,11 @@ namespace CalriRen.WPF.Models.ProtocolBank
         /// <param name="frequencyPairVM">the frequency pair to be added or updated</param>
         public void AddFrequencyPair(FrequencyPairEditViewModel frequencyPairVM)
         {
-            // Rechecks the limit because pairs may have been added while the edit form was open.
-            if (Frequencies.Count >= StartViewModel.Current.MaxFrequencyPairs)
+            // Rechecks the limit for a new pair (an unsaved ID with no pair at its Sequence),
+            // because pairs may have been added while the edit form was open. An edited pair
+            // replaces its own entry, so the limit does not apply to it.
+            if (Frequencies.Count >= StartViewModel.Current.MaxFrequencyPairs && frequencyPairVM?.ID == -1 &&
+                Frequencies.All(y => y.Sequence != frequencyPairVM.Sequence))
             {//protect against race condition.
                 return;
             }
@@ -739,17 +747,22 @@ namespace CalriRen.WPF.Models.ProtocolBank
             }
             // Expects the dragged data to be a single FrequencyPairViewModel.
             var insertItem = (FrequencyPairViewModel)dropInfo.Data;
+            // InsertIndex counts the rows before the removal, so a pair dragged downward goes one
+            // place earlier in the shortened list.
+            var insertIndex = dropInfo.InsertIndex;
+            var oldIndex = Frequencies.IndexOf(insertItem);
+            if (oldIndex >= 0 && oldIndex < insertIndex) insertIndex--;
             Frequencies.Remove(insertItem);
-            // After the removal the list is one shorter, so an InsertIndex at or past its count
+            // After the removal the list is one shorter, so an insert index at or past its count
             // appends instead.
-            if (Frequencies.Count <= dropInfo.InsertIndex)
+            if (Frequencies.Count <= insertIndex)
             {
                 //protect against drop below last item.
                 Frequencies.Add(insertItem);
             }
             else
             {
-                Frequencies.Insert(dropInfo.InsertIndex, insertItem);
+                Frequencies.Insert(insertIndex, insertItem);
             }
             Resequence();
             NotifyChanged("Frequencies");
