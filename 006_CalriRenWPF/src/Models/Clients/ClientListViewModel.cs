@@ -178,24 +178,31 @@ namespace CalriRen.WPF.Models.Clients
             }
         }
 
+        private int _filterRun;
+
         private void Filter()
         {
+            // Each filter is numbered; a worker that completes after a later filter has started
+            // is dropped. The worker reads a copy, as a reload refills Clients in place.
+            var run = ++_filterRun;
             // An empty or whitespace search shows every client.
             if (!SearchText.IsNullOrWhiteSpace())
             {
+                var clients = Clients.ToList();
                 AsyncWorker.Execute(() =>
                     {
                         // Leading and trailing spaces in the search text are ignored.
                         var search = SearchText.ToLower().Trim();
                         // A client matches when the text appears, ignoring case, in the first
                         // name, last name, doctor name or patient number.
-                        var response = Clients.Where(s => (s.FirstName.Contains(search, StringComparison.OrdinalIgnoreCase) 
+                        var response = clients.Where(s => (s.FirstName.Contains(search, StringComparison.OrdinalIgnoreCase) 
                             || s.LastName.Contains(search, StringComparison.OrdinalIgnoreCase) 
                             || s.DoctorName.Contains(search, StringComparison.OrdinalIgnoreCase)) 
                             || s.PatientNumber.Contains(search, StringComparison.OrdinalIgnoreCase)).ToList();
                         return response;
                     }, response =>
                     {
+                        if (run != _filterRun) return;
                         FilteredClients.Clear();
                         FilteredClients.AddRange(response);
                     });
