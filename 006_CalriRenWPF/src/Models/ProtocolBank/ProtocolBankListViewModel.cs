@@ -523,7 +523,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
         /// <summary>
         /// Returns the next free four-digit code. Codes are walked in descending string order, and
         /// the first one that parses as an integer is taken and incremented: with "0007" and "0012"
-        /// present, this returns "0013". With no protocols at all, it returns "0001". The "0000"
+        /// present, this returns "0013". With no code that parses, it returns "0001". The "0000"
         /// format only pads, so 12345 stays "12345".
         /// </summary>
         private string GetNextCode()
@@ -534,8 +534,8 @@ namespace CalriRen.WPF.Models.ProtocolBank
             {
                 if (p == null) continue;
                 var code = p.ProtocolCode;
-                if (!int.TryParse(code, out number)) continue;
-                number++;
+                if (!int.TryParse(code, out var parsed)) continue;
+                number = parsed + 1;
                 break;
             }
 
