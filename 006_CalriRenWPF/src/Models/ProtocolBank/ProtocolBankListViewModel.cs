@@ -26,6 +26,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
         private ProtocolBankEditViewModel _selectedProtocol;
         private ObservableCollection<ProtocolBankEditViewModel> _filteredProtocols = new ObservableCollection<ProtocolBankEditViewModel>();
         private string _searchText;
+        private int _filterRun;
         private bool _selectAll;
         private bool _loading = false;
         private bool _isFormEnabled = true;
@@ -594,18 +595,22 @@ namespace CalriRen.WPF.Models.ProtocolBank
         {
 
             // With no search text the copy is made synchronously. With search text it is built on
-            // a worker and assigned when the worker completes.
+            // a worker and assigned when the worker completes, unless a later filter has started
+            // meanwhile. The worker reads a copy, as a reload fills a new Protocols list.
+            var run = ++_filterRun;
             if (!SearchText.IsNullOrWhiteSpace())
             {
+                var protocols = Protocols.ToList();
                 AsyncWorker.Execute(() =>
                 {
                     string search = SearchText.Trim();
                     // The match is case-insensitive on either name or code, using the trimmed
                     // search text.
-                    var list = Protocols.Where(s => s.ProtocolName.Contains(search, StringComparison.OrdinalIgnoreCase) || s.ProtocolCode.Contains(search, StringComparison.OrdinalIgnoreCase)).ToList();
+                    var list = protocols.Where(s => s.ProtocolName.Contains(search, StringComparison.OrdinalIgnoreCase) || s.ProtocolCode.Contains(search, StringComparison.OrdinalIgnoreCase)).ToList();
                     return list;
                 }, response =>
                 {
+                    if (run != _filterRun) return;
                     FilteredProtocols = new ObservableCollection<ProtocolBankEditViewModel>(response);
                 });
             }
