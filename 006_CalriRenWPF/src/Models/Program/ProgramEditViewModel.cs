@@ -87,6 +87,9 @@ namespace CalriRen.WPF.Models.Program
             GetComPortPreference();
 
             _comm = new Communications();
+            // Status messages raised by _comm while sending are copied into SendProtocolsStatus
+            // for display; subscribed once here, as the same _comm serves every send.
+            _comm.StatusUpdated += (s, status) => { SendProtocolsStatus = status; };
             
             CanSearch = true;
             IsFormEnabled = true;
@@ -455,9 +458,6 @@ namespace CalriRen.WPF.Models.Program
                 AsyncWorker.Execute(
                     () =>
                     {
-                        // Status messages raised by _comm while sending are copied into
-                        // SendProtocolsStatus for display.
-                        _comm.StatusUpdated += (s, status) => { SendProtocolsStatus = status; };
                         // MapProtocols also refreshes _prescriptionCache, so a later error export
                         // contains exactly what was sent.
                         return _comm.SendProtocols(MapProtocols(), ExpirationDate.Value);
