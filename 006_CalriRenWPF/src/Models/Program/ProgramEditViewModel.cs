@@ -665,10 +665,9 @@ namespace CalriRen.WPF.Models.Program
                         }
                         catch
                         {
-                            // These fields are set on a response that nothing reads afterwards, so
-                            // the user sees no message here.
                             response.FailureInformation = "Error while generating report.";
                             response.Success = false;
+                            HandleReportResponse(response, path);
                         }
                     },
                     this);
