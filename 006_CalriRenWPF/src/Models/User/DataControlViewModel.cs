@@ -42,10 +42,10 @@ namespace CalriRen.WPF.Models.User
         public DataControlViewModel()
         {
             // GetProfile goes first so that IsFormEnabled is set false and the profile request
-            // starts. Database details are requested only after the profile reply arrives.
+            // starts. Database details are requested only after the profile reply arrives, and
+            // their reply enables the form.
             GetProfile();
             AddActions();
-            IsFormEnabled = true;
         }
 
         /// <summary>
