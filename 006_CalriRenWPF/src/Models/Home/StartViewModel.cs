@@ -497,7 +497,7 @@ namespace CalriRen.WPF.Models.Home
                 // provider.
                 var oledbKey = Registry.ClassesRoot.OpenSubKey(@"TypeLib\{50BAEECA-ED25-11D2-B97B-000000000000}");
                 result = oledbKey != null;
-                Registry.ClassesRoot.Close();
+                oledbKey?.Close();
             }
             catch (Exception e)
             {
@@ -521,7 +521,7 @@ namespace CalriRen.WPF.Models.Home
                     var oleDBSetupPath = Path.Combine(currentDirectory, "VFPOLEDBSetup.msi");
 
                     // Shell execute opens the .msi file with its associated installer.
-                    Process process = new Process
+                    using Process process = new Process
                     {
                         StartInfo =
                         {
