@@ -345,6 +345,7 @@ namespace CalriRen.WPF.Models.Clients
                                                }
                                                Protocols.Remove(item);
                                            }
+                                           Duration = ProtocolUtilities.GetProtocolsDuration(Protocols.ToList());
                                            HasChanges = true;
                                            Loading = false;
                                        }
