@@ -1388,12 +1388,13 @@ namespace CalriRen.WPF.Models.Clients
             // The cast throws if the dragged data is not a client protocol. DragOver accepts every
             // drag as a move.
             var source = (ClientProtocolViewModel)dropInfo.Data;
+            // InsertIndex counts the source in its old place, so it is one less once a source
+            // above it has been removed. An index at or beyond the end appends the item.
+            var insertIndex = Protocols.IndexOf(source) < dropInfo.InsertIndex ? dropInfo.InsertIndex - 1 : dropInfo.InsertIndex;
             Protocols.Remove(source);
-            // InsertIndex is used after the source has been removed. An index at or beyond the end
-            // appends the item.
-            if (Protocols.Count > dropInfo.InsertIndex)
+            if (Protocols.Count > insertIndex)
             {
-                Protocols.Insert(dropInfo.InsertIndex, source);
+                Protocols.Insert(insertIndex, source);
             }
             else
             {
