@@ -57,19 +57,6 @@ namespace CalriRen.DataConverter
                         _importLog.AppendLog("Skipping Profile import");
                     }
 
-                    // Clients are imported before protocols. Client protocols are linked to stored
-                    // protocols by name, so protocols that appear only in this import are not
-                    // linked yet at that point.
-                    if (parameters.importClients)
-                    {
-                        _importLog.AppendLog("Beginning Clients import");
-                        clientInsertResult = InsertClients(oleConnection, "select * from client");
-                    }
-                    else
-                    {
-                        _importLog.AppendLog("Skipping Clients import");
-                    }
-
                     if (parameters.importProtocols)
                     {
                         _importLog.AppendLog("Beginning Protocols import");
@@ -78,6 +65,18 @@ namespace CalriRen.DataConverter
                     else
                     {
                         _importLog.AppendLog("Skipping Protocols import");
+                    }
+
+                    // Clients are imported after protocols: client protocols are linked to stored
+                    // protocols by name, so the protocols of this import must be stored first.
+                    if (parameters.importClients)
+                    {
+                        _importLog.AppendLog("Beginning Clients import");
+                        clientInsertResult = InsertClients(oleConnection, "select * from client");
+                    }
+                    else
+                    {
+                        _importLog.AppendLog("Skipping Clients import");
                     }
 
                     if (!profileInsertResult || protocolInsertResult == false || !clientInsertResult)
@@ -1084,11 +1083,11 @@ namespace CalriRen.DataConverter
                             var cpOldId = -1;
 
                             // Old and new client protocols are matched by trimmed,
-                            // case-insensitive name. If two client protocols share a name, both
-                            // resolve to the first old mode_id found.
+                            // case-insensitive name and by the renumbered sequence, so two client
+                            // protocols that share a name each find their own old mode_id.
                             foreach (var pm in protocolMap)
                             {
-                                if (pm.Value != null && pm.Value.ProtocolName.Trim().Equals(cp.ProtocolName.Trim(), StringComparison.OrdinalIgnoreCase))
+                                if (pm.Value != null && pm.Value.ProtocolName.Trim().Equals(cp.ProtocolName.Trim(), StringComparison.OrdinalIgnoreCase) && pm.Value.Sequence == cp.Sequence)
                                 {
                                     cpOldId = pm.Value.ID;
                                     break;

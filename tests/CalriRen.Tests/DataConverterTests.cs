@@ -110,6 +110,20 @@ namespace CalriRen.Tests
         }
 
         [Fact]
+        public void ClientProtocolsLinkToTheImportedBankAndKeepTheirOwnPairs()
+        {
+            Fox("client", Client, new object[] { 1, "Ann", "Lee", "1001", 0, 5 });
+            Fox("mode", Mode, new object[] { 11, 1, "Focus", 1 }, new object[] { 12, 1, "Focus", 2 });
+            Fox("program", Program, new object[] { 11, 1, "C", true, 1, 10, 20, 100, 5, "Positive", "Gentle" }, new object[] { 12, 1, "C", true, 1, 30, 40, 100, 10, "Negative", "Sharp" });
+            Fox("bank_mode", BankMode, new object[] { 1, "Focus", "F01" });
+            Fox("bank_program", BankPair, new object[] { 1, 1, 7.83, 7.83, 50, 20, "Alternating", "Pulse" });
+
+            Convert();
+
+            Assert.Equal("1|1|10;2|1|30", Rows("select p.Sequence, ProtocolID = (select ID from Protocol where Name = 'Focus'), Freq1 from ClientProtocol p join ClientFrequencyPair on ClientProtocolID = p.ID order by p.Sequence"));
+        }
+
+        [Fact]
         public void DatesKeepTheirDayAndABlankDateBecomesToday()
         {
             Fox("client", Client, new object[] { 1, "Ann", "Lee", "1001", 0, 5, new DateTime(2020, 1, 15), null });
