@@ -1068,8 +1068,8 @@ namespace CalriRen.DataConverter
                 // 0, the block is skipped and true is returned.
                 var insertCpResult = sqliteConnection.InsertClientProtocolRecords(clientProtocolInformation.OrderBy(x => x.Sequence).ToList(), out int insertedClientProtocols);
 
-                // If the insert reports no rows, overallResult stays true and no frequency pairs
-                // are imported.
+                // A failed insert of a non-empty list is reported and returns false, so the caller
+                // rolls the client back.
                 if (insertCpResult != null && insertCpResult.Success && insertedClientProtocols > 0)
                 {
                     // We need to assignt the newly inserted Client Protocol ID for the Client Frequency Pair Insert
@@ -1118,6 +1118,11 @@ namespace CalriRen.DataConverter
                             }
                         }
                     }
+                }
+                else if (clientProtocolInformation.Count > 0)
+                {
+                    overallResult = false;
+                    cIssue.Issues.Add(new Issue { Text = "Failed to insert Client Protocols: " + insertCpResult?.FailureInformation });
                 }
             }
 

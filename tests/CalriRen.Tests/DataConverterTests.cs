@@ -124,6 +124,21 @@ namespace CalriRen.Tests
         }
 
         [Fact]
+        public void AFailedClientProtocolWriteRemovesTheClientAndShowsTheLog()
+        {
+            Fox("client", Client, new object[] { 1, "Ann", "Lee", "1001", 0, 5 });
+            Fox("mode", Mode, new object[] { 11, 1, "Relax", 1 });
+            Fox("program", Program, new object[] { 11, 1, "C", true, 1, 10, 20, 100, 5, "Positive", "Gentle" });
+            Rows("create trigger refuse before insert on ClientProtocol begin select raise(abort, 'refused'); end");
+
+            var result = Convert();
+
+            Assert.True(result.Value);
+            Assert.Contains("Failed to insert Client Protocols: Unable to insert all provided Client Protocols.", File.ReadAllText(result.Key));
+            Assert.Equal("0", Rows("select count(*) from Client"));
+        }
+
+        [Fact]
         public void DatesKeepTheirDayAndABlankDateBecomesToday()
         {
             Fox("client", Client, new object[] { 1, "Ann", "Lee", "1001", 0, 5, new DateTime(2020, 1, 15), null });
