@@ -480,17 +480,21 @@ namespace CalriRen.DataConverter
                 }
             }
 
-            // With no note rows, noteErrors is 0 and an empty list is passed to the insert; the
-            // method returns true.
+            // With no note rows, noteErrors is 0 and an empty list is passed to the insert, which
+            // refuses it; the method returns true.
             if (noteErrors > 0)
             {
                 overallResult = false;
             }
             else
             {
-                // The result of the note insert is not checked, so a failed write still counts as
-                // success.
-                sqliteConnection.InsertClientNoteRecords(noteInfos, out int rows, true);
+                var insertNotesResult = sqliteConnection.InsertClientNoteRecords(noteInfos, out int rows, false);
+
+                if (noteInfos.Count > 0 && !insertNotesResult.Success)
+                {
+                    overallResult = false;
+                    clientIssue.NoteIssues.Add(new ClientNoteIssue { Text = "Failed to insert Notes: " + insertNotesResult.FailureInformation });
+                }
             }
 
             return overallResult;
@@ -649,8 +653,7 @@ namespace CalriRen.DataConverter
                                                 fp.ProtocolID = newProtocolResult.Protocol.ID;
                                             }
 
-                                            sqliteConnection.InsertFrequencyPairRecords(oleFrequencyPairs, out int frequencyPairsInsertRows, true);
-                                            insertFrequencyPairResult = true;
+                                            insertFrequencyPairResult = sqliteConnection.InsertFrequencyPairRecords(oleFrequencyPairs, out int frequencyPairsInsertRows, false).Success;
                                         }
 
                                         if (!insertFrequencyPairResult)
@@ -828,11 +831,8 @@ namespace CalriRen.DataConverter
                 return false;
             }
 
-            // The insert result is not checked; true is returned as long as the pairs passed
-            // validation.
-            sqliteConnection.InsertFrequencyPairRecords(frequencyPairInfos, out int rows, true);
-
-            return true;
+            // A failed insert returns false, so the caller deletes the protocol again.
+            return sqliteConnection.InsertFrequencyPairRecords(frequencyPairInfos, out int rows, false).Success;
         }
 
         /// <summary>
@@ -1255,11 +1255,16 @@ namespace CalriRen.DataConverter
                 return false;
             }
 
-            // Rows are written only after every row has passed, so a client protocol gets either
-            // all of its frequency pairs or none.
-            sqliteConnection.InsertClientFrequencyPairRecords(clientFrequencyPairsToInsert, out int rows, true);
+            // Rows are written only after every row has passed, in one transaction, so a client
+            // protocol gets either all of its frequency pairs or none; a failed insert returns false.
+            var insertResult = sqliteConnection.InsertClientFrequencyPairRecords(clientFrequencyPairsToInsert, out int rows, false);
 
-            return true;
+            if (!insertResult.Success)
+            {
+                cpIssues.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + insertResult.FailureInformation });
+            }
+
+            return insertResult.Success;
         }
         #endregion
     }
