@@ -759,6 +759,7 @@ namespace CalriRen.DataConverter
                     frequencyPair.Frequency1 = frequencyPairRow["freq1"].ToDecimalSafe();
                     frequencyPair.Frequency2 = frequencyPairRow["freq2"].ToDecimalSafe();
                     frequencyPair.ProtocolID = newProtocolId;
+                    frequencyPair.Sequence = Convert.ToInt32(frequencyPairRow["seq"].ToDecimalSafe());
                     var polarity = frequencyPairRow["polarity"].ToStringSafe();
 
                     if (polarity != null && !polarity.IsNullOrWhiteSpace())
@@ -767,13 +768,10 @@ namespace CalriRen.DataConverter
                     }
                     else
                     {
-                        // Sequence is assigned only after the polarity check, so this message
-                        // shows the type's default rather than the row's "seq" value.
                         frequencyPairIssues.Add($"SEQ: {frequencyPair.Sequence} (Polarity was empty).");
                         continue;
                     }
 
-                    frequencyPair.Sequence = Convert.ToInt32(frequencyPairRow["seq"].ToDecimalSafe());
                     var waveShape = frequencyPairRow["waveshape"].ToStringSafe();
 
                     if (waveShape != null && !waveShape.IsNullOrWhiteSpace())
@@ -872,6 +870,7 @@ namespace CalriRen.DataConverter
                     // ProtocolID holds the old FoxPro bankt_id here; InsertProtocols overwrites it
                     // with the new SQLite ID before inserting.
                     frequencyPair.ProtocolID = protocolId;
+                    frequencyPair.Sequence = Convert.ToInt32(frequencyPairRow["seq"].ToDecimalSafe());
                     var polarity = frequencyPairRow["polarity"].ToStringSafe();
 
                     if (polarity != null && !polarity.IsNullOrWhiteSpace())
@@ -880,13 +879,10 @@ namespace CalriRen.DataConverter
                     }
                     else
                     {
-                        // Sequence has not been read yet at this point, so the message shows the
-                        // type's default rather than the row's "seq" value.
                         frequencyPairIssues.Add($"SEQ: {frequencyPair.Sequence} (Polarity was empty).");
                         continue;
                     }
 
-                    frequencyPair.Sequence = Convert.ToInt32(frequencyPairRow["seq"].ToDecimalSafe());
                     var waveShape = frequencyPairRow["waveshape"].ToStringSafe();
 
                     if (waveShape != null && !waveShape.IsNullOrWhiteSpace())
