@@ -32,7 +32,7 @@ namespace CalriRen.DataConverter
                 _importLog.AppendLog("Importing from: " + parameters.foxProDatbaseLocation);
                 _importLog.AppendLog("Importing to: " + (parameters.isMultiUser ? DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName) : DatabaseUtilities.GetLocalDatabasePath(DatabaseUtilities.DataBaseName)));
 
-                var oleConnection = new OleDbConnection("Provider=VFPOLEDB.1;Data Source=" + parameters.foxProDatbaseLocation);
+                using var oleConnection = new OleDbConnection("Provider=VFPOLEDB.1;Data Source=" + parameters.foxProDatbaseLocation);
                 oleConnection.Open();
 
                 if (oleConnection.State == ConnectionState.Open)
