@@ -9,14 +9,14 @@ namespace CalriRen.DataConverter
         {
             DataConverter converter = new DataConverter();
 
-            // Both paths are required; with fewer than two arguments nothing is converted.
+            // Both paths are required and must exist; otherwise nothing is converted.
             if (args.Length < 2) { System.Console.WriteLine("Data Converter requires 2 arguments: DBC file Path and SQL Lite Database file path!"); return; }
             var dbcPath = args[0];
-            if(!File.Exists(dbcPath)) { System.Console.WriteLine("DBC file not found!"); }
+            if(!File.Exists(dbcPath)) { System.Console.WriteLine("DBC file not found!"); return; }
 
             var sqlDatabasePath = args[1];
 
-            if (!File.Exists(sqlDatabasePath)) { System.Console.WriteLine("Sql Lite database file not found!"); }
+            if (!File.Exists(sqlDatabasePath)) { System.Console.WriteLine("Sql Lite database file not found!"); return; }
 
             // Clients and protocols are imported and the profile is not. The FoxPro path is the
             // only location passed in.
