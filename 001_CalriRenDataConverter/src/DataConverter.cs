@@ -32,7 +32,7 @@ namespace CalriRen.DataConverter
                 _importLog.AppendLog("Importing from: " + parameters.foxProDatbaseLocation);
                 _importLog.AppendLog("Importing to: " + (parameters.isMultiUser ? DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName) : DatabaseUtilities.GetLocalDatabasePath(DatabaseUtilities.DataBaseName)));
 
-                var oleConnection = new OleDbConnection("Provider=VFPOLEDB.1;Data Source=" + parameters.foxProDatbaseLocation);
+                using var oleConnection = new OleDbConnection("Provider=VFPOLEDB.1;Data Source=" + parameters.foxProDatbaseLocation);
                 oleConnection.Open();
 
                 if (oleConnection.State == ConnectionState.Open)
@@ -57,19 +57,6 @@ namespace CalriRen.DataConverter
                         _importLog.AppendLog("Skipping Profile import");
                     }
 
-                    // Clients are imported before protocols. Client protocols are linked to stored
-                    // protocols by name, so protocols that appear only in this import are not
-                    // linked yet at that point.
-                    if (parameters.importClients)
-                    {
-                        _importLog.AppendLog("Beginning Clients import");
-                        clientInsertResult = InsertClients(oleConnection, "select * from client");
-                    }
-                    else
-                    {
-                        _importLog.AppendLog("Skipping Clients import");
-                    }
-
                     if (parameters.importProtocols)
                     {
                         _importLog.AppendLog("Beginning Protocols import");
@@ -78,6 +65,18 @@ namespace CalriRen.DataConverter
                     else
                     {
                         _importLog.AppendLog("Skipping Protocols import");
+                    }
+
+                    // Clients are imported after protocols: client protocols are linked to stored
+                    // protocols by name, so the protocols of this import must be stored first.
+                    if (parameters.importClients)
+                    {
+                        _importLog.AppendLog("Beginning Clients import");
+                        clientInsertResult = InsertClients(oleConnection, "select * from client");
+                    }
+                    else
+                    {
+                        _importLog.AppendLog("Skipping Clients import");
                     }
 
                     if (!profileInsertResult || protocolInsertResult == false || !clientInsertResult)
@@ -481,17 +480,21 @@ namespace CalriRen.DataConverter
                 }
             }
 
-            // With no note rows, noteErrors is 0 and an empty list is passed to the insert; the
-            // method returns true.
+            // With no note rows, noteErrors is 0 and an empty list is passed to the insert, which
+            // refuses it; the method returns true.
             if (noteErrors > 0)
             {
                 overallResult = false;
             }
             else
             {
-                // The result of the note insert is not checked, so a failed write still counts as
-                // success.
-                sqliteConnection.InsertClientNoteRecords(noteInfos, out int rows, true);
+                var insertNotesResult = sqliteConnection.InsertClientNoteRecords(noteInfos, out int rows, false);
+
+                if (noteInfos.Count > 0 && !insertNotesResult.Success)
+                {
+                    overallResult = false;
+                    clientIssue.NoteIssues.Add(new ClientNoteIssue { Text = "Failed to insert Notes: " + insertNotesResult.FailureInformation });
+                }
             }
 
             return overallResult;
@@ -650,8 +653,7 @@ namespace CalriRen.DataConverter
                                                 fp.ProtocolID = newProtocolResult.Protocol.ID;
                                             }
 
-                                            sqliteConnection.InsertFrequencyPairRecords(oleFrequencyPairs, out int frequencyPairsInsertRows, true);
-                                            insertFrequencyPairResult = true;
+                                            insertFrequencyPairResult = sqliteConnection.InsertFrequencyPairRecords(oleFrequencyPairs, out int frequencyPairsInsertRows, false).Success;
                                         }
 
                                         if (!insertFrequencyPairResult)
@@ -757,6 +759,7 @@ namespace CalriRen.DataConverter
                     frequencyPair.Frequency1 = frequencyPairRow["freq1"].ToDecimalSafe();
                     frequencyPair.Frequency2 = frequencyPairRow["freq2"].ToDecimalSafe();
                     frequencyPair.ProtocolID = newProtocolId;
+                    frequencyPair.Sequence = Convert.ToInt32(frequencyPairRow["seq"].ToDecimalSafe());
                     var polarity = frequencyPairRow["polarity"].ToStringSafe();
 
                     if (polarity != null && !polarity.IsNullOrWhiteSpace())
@@ -765,13 +768,10 @@ namespace CalriRen.DataConverter
                     }
                     else
                     {
-                        // Sequence is assigned only after the polarity check, so this message
-                        // shows the type's default rather than the row's "seq" value.
                         frequencyPairIssues.Add($"SEQ: {frequencyPair.Sequence} (Polarity was empty).");
                         continue;
                     }
 
-                    frequencyPair.Sequence = Convert.ToInt32(frequencyPairRow["seq"].ToDecimalSafe());
                     var waveShape = frequencyPairRow["waveshape"].ToStringSafe();
 
                     if (waveShape != null && !waveShape.IsNullOrWhiteSpace())
@@ -829,11 +829,8 @@ namespace CalriRen.DataConverter
                 return false;
             }
 
-            // The insert result is not checked; true is returned as long as the pairs passed
-            // validation.
-            sqliteConnection.InsertFrequencyPairRecords(frequencyPairInfos, out int rows, true);
-
-            return true;
+            // A failed insert returns false, so the caller deletes the protocol again.
+            return sqliteConnection.InsertFrequencyPairRecords(frequencyPairInfos, out int rows, false).Success;
         }
 
         /// <summary>
@@ -873,6 +870,7 @@ namespace CalriRen.DataConverter
                     // ProtocolID holds the old FoxPro bankt_id here; InsertProtocols overwrites it
                     // with the new SQLite ID before inserting.
                     frequencyPair.ProtocolID = protocolId;
+                    frequencyPair.Sequence = Convert.ToInt32(frequencyPairRow["seq"].ToDecimalSafe());
                     var polarity = frequencyPairRow["polarity"].ToStringSafe();
 
                     if (polarity != null && !polarity.IsNullOrWhiteSpace())
@@ -881,13 +879,10 @@ namespace CalriRen.DataConverter
                     }
                     else
                     {
-                        // Sequence has not been read yet at this point, so the message shows the
-                        // type's default rather than the row's "seq" value.
                         frequencyPairIssues.Add($"SEQ: {frequencyPair.Sequence} (Polarity was empty).");
                         continue;
                     }
 
-                    frequencyPair.Sequence = Convert.ToInt32(frequencyPairRow["seq"].ToDecimalSafe());
                     var waveShape = frequencyPairRow["waveshape"].ToStringSafe();
 
                     if (waveShape != null && !waveShape.IsNullOrWhiteSpace())
@@ -1069,8 +1064,8 @@ namespace CalriRen.DataConverter
                 // 0, the block is skipped and true is returned.
                 var insertCpResult = sqliteConnection.InsertClientProtocolRecords(clientProtocolInformation.OrderBy(x => x.Sequence).ToList(), out int insertedClientProtocols);
 
-                // If the insert reports no rows, overallResult stays true and no frequency pairs
-                // are imported.
+                // A failed insert of a non-empty list is reported and returns false, so the caller
+                // rolls the client back.
                 if (insertCpResult != null && insertCpResult.Success && insertedClientProtocols > 0)
                 {
                     // We need to assignt the newly inserted Client Protocol ID for the Client Frequency Pair Insert
@@ -1084,11 +1079,11 @@ namespace CalriRen.DataConverter
                             var cpOldId = -1;
 
                             // Old and new client protocols are matched by trimmed,
-                            // case-insensitive name. If two client protocols share a name, both
-                            // resolve to the first old mode_id found.
+                            // case-insensitive name and by the renumbered sequence, so two client
+                            // protocols that share a name each find their own old mode_id.
                             foreach (var pm in protocolMap)
                             {
-                                if (pm.Value != null && pm.Value.ProtocolName.Trim().Equals(cp.ProtocolName.Trim(), StringComparison.OrdinalIgnoreCase))
+                                if (pm.Value != null && pm.Value.ProtocolName.Trim().Equals(cp.ProtocolName.Trim(), StringComparison.OrdinalIgnoreCase) && pm.Value.Sequence == cp.Sequence)
                                 {
                                     cpOldId = pm.Value.ID;
                                     break;
@@ -1119,6 +1114,11 @@ namespace CalriRen.DataConverter
                             }
                         }
                     }
+                }
+                else if (clientProtocolInformation.Count > 0)
+                {
+                    overallResult = false;
+                    cIssue.Issues.Add(new Issue { Text = "Failed to insert Client Protocols: " + insertCpResult?.FailureInformation });
                 }
             }
 
@@ -1251,11 +1251,16 @@ namespace CalriRen.DataConverter
                 return false;
             }
 
-            // Rows are written only after every row has passed, so a client protocol gets either
-            // all of its frequency pairs or none.
-            sqliteConnection.InsertClientFrequencyPairRecords(clientFrequencyPairsToInsert, out int rows, true);
+            // Rows are written only after every row has passed, in one transaction, so a client
+            // protocol gets either all of its frequency pairs or none; a failed insert returns false.
+            var insertResult = sqliteConnection.InsertClientFrequencyPairRecords(clientFrequencyPairsToInsert, out int rows, false);
 
-            return true;
+            if (!insertResult.Success)
+            {
+                cpIssues.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + insertResult.FailureInformation });
+            }
+
+            return insertResult.Success;
         }
         #endregion
     }
