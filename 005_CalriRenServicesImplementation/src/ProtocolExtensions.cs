@@ -670,9 +670,9 @@ VALUES
 
 							codeParam.Value = string.Format(cultureInfo, protocol.ProtocolCode.ToNonEmptyTrimmedString());
 
-                            var protocolName = string.Format(cultureInfo, protocol.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
+                            var protocolName = string.Format(cultureInfo, "{0}", protocol.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
 							if (protocolName.Length > 15) protocolName = protocolName.Substring(0, 16);
-							nameParam.Value = string.Format(cultureInfo, protocolName);
+							nameParam.Value = string.Format(cultureInfo, "{0}", protocolName);
 
 							fullNameParam.Value = (protocol.ProtocolFullName ?? String.Empty).Trim();
 							standardParam.Value = protocol.IsStandard;
@@ -708,7 +708,7 @@ VALUES
 								if (!Utilities.ValidFrequencyPair(fp).Key) { break; }
 								
 								protocolIdParam.Value = lastPrimaryKey;
-								ctopParam.Value = string.Format(cultureInfo, fp.Ctop.ToNonEmptyTrimmedString());
+								ctopParam.Value = string.Format(cultureInfo, "{0}", fp.Ctop.ToNonEmptyTrimmedString());
 								sequenceParam.Value = fp.Sequence;
 								waveShapeParam.Value = string.Format(cultureInfo, fp.Waveshape.ToWaveshapeString());
 								freq1Param.Value = fp.Frequency1;

@@ -154,9 +154,13 @@ namespace CalriRen.Tests
         {
             Init();
             Assert.Equal(0, Call(s => s.GetStandardProtocolVersion(new GetStandardProtocolVersionRequest())).Version);
+            var userPair = new FrequencyPairInformation { Ctop = "{x}", Sequence = 1, Frequency1 = 1, Frequency2 = 2, Current = 50, Duration = 3, Edited = true };
+            Assert.True(Call(s => s.SaveProtocol(new SaveProtocolRequest { Protocol = new ProtocolInformation { ProtocolName = "Mine {1}", FrequencyPairs = { userPair } } })).Success);
             var request = StandardFile();
             var response = Call(s => s.StandardProtocolUpdate(request));
             Assert.True(response.Success && response.Updated);
+            var mine = Call(s => s.GetProtocolsListWithFrequencies(new GetProtocolsListWithFrequenciesRequest())).Protocols.Single(p => !p.IsStandard);
+            Assert.Equal(("Mine {1}", "{x}"), (mine.ProtocolName, mine.FrequencyPairs.Single().Ctop));
             Assert.Equal(2, Call(s => s.GetStandardProtocolVersion(new GetStandardProtocolVersionRequest())).Version);
             var pair = Assert.Single(Assert.Single(Call(s => s.GetStandardProtocols(new GetStandardProtocolsRequest { IncludeFrequencyPairs = true })).Protocols).FrequencyPairs);
             Assert.Equal(10.5m, pair.Frequency1);
