@@ -96,8 +96,10 @@ namespace CalriRen.Tests
             using var stop = new CancellationTokenSource();
             using var device = new SerialPort(end) { ReadTimeout = 100 };
             device.Open();
+            using var listening = new ManualResetEventSlim();
             var player = Task.Run(() =>
             {
+                listening.Set();
                 while (!stop.IsCancellationRequested)
                 {
                     try
@@ -109,6 +111,8 @@ namespace CalriRen.Tests
                     catch (TimeoutException) { }
                 }
             });
+            // The job starts once the player reads, so a late first reply cannot answer a later command.
+            listening.Wait();
             try { job(On("COM9")); }
             finally { stop.Cancel(); player.Wait(); DeviceStandInFixture.Stop(socat); }
         }
