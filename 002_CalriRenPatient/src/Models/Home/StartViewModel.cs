@@ -227,6 +227,8 @@ namespace CalriRen.Patient.Models.Home
     public void LoadActions()
     {
       _comm = new Communications();
+      // Status messages raised while sending are shown; subscribed once per _comm, as it serves every send.
+      _comm.StatusUpdated += (s, status) => { SendProtocolsStatus = status; };
       Actions.Clear();
       Actions.Add(new ViewAction("Import Prescription", false, (a, o) => DoImportPrescription(), (a, o) => ButtonsEnabled && DBInitialised, id: _prescriptionId)
       {
@@ -667,22 +669,8 @@ namespace CalriRen.Patient.Models.Home
           List<ClientProtocolInformation> protocols = response.Protocols.OrderBy(x => x.Sequence).ToList();
           AsyncWorker.Execute(() =>
           {
-            // The handler is attached to the shared _comm instance for this send only.
-            EventHandler<string> statusUpdated = (s, status) =>
-            {
-              SendProtocolsStatus = status;
-            };
-            _comm.StatusUpdated += statusUpdated;
-
-            try
-            {
-              // The cast holds because the expiry date was checked for null before the send began.
-              return _comm.SendProtocols(ProtocolModelMapper.MapProtocols(protocols), (DateTime)ExpirationDate);
-            }
-            finally
-            {
-              _comm.StatusUpdated -= statusUpdated;
-            }
+            // The cast holds because the expiry date was checked for null before the send began.
+            return _comm.SendProtocols(ProtocolModelMapper.MapProtocols(protocols), (DateTime)ExpirationDate);
           }, response2 =>
           {
             if (response2 == null || !response2.Success)
