@@ -305,12 +305,12 @@ namespace CalriRen.Serial
         /// Sends ```B``` to the current COM port to retrieve battery voltage.
         /// </summary>
         /// <returns></returns>
-        public VoltageReponse GetVoltage()
+        public VoltageResponse GetVoltage()
         {
             //First unlock the device.
             if (!Unlock())
             {
-                return new VoltageReponse()
+                return new VoltageResponse()
                 {
                     Success = false,
                     FailureInformation = "Failed to unlock device!"
@@ -328,14 +328,14 @@ namespace CalriRen.Serial
                 var responseSplit = response.Replace("\0", string.Empty).Replace("OK", string.Empty).Trim().Split(' ');
                 if (responseSplit.Length != 2)
                 {
-                    return new VoltageReponse()
+                    return new VoltageResponse()
                     {
                         Success = false,
                         FailureInformation = "Failed to retrieve voltage. Please try again!"
                     };
                 }
 
-                return new VoltageReponse()
+                return new VoltageResponse()
                 {
                     Success = true,
                     Voltage = $"Battery voltage is {responseSplit[0]}. Battery is charged to {responseSplit[1]}."

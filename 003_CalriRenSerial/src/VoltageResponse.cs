@@ -3,7 +3,7 @@ namespace CalriRen.Serial
     /// <summary>
     /// Voltage holds a display sentence, not a number.
     /// </summary>
-    public class VoltageReponse : BaseComResponse
+    public class VoltageResponse : BaseComResponse
     {
         public string Voltage { get; set; } = string.Empty;
     }
