@@ -848,13 +848,13 @@ namespace CalriRen.Serial
             {
                 // The request is passed as an argument, not as the format string, so braces in
                 // protocol names go out as written.
-                string response = string.Format(new CultureInfo(DefaultCulture), "{0}", request);
+                string formattedRequest = string.Format(new CultureInfo(DefaultCulture), "{0}", request);
                 // Timeout in ms is the longest wait for the first byte (plus one 100 ms poll);
                 // reading may go on for another 300 ms.
                 int timeout = 200;
 
                 // An empty request throws here and is logged, returning an empty reply.
-                string command = response.Substring(0, 1);
+                string command = formattedRequest.Substring(0, 1);
                 switch (command)
                 {
                     case "D":
@@ -886,12 +886,12 @@ namespace CalriRen.Serial
                         break;
 
                     default:
-                        LoggingMediator.Log(Environment.NewLine + "SendString - Unexpected command: '" + command + "'" + Environment.NewLine + "Request: " + request + Environment.NewLine + "Culture String: " + response + Environment.NewLine + "Culture: " + DefaultCulture, LogEventType.Information);
+                        LoggingMediator.Log(Environment.NewLine + "SendString - Unexpected command: '" + command + "'" + Environment.NewLine + "Request: " + request + Environment.NewLine + "Culture String: " + formattedRequest + Environment.NewLine + "Culture: " + DefaultCulture, LogEventType.Information);
                         break;
                 }
 
                 // Each command ends with a carriage return.
-                sp.Write($"{response}{'\r'}");
+                sp.Write($"{formattedRequest}{'\r'}");
                 // An empty string means no reply, a timeout or an error; callers look only for
                 // "OK".
                 return GetString(sp, timeout);
