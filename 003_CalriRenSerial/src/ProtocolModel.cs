@@ -36,7 +36,7 @@ namespace CalriRen.Serial
 
             foreach (var protocol in protocols.OrderBy(s => s.Sequence))
             {
-                ProtocolModel o = new ProtocolModel()
+                ProtocolModel model = new ProtocolModel()
                 {
                     Number = protocol.Sequence,
                     Line1 = protocol.ProtocolName,
@@ -45,7 +45,7 @@ namespace CalriRen.Serial
 
                 foreach (var pair in protocol.Frequencies.OrderBy(s => s.Sequence))
                 {
-                    o.FrequencyPairs.Add(new FrequencyPairModel()
+                    model.FrequencyPairs.Add(new FrequencyPairModel()
                     {
                         Sequence = pair.Sequence,
                         Waveshape = pair.Waveshape.ToString(),
@@ -57,7 +57,7 @@ namespace CalriRen.Serial
                     });
                 }
 
-                output.Add(o);
+                output.Add(model);
             }
 
             return output;
