@@ -605,9 +605,8 @@ namespace CalriRen.Serial
                 string separator = $"{'\r'}{'\n'}";
                 if (response.Contains(separator + "OK", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    string subResponse = response.ToString(CultureInfo.InvariantCulture);
                     // Only lines starting with '(' are usage records; each one is a single run.
-                    var jResponse = subResponse.Split('\n').Where(s => s.StartsWith("("));
+                    var jResponse = response.Split('\n').Where(s => s.StartsWith("("));
 
                     foreach (string usage in jResponse) //Note: Each line = 1 time ran
                     {
