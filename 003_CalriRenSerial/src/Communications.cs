@@ -281,7 +281,7 @@ namespace CalriRen.Serial
 
                 // Takes the first line of the reply as the serial number, as in the parallel
                 // search.
-                string sn = response.Trim().Replace(@"\r\n", "|").Split('\n')[0].Trim().ToString(CultureInfo.InvariantCulture);
+                string sn = response.Trim().Replace(@"\r\n", "|").Split('\n')[0].Trim();
                 Thread.Sleep(_delay);
 
                 response = SendString("!=MCT" + sn, sp);
@@ -476,7 +476,7 @@ namespace CalriRen.Serial
                 }
 
                 // Only the closing line's OK is removed, so names holding "OK" stay whole.
-                response = response.Replace("\0", string.Empty).Replace("\r\nOK", string.Empty).ToString(CultureInfo.InvariantCulture).Trim();
+                response = response.Replace("\0", string.Empty).Replace("\r\nOK", string.Empty).Trim();
                 if (string.IsNullOrWhiteSpace(response))
                 {
                     return new ProtocolsResponse()
@@ -501,7 +501,7 @@ namespace CalriRen.Serial
                     // number, its ']' and the space before <line1>, e.g. "12] " gives 12. A shorter
                     // piece throws, and a failed parse leaves the number as 0.
                     string number = subString[0].Substring(0, 4).Replace("[", "").Replace("]", "");
-                    bool result = int.TryParse(number.ToString(CultureInfo.InvariantCulture), out int protocolNumber);
+                    bool result = int.TryParse(number, out int protocolNumber);
 
                     // The name follows the four-character number field, with the line markers
                     // removed.
@@ -511,8 +511,8 @@ namespace CalriRen.Serial
                     protocols.Protocols.Add(new ProtocolModel() 
                     {
                         Number = protocolNumber,
-                        Line1 = line1.ToString(CultureInfo.InvariantCulture),
-                        Line2 = line2.ToString(CultureInfo.InvariantCulture),
+                        Line1 = line1,
+                        Line2 = line2,
                     });
                 }
 
@@ -528,7 +528,7 @@ namespace CalriRen.Serial
                     };
                 }
 
-                response = response.Replace("\0", string.Empty).Replace("OK", string.Empty).ToString(CultureInfo.InvariantCulture).Trim();
+                response = response.Replace("\0", string.Empty).Replace("OK", string.Empty).Trim();
                 string[] frequencySplit = response.Split([Environment.NewLine], StringSplitOptions.RemoveEmptyEntries);
 
                 foreach (string frequency in frequencySplit)
@@ -542,53 +542,53 @@ namespace CalriRen.Serial
                     if (pairDetail.Length == 9)
                     {
                         string number = pairDetail[0].Replace("[", "").Replace("]", "");
-                        bool result = int.TryParse(number.ToString(CultureInfo.InvariantCulture), out int protocolNumber);
+                        bool result = int.TryParse(number, out int protocolNumber);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Number = protocolNumber;
 
-                        result = int.TryParse(pairDetail[1].ToString(CultureInfo.InvariantCulture), out var sequence);
+                        result = int.TryParse(pairDetail[1], out var sequence);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Sequence = sequence;
 
-                        pair.Waveshape = pairDetail[2].ToString(CultureInfo.InvariantCulture);
+                        pair.Waveshape = pairDetail[2];
 
                         // The device writes frequencies with a decimal point, so they are parsed
                         // with the invariant culture whatever the machine's regional settings.
-                        result = decimal.TryParse(pairDetail[3].ToString(CultureInfo.InvariantCulture), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq1);
+                        result = decimal.TryParse(pairDetail[3], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq1);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Freq1 = freq1;
 
-                        result = decimal.TryParse(pairDetail[4].ToString(CultureInfo.InvariantCulture), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq2);
+                        result = decimal.TryParse(pairDetail[4], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq2);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Freq2 = freq2;
 
-                        result = int.TryParse(pairDetail[5].ToString(CultureInfo.InvariantCulture), out var current);
+                        result = int.TryParse(pairDetail[5], out var current);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Current = current;
 
-                        result = int.TryParse(pairDetail[6].ToString(CultureInfo.InvariantCulture), out var duration);
+                        result = int.TryParse(pairDetail[6], out var duration);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Duration = duration;
 
-                        pair.Polarity = pairDetail[7].ToString(CultureInfo.InvariantCulture);
+                        pair.Polarity = pairDetail[7];
 
                         // A pair whose protocol number did not appear in the G reply is dropped.
                         var proto = protocols.Protocols.FirstOrDefault(s => s.Number == protocolNumber);
@@ -790,7 +790,7 @@ namespace CalriRen.Serial
 
                 // The serial number from the last Unlock must be sent with K and G=; a different
                 // value is rejected with no OK.
-                string response = SendString(("K=" + _serialNumber).ToString(CultureInfo.InvariantCulture), sp);
+                string response = SendString("K=" + _serialNumber, sp);
                 if (!response.Contains("OK", StringComparison.InvariantCultureIgnoreCase)) return false;
 
                 response = SendString("G=" + _serialNumber, sp);
@@ -937,7 +937,7 @@ namespace CalriRen.Serial
                     //Receive
                     sp.Read(input, 0, sp.BytesToRead);
                     //Convert Bytes to Data
-                    builder.Append(Encoding.Default.GetString(input).Replace("\0", string.Empty).ToString(CultureInfo.InvariantCulture));
+                    builder.Append(Encoding.Default.GetString(input).Replace("\0", string.Empty));
                     Thread.Sleep(100);
                     count += 100;
                 }
@@ -949,7 +949,7 @@ namespace CalriRen.Serial
                     return string.Empty;
                 }
 
-                return builder.ToString().ToString(CultureInfo.InvariantCulture);
+                return builder.ToString();
             }
             catch (Exception ex)
             {
