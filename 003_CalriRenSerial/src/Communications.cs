@@ -281,7 +281,7 @@ namespace CalriRen.Serial
 
                 // Takes the first line of the reply as the serial number, as in the parallel
                 // search.
-                string sn = response.Trim().Replace(@"\r\n", "|").Split('\n')[0].Trim().ToString(CultureInfo.InvariantCulture);
+                string sn = response.Trim().Replace(@"\r\n", "|").Split('\n')[0].Trim();
                 Thread.Sleep(_delay);
 
                 response = SendString("!=MCT" + sn, sp);
@@ -305,12 +305,12 @@ namespace CalriRen.Serial
         /// Sends ```B``` to the current COM port to retrieve battery voltage.
         /// </summary>
         /// <returns></returns>
-        public VoltageReponse GetVoltage()
+        public VoltageResponse GetVoltage()
         {
             //First unlock the device.
             if (!Unlock())
             {
-                return new VoltageReponse()
+                return new VoltageResponse()
                 {
                     Success = false,
                     FailureInformation = "Failed to unlock device!"
@@ -328,14 +328,14 @@ namespace CalriRen.Serial
                 var responseSplit = response.Replace("\0", string.Empty).Replace("OK", string.Empty).Trim().Split(' ');
                 if (responseSplit.Length != 2)
                 {
-                    return new VoltageReponse()
+                    return new VoltageResponse()
                     {
                         Success = false,
                         FailureInformation = "Failed to retrieve voltage. Please try again!"
                     };
                 }
 
-                return new VoltageReponse()
+                return new VoltageResponse()
                 {
                     Success = true,
                     Voltage = $"Battery voltage is {responseSplit[0]}. Battery is charged to {responseSplit[1]}."
@@ -476,7 +476,7 @@ namespace CalriRen.Serial
                 }
 
                 // Only the closing line's OK is removed, so names holding "OK" stay whole.
-                response = response.Replace("\0", string.Empty).Replace("\r\nOK", string.Empty).ToString(CultureInfo.InvariantCulture).Trim();
+                response = response.Replace("\0", string.Empty).Replace("\r\nOK", string.Empty).Trim();
                 if (string.IsNullOrWhiteSpace(response))
                 {
                     return new ProtocolsResponse()
@@ -501,7 +501,7 @@ namespace CalriRen.Serial
                     // number, its ']' and the space before <line1>, e.g. "12] " gives 12. A shorter
                     // piece throws, and a failed parse leaves the number as 0.
                     string number = subString[0].Substring(0, 4).Replace("[", "").Replace("]", "");
-                    bool result = int.TryParse(number.ToString(CultureInfo.InvariantCulture), out int protocolNumber);
+                    bool result = int.TryParse(number, out int protocolNumber);
 
                     // The name follows the four-character number field, with the line markers
                     // removed.
@@ -511,8 +511,8 @@ namespace CalriRen.Serial
                     protocols.Protocols.Add(new ProtocolModel() 
                     {
                         Number = protocolNumber,
-                        Line1 = line1.ToString(CultureInfo.InvariantCulture),
-                        Line2 = line2.ToString(CultureInfo.InvariantCulture),
+                        Line1 = line1,
+                        Line2 = line2,
                     });
                 }
 
@@ -528,7 +528,7 @@ namespace CalriRen.Serial
                     };
                 }
 
-                response = response.Replace("\0", string.Empty).Replace("OK", string.Empty).ToString(CultureInfo.InvariantCulture).Trim();
+                response = response.Replace("\0", string.Empty).Replace("OK", string.Empty).Trim();
                 string[] frequencySplit = response.Split([Environment.NewLine], StringSplitOptions.RemoveEmptyEntries);
 
                 foreach (string frequency in frequencySplit)
@@ -542,53 +542,53 @@ namespace CalriRen.Serial
                     if (pairDetail.Length == 9)
                     {
                         string number = pairDetail[0].Replace("[", "").Replace("]", "");
-                        bool result = int.TryParse(number.ToString(CultureInfo.InvariantCulture), out int protocolNumber);
+                        bool result = int.TryParse(number, out int protocolNumber);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Number = protocolNumber;
 
-                        result = int.TryParse(pairDetail[1].ToString(CultureInfo.InvariantCulture), out var sequence);
+                        result = int.TryParse(pairDetail[1], out var sequence);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Sequence = sequence;
 
-                        pair.Waveshape = pairDetail[2].ToString(CultureInfo.InvariantCulture);
+                        pair.Waveshape = pairDetail[2];
 
                         // The device writes frequencies with a decimal point, so they are parsed
                         // with the invariant culture whatever the machine's regional settings.
-                        result = decimal.TryParse(pairDetail[3].ToString(CultureInfo.InvariantCulture), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq1);
+                        result = decimal.TryParse(pairDetail[3], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq1);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Freq1 = freq1;
 
-                        result = decimal.TryParse(pairDetail[4].ToString(CultureInfo.InvariantCulture), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq2);
+                        result = decimal.TryParse(pairDetail[4], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal freq2);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Freq2 = freq2;
 
-                        result = int.TryParse(pairDetail[5].ToString(CultureInfo.InvariantCulture), out var current);
+                        result = int.TryParse(pairDetail[5], out var current);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Current = current;
 
-                        result = int.TryParse(pairDetail[6].ToString(CultureInfo.InvariantCulture), out var duration);
+                        result = int.TryParse(pairDetail[6], out var duration);
                         if (!result)
                         {
                             continue;
                         }
                         pair.Duration = duration;
 
-                        pair.Polarity = pairDetail[7].ToString(CultureInfo.InvariantCulture);
+                        pair.Polarity = pairDetail[7];
 
                         // A pair whose protocol number did not appear in the G reply is dropped.
                         var proto = protocols.Protocols.FirstOrDefault(s => s.Number == protocolNumber);
@@ -605,9 +605,8 @@ namespace CalriRen.Serial
                 string separator = $"{'\r'}{'\n'}";
                 if (response.Contains(separator + "OK", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    string subResponse = response.ToString(CultureInfo.InvariantCulture);
                     // Only lines starting with '(' are usage records; each one is a single run.
-                    var jResponse = subResponse.Split('\n').Where(s => s.StartsWith("("));
+                    var jResponse = response.Split('\n').Where(s => s.StartsWith("("));
 
                     foreach (string usage in jResponse) //Note: Each line = 1 time ran
                     {
@@ -791,7 +790,7 @@ namespace CalriRen.Serial
 
                 // The serial number from the last Unlock must be sent with K and G=; a different
                 // value is rejected with no OK.
-                string response = SendString(("K=" + _serialNumber).ToString(CultureInfo.InvariantCulture), sp);
+                string response = SendString("K=" + _serialNumber, sp);
                 if (!response.Contains("OK", StringComparison.InvariantCultureIgnoreCase)) return false;
 
                 response = SendString("G=" + _serialNumber, sp);
@@ -848,13 +847,13 @@ namespace CalriRen.Serial
             {
                 // The request is passed as an argument, not as the format string, so braces in
                 // protocol names go out as written.
-                string response = string.Format(new CultureInfo(DefaultCulture), "{0}", request);
+                string formattedRequest = string.Format(new CultureInfo(DefaultCulture), "{0}", request);
                 // Timeout in ms is the longest wait for the first byte (plus one 100 ms poll);
                 // reading may go on for another 300 ms.
                 int timeout = 200;
 
                 // An empty request throws here and is logged, returning an empty reply.
-                string command = response.Substring(0, 1);
+                string command = formattedRequest.Substring(0, 1);
                 switch (command)
                 {
                     case "D":
@@ -886,12 +885,12 @@ namespace CalriRen.Serial
                         break;
 
                     default:
-                        LoggingMediator.Log(Environment.NewLine + "SendString - Unexpected command: '" + command + "'" + Environment.NewLine + "Request: " + request + Environment.NewLine + "Culture String: " + response + Environment.NewLine + "Culture: " + DefaultCulture, LogEventType.Information);
+                        LoggingMediator.Log(Environment.NewLine + "SendString - Unexpected command: '" + command + "'" + Environment.NewLine + "Request: " + request + Environment.NewLine + "Culture String: " + formattedRequest + Environment.NewLine + "Culture: " + DefaultCulture, LogEventType.Information);
                         break;
                 }
 
                 // Each command ends with a carriage return.
-                sp.Write($"{response}{'\r'}");
+                sp.Write($"{formattedRequest}{'\r'}");
                 // An empty string means no reply, a timeout or an error; callers look only for
                 // "OK".
                 return GetString(sp, timeout);
@@ -938,7 +937,7 @@ namespace CalriRen.Serial
                     //Receive
                     sp.Read(input, 0, sp.BytesToRead);
                     //Convert Bytes to Data
-                    builder.Append(Encoding.Default.GetString(input).Replace("\0", string.Empty).ToString(CultureInfo.InvariantCulture));
+                    builder.Append(Encoding.Default.GetString(input).Replace("\0", string.Empty));
                     Thread.Sleep(100);
                     count += 100;
                 }
@@ -950,7 +949,7 @@ namespace CalriRen.Serial
                     return string.Empty;
                 }
 
-                return builder.ToString().ToString(CultureInfo.InvariantCulture);
+                return builder.ToString();
             }
             catch (Exception ex)
             {
