@@ -804,13 +804,13 @@ namespace CalriRen.DataConverter
             }
 
             // Check Sequences, Currents and Durations
-            var isSequenceWrong = frequencyPairInfos.SequenceCheck();
+            var sequenceIssue = frequencyPairInfos.SequenceCheck();
 
             // A sequence problem is only logged; it does not stop the pairs from being inserted.
-            if (!isSequenceWrong.IsNullOrWhiteSpace())
+            if (!sequenceIssue.IsNullOrWhiteSpace())
             {
                 // Non critical issue
-                _importLog.AppendSubLog("Protocol '" + protocolName + "': " + isSequenceWrong + ".", 1, false);
+                _importLog.AppendSubLog("Protocol '" + protocolName + "': " + sequenceIssue + ".", 1, false);
             }
 
             // The empty check comes before the issue check, so a protocol whose rows all failed is
@@ -915,12 +915,12 @@ namespace CalriRen.DataConverter
             }
 
             // Check Sequences, Currents and Durations
-            var isSequenceWrong = frequencyPairInfos.SequenceCheck();
+            var sequenceIssue = frequencyPairInfos.SequenceCheck();
 
-            if (!isSequenceWrong.IsNullOrWhiteSpace())
+            if (!sequenceIssue.IsNullOrWhiteSpace())
             {
                 // Non critical issue
-                _importLog.AppendSubLog("Protocol '" + protocolName + "': " + isSequenceWrong + ".", 1, false);
+                _importLog.AppendSubLog("Protocol '" + protocolName + "': " + sequenceIssue + ".", 1, false);
             }
 
             if (frequencyPairInfos.Count == 0)
@@ -1227,12 +1227,12 @@ namespace CalriRen.DataConverter
             }
 
             // Check Sequences, Currents and Durations
-            var isSequenceWrong = clientFrequencyPairsToInsert.SequenceCheck();
+            var sequenceIssue = clientFrequencyPairsToInsert.SequenceCheck();
 
-            if (!isSequenceWrong.IsNullOrWhiteSpace())
+            if (!sequenceIssue.IsNullOrWhiteSpace())
             {
                 // Non critical issue
-                cpIssues.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + isSequenceWrong + "." });
+                cpIssues.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + sequenceIssue + "." });
             }
 
             // An empty list covers both a protocol with no rows in "program" and one where every
