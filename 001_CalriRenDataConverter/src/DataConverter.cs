@@ -402,13 +402,13 @@ namespace CalriRen.DataConverter
                                 {
                                     _importLog.AppendSubLog("Frequency Pair Issues:", 3, false);
 
-                                    foreach (var frequencyPair in protocolIssue.ClientFrequencyPairIssues)
+                                    foreach (var frequencyPairIssue in protocolIssue.ClientFrequencyPairIssues)
                                     {
-                                        if (frequencyPair.Issues.Count > 0)
+                                        if (frequencyPairIssue.Issues.Count > 0)
                                         {
-                                            foreach (var protocolFrequencyPair in frequencyPair.Issues)
+                                            foreach (var fpIssue in frequencyPairIssue.Issues)
                                             {
-                                                _importLog.AppendSubLog(protocolFrequencyPair.Text, 4, false);
+                                                _importLog.AppendSubLog(fpIssue.Text, 4, false);
                                             }
                                         }
                                     }
