@@ -1125,7 +1125,7 @@ namespace CalriRen.DataConverter
             return overallResult;
         }
 
-        public bool InsertClientFrequencyPairs(OleDbConnection oleConnection, SQLiteConnection sqliteConnection, int oldProtocolId, int newProtocolId, int oldClientId, int newClientId, ClientProtocolIssue cpIssues, string protocolName)
+        public bool InsertClientFrequencyPairs(OleDbConnection oleConnection, SQLiteConnection sqliteConnection, int oldProtocolId, int newProtocolId, int oldClientId, int newClientId, ClientProtocolIssue cpIssue, string protocolName)
         {
             if (oleConnection == null || oleConnection.State != ConnectionState.Open) throw new Exception("OLEDB Connection was invalid");
             if (sqliteConnection == null || sqliteConnection.State != ConnectionState.Open) throw new Exception("SQLite Connection was invalid");
@@ -1169,7 +1169,7 @@ namespace CalriRen.DataConverter
                     frequencyPair.ProtocolID = newProtocolId;
                     frequencyPair.ClientID = newClientId;
 
-                    cpIssues.ClientFrequencyPairIssues.Add(frequencyPairIssue);
+                    cpIssue.ClientFrequencyPairIssues.Add(frequencyPairIssue);
 
                     var polarity = frequencyPairRow["polarity"].ToStringSafe();
 
@@ -1219,9 +1219,9 @@ namespace CalriRen.DataConverter
 
                     // The issue is added here only if the row threw before it was added at the
                     // normal point, so it is never listed twice.
-                    if (cpIssues != null && !cpIssues.ClientFrequencyPairIssues.Contains(frequencyPairIssue))
+                    if (cpIssue != null && !cpIssue.ClientFrequencyPairIssues.Contains(frequencyPairIssue))
                     {
-                        cpIssues.ClientFrequencyPairIssues.Add(frequencyPairIssue);
+                        cpIssue.ClientFrequencyPairIssues.Add(frequencyPairIssue);
                     }
                 }
             }
@@ -1232,7 +1232,7 @@ namespace CalriRen.DataConverter
             if (!sequenceIssue.IsNullOrWhiteSpace())
             {
                 // Non critical issue
-                cpIssues.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + sequenceIssue + "." });
+                cpIssue.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + sequenceIssue + "." });
             }
 
             // An empty list covers both a protocol with no rows in "program" and one where every
@@ -1242,11 +1242,11 @@ namespace CalriRen.DataConverter
             {
                 // These clients really should have Client Frequency Pairs, but if not whatever.
                 // The client will just have to reprogram their protocol. This is assumed to be an incredibly rare case
-                cpIssues.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': had no Client Frequency Pairs, and thus was not imported." });
+                cpIssue.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': had no Client Frequency Pairs, and thus was not imported." });
 
                 return false;
             }
-            else if (cpIssues.ClientFrequencyPairIssues.Sum(x => x.Issues.Count) > 0)
+            else if (cpIssue.ClientFrequencyPairIssues.Sum(x => x.Issues.Count) > 0)
             {
                 return false;
             }
@@ -1257,7 +1257,7 @@ namespace CalriRen.DataConverter
 
             if (!insertResult.Success)
             {
-                cpIssues.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + insertResult.FailureInformation });
+                cpIssue.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + insertResult.FailureInformation });
             }
 
             return insertResult.Success;
