@@ -837,7 +837,7 @@ namespace CalriRen.DataConverter
         /// This mirrors InsertFrequencyPairs but writes nothing. It returns null both when no pair
         /// survives and when any pair has an issue, so callers cannot tell those cases apart.
         /// </summary>
-        List<FrequencyPairInformation> GetFrequencyPairs(OleDbConnection oleConnection, SQLiteConnection sqliteConnection, int protocolId, string protocolName)
+        List<FrequencyPairInformation> GetFrequencyPairs(OleDbConnection oleConnection, SQLiteConnection sqliteConnection, int oldProtocolId, string protocolName)
         {
             if (oleConnection == null || oleConnection.State != ConnectionState.Open) throw new Exception("OLEDB Connection was invalid");
             if (sqliteConnection == null || sqliteConnection.State != ConnectionState.Open) throw new Exception("SQLite Connection was invalid");
@@ -845,7 +845,7 @@ namespace CalriRen.DataConverter
             var frequencyPairTable = new DataTable();
 
             var oleCommand = new OleDbCommand("SELECT * FROM bank_program WHERE bankt_id = ?", oleConnection);
-            oleCommand.Parameters.AddWithValue("bankt_id", protocolId);
+            oleCommand.Parameters.AddWithValue("bankt_id", oldProtocolId);
 
             var oleAdapter = new OleDbDataAdapter(oleCommand);
             oleAdapter.Fill(frequencyPairTable);
@@ -869,7 +869,7 @@ namespace CalriRen.DataConverter
                     frequencyPair.Frequency2 = frequencyPairRow["freq2"].ToDecimalSafe();
                     // ProtocolID holds the old FoxPro bankt_id here; InsertProtocols overwrites it
                     // with the new SQLite ID before inserting.
-                    frequencyPair.ProtocolID = protocolId;
+                    frequencyPair.ProtocolID = oldProtocolId;
                     frequencyPair.Sequence = Convert.ToInt32(frequencyPairRow["seq"].ToDecimalSafe());
                     var polarity = frequencyPairRow["polarity"].ToStringSafe();
 
