@@ -402,13 +402,13 @@ namespace CalriRen.DataConverter
                                 {
                                     _importLog.AppendSubLog("Frequency Pair Issues:", 3, false);
 
-                                    foreach (var frequencyPair in protocolIssue.ClientFrequencyPairIssues)
+                                    foreach (var frequencyPairIssue in protocolIssue.ClientFrequencyPairIssues)
                                     {
-                                        if (frequencyPair.Issues.Count > 0)
+                                        if (frequencyPairIssue.Issues.Count > 0)
                                         {
-                                            foreach (var protocolFrequencyPair in frequencyPair.Issues)
+                                            foreach (var fpIssue in frequencyPairIssue.Issues)
                                             {
-                                                _importLog.AppendSubLog(protocolFrequencyPair.Text, 4, false);
+                                                _importLog.AppendSubLog(fpIssue.Text, 4, false);
                                             }
                                         }
                                     }
@@ -804,13 +804,13 @@ namespace CalriRen.DataConverter
             }
 
             // Check Sequences, Currents and Durations
-            var isSequenceWrong = frequencyPairInfos.SequenceCheck();
+            var sequenceIssue = frequencyPairInfos.SequenceCheck();
 
             // A sequence problem is only logged; it does not stop the pairs from being inserted.
-            if (!isSequenceWrong.IsNullOrWhiteSpace())
+            if (!sequenceIssue.IsNullOrWhiteSpace())
             {
                 // Non critical issue
-                _importLog.AppendSubLog("Protocol '" + protocolName + "': " + isSequenceWrong + ".", 1, false);
+                _importLog.AppendSubLog("Protocol '" + protocolName + "': " + sequenceIssue + ".", 1, false);
             }
 
             // The empty check comes before the issue check, so a protocol whose rows all failed is
@@ -837,7 +837,7 @@ namespace CalriRen.DataConverter
         /// This mirrors InsertFrequencyPairs but writes nothing. It returns null both when no pair
         /// survives and when any pair has an issue, so callers cannot tell those cases apart.
         /// </summary>
-        List<FrequencyPairInformation> GetFrequencyPairs(OleDbConnection oleConnection, SQLiteConnection sqliteConnection, int protocolId, string protocolName)
+        List<FrequencyPairInformation> GetFrequencyPairs(OleDbConnection oleConnection, SQLiteConnection sqliteConnection, int oldProtocolId, string protocolName)
         {
             if (oleConnection == null || oleConnection.State != ConnectionState.Open) throw new Exception("OLEDB Connection was invalid");
             if (sqliteConnection == null || sqliteConnection.State != ConnectionState.Open) throw new Exception("SQLite Connection was invalid");
@@ -845,7 +845,7 @@ namespace CalriRen.DataConverter
             var frequencyPairTable = new DataTable();
 
             var oleCommand = new OleDbCommand("SELECT * FROM bank_program WHERE bankt_id = ?", oleConnection);
-            oleCommand.Parameters.AddWithValue("bankt_id", protocolId);
+            oleCommand.Parameters.AddWithValue("bankt_id", oldProtocolId);
 
             var oleAdapter = new OleDbDataAdapter(oleCommand);
             oleAdapter.Fill(frequencyPairTable);
@@ -869,7 +869,7 @@ namespace CalriRen.DataConverter
                     frequencyPair.Frequency2 = frequencyPairRow["freq2"].ToDecimalSafe();
                     // ProtocolID holds the old FoxPro bankt_id here; InsertProtocols overwrites it
                     // with the new SQLite ID before inserting.
-                    frequencyPair.ProtocolID = protocolId;
+                    frequencyPair.ProtocolID = oldProtocolId;
                     frequencyPair.Sequence = Convert.ToInt32(frequencyPairRow["seq"].ToDecimalSafe());
                     var polarity = frequencyPairRow["polarity"].ToStringSafe();
 
@@ -915,12 +915,12 @@ namespace CalriRen.DataConverter
             }
 
             // Check Sequences, Currents and Durations
-            var isSequenceWrong = frequencyPairInfos.SequenceCheck();
+            var sequenceIssue = frequencyPairInfos.SequenceCheck();
 
-            if (!isSequenceWrong.IsNullOrWhiteSpace())
+            if (!sequenceIssue.IsNullOrWhiteSpace())
             {
                 // Non critical issue
-                _importLog.AppendSubLog("Protocol '" + protocolName + "': " + isSequenceWrong + ".", 1, false);
+                _importLog.AppendSubLog("Protocol '" + protocolName + "': " + sequenceIssue + ".", 1, false);
             }
 
             if (frequencyPairInfos.Count == 0)
@@ -1125,7 +1125,7 @@ namespace CalriRen.DataConverter
             return overallResult;
         }
 
-        public bool InsertClientFrequencyPairs(OleDbConnection oleConnection, SQLiteConnection sqliteConnection, int oldProtocolId, int newProtocolId, int oldClientId, int newClientId, ClientProtocolIssue cpIssues, string protocolName)
+        public bool InsertClientFrequencyPairs(OleDbConnection oleConnection, SQLiteConnection sqliteConnection, int oldProtocolId, int newProtocolId, int oldClientId, int newClientId, ClientProtocolIssue cpIssue, string protocolName)
         {
             if (oleConnection == null || oleConnection.State != ConnectionState.Open) throw new Exception("OLEDB Connection was invalid");
             if (sqliteConnection == null || sqliteConnection.State != ConnectionState.Open) throw new Exception("SQLite Connection was invalid");
@@ -1169,7 +1169,7 @@ namespace CalriRen.DataConverter
                     frequencyPair.ProtocolID = newProtocolId;
                     frequencyPair.ClientID = newClientId;
 
-                    cpIssues.ClientFrequencyPairIssues.Add(frequencyPairIssue);
+                    cpIssue.ClientFrequencyPairIssues.Add(frequencyPairIssue);
 
                     var polarity = frequencyPairRow["polarity"].ToStringSafe();
 
@@ -1219,20 +1219,20 @@ namespace CalriRen.DataConverter
 
                     // The issue is added here only if the row threw before it was added at the
                     // normal point, so it is never listed twice.
-                    if (cpIssues != null && !cpIssues.ClientFrequencyPairIssues.Contains(frequencyPairIssue))
+                    if (cpIssue != null && !cpIssue.ClientFrequencyPairIssues.Contains(frequencyPairIssue))
                     {
-                        cpIssues.ClientFrequencyPairIssues.Add(frequencyPairIssue);
+                        cpIssue.ClientFrequencyPairIssues.Add(frequencyPairIssue);
                     }
                 }
             }
 
             // Check Sequences, Currents and Durations
-            var isSequenceWrong = clientFrequencyPairsToInsert.SequenceCheck();
+            var sequenceIssue = clientFrequencyPairsToInsert.SequenceCheck();
 
-            if (!isSequenceWrong.IsNullOrWhiteSpace())
+            if (!sequenceIssue.IsNullOrWhiteSpace())
             {
                 // Non critical issue
-                cpIssues.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + isSequenceWrong + "." });
+                cpIssue.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + sequenceIssue + "." });
             }
 
             // An empty list covers both a protocol with no rows in "program" and one where every
@@ -1242,11 +1242,11 @@ namespace CalriRen.DataConverter
             {
                 // These clients really should have Client Frequency Pairs, but if not whatever.
                 // The client will just have to reprogram their protocol. This is assumed to be an incredibly rare case
-                cpIssues.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': had no Client Frequency Pairs, and thus was not imported." });
+                cpIssue.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': had no Client Frequency Pairs, and thus was not imported." });
 
                 return false;
             }
-            else if (cpIssues.ClientFrequencyPairIssues.Sum(x => x.Issues.Count) > 0)
+            else if (cpIssue.ClientFrequencyPairIssues.Sum(x => x.Issues.Count) > 0)
             {
                 return false;
             }
@@ -1257,7 +1257,7 @@ namespace CalriRen.DataConverter
 
             if (!insertResult.Success)
             {
-                cpIssues.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + insertResult.FailureInformation });
+                cpIssue.Issues.Add(new Issue { Text = "Protocol '" + protocolName + "': " + insertResult.FailureInformation });
             }
 
             return insertResult.Success;
