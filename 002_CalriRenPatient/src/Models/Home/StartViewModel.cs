@@ -215,9 +215,9 @@ namespace CalriRen.Patient.Models.Home
     {
       Current = this;
       
-      var _msixPackageVersion = GetMsixPackageVersion().ToString();
+      var msixPackageVersion = GetMsixPackageVersion().ToString();
 
-      Version =  _msixPackageVersion.Equals("0.0.0.0") ? string.Empty : _msixPackageVersion;
+      Version =  msixPackageVersion.Equals("0.0.0.0") ? string.Empty : msixPackageVersion;
 
       LoadCtorActions();
     }
