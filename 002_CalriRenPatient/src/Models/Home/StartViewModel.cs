@@ -466,7 +466,7 @@ namespace CalriRen.Patient.Models.Home
 
     private void DoImportPrescription()
     {
-      OpenFileDialog dig = new OpenFileDialog
+      OpenFileDialog dialog = new OpenFileDialog
       {
         DefaultExt = "ccprot",
         Filter = "CalriRen Prescription (*.ccpres) | *.ccpres",
@@ -476,7 +476,7 @@ namespace CalriRen.Patient.Models.Home
       };
 
       // ShowDialog returns bool?, and null is treated as cancel.
-      if (dig.ShowDialog() ?? false)
+      if (dialog.ShowDialog() ?? false)
       {
         Busy = true;
         ButtonsEnabled = false;
@@ -497,7 +497,7 @@ namespace CalriRen.Patient.Models.Home
           var request = new ClientProtocolImportRequest()
           {
             ClientID = clientID,
-            FilePath = dig.FileName,
+            FilePath = dialog.FileName,
             IsPatient = true
           };
 
