@@ -671,11 +671,11 @@ namespace CalriRen.Patient.Models.Home
           {
             // The cast holds because the expiry date was checked for null before the send began.
             return _comm.SendProtocols(ProtocolModelMapper.MapProtocols(protocols), (DateTime)ExpirationDate);
-          }, response2 =>
+          }, sendResponse =>
           {
-            if (response2 == null || !response2.Success)
+            if (sendResponse == null || !sendResponse.Success)
             {
-              Controller.Message(response2 == null ? "Failed to send protocols." : response2.FailureInformation, "Message", MessageBoxButtons.Ok, MessageBoxImages.Warning, MessageBoxResults.Ok);
+              Controller.Message(sendResponse == null ? "Failed to send protocols." : sendResponse.FailureInformation, "Message", MessageBoxButtons.Ok, MessageBoxImages.Warning, MessageBoxResults.Ok);
             }
             else
             {
