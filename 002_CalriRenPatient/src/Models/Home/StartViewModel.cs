@@ -36,7 +36,7 @@ namespace CalriRen.Patient.Models.Home
     /// Used as the id of the Import action, so InitialiseDB can look that action up by id in
     /// Actions and refresh its CanExecute.
     /// </summary>
-    private string _prescriptionId = "Import";
+    private string _importActionId = "Import";
     private string _version = "DEVELOPMENT";
     public string Version
     {
@@ -230,7 +230,7 @@ namespace CalriRen.Patient.Models.Home
       // Status messages raised while sending are shown; subscribed once per _comm, as it serves every send.
       _comm.StatusUpdated += (s, status) => { SendProtocolsStatus = status; };
       Actions.Clear();
-      Actions.Add(new ViewAction("Import Prescription", false, (a, o) => DoImportPrescription(), (a, o) => ButtonsEnabled && DBInitialised, id: _prescriptionId)
+      Actions.Add(new ViewAction("Import Prescription", false, (a, o) => DoImportPrescription(), (a, o) => ButtonsEnabled && DBInitialised, id: _importActionId)
       {
         Significance = ViewActionSignificance.Normal,
         StandardIcon = StandardIcons.Open
@@ -797,7 +797,7 @@ namespace CalriRen.Patient.Models.Home
         LoadingVisibility = Visibility.Hidden;
         LoadingText = string.Empty;
         DBInitialised = true;
-        Actions[_prescriptionId].InvalidateCanExecute();
+        Actions[_importActionId].InvalidateCanExecute();
 
         GetPrescription(false);
 
