@@ -367,16 +367,16 @@ namespace CalriRen.Patient.Models.Home
 
         if (directory.Name.Equals("system32", System.StringComparison.OrdinalIgnoreCase))
         {
-          var manifestParent = Directory.GetParent(assembly.Location);
-          LoggingMediator.Log($"\r\nCalriRen 3.0 Patient:\r\nParent: {manifestParent.FullName}", LogEventType.Information);
+          var assemblyParent = Directory.GetParent(assembly.Location);
+          LoggingMediator.Log($"\r\nCalriRen 3.0 Patient:\r\nParent: {assemblyParent.FullName}", LogEventType.Information);
 
-          if (manifestParent != null && manifestParent.Exists)
+          if (assemblyParent != null && assemblyParent.Exists)
           {
-            var assemblyParent = Directory.GetParent(manifestParent.FullName);
+            var manifestParent = Directory.GetParent(assemblyParent.FullName);
 
-            if (assemblyParent != null && assemblyParent.Exists)
+            if (manifestParent != null && manifestParent.Exists)
             {
-              var xmlFile = Path.Combine(assemblyParent.FullName, "AppxManifest.xml");
+              var xmlFile = Path.Combine(manifestParent.FullName, "AppxManifest.xml");
 
               if (File.Exists(xmlFile)) { doc = XDocument.Load(xmlFile); }
             }
