@@ -36,7 +36,7 @@ namespace CalriRen.Patient.Models.Home
     /// Used as the id of the Import action, so InitialiseDB can look that action up by id in
     /// Actions and refresh its CanExecute.
     /// </summary>
-    private string _prescriptionId = "Import";
+    private string _importActionId = "Import";
     private string _version = "DEVELOPMENT";
     public string Version
     {
@@ -215,9 +215,9 @@ namespace CalriRen.Patient.Models.Home
     {
       Current = this;
       
-      var _msixPackageVersion = GetMsixPackageVersion().ToString();
+      var msixPackageVersion = GetMsixPackageVersion().ToString();
 
-      Version =  _msixPackageVersion.Equals("0.0.0.0") ? string.Empty : _msixPackageVersion;
+      Version =  msixPackageVersion.Equals("0.0.0.0") ? string.Empty : msixPackageVersion;
 
       LoadCtorActions();
     }
@@ -230,7 +230,7 @@ namespace CalriRen.Patient.Models.Home
       // Status messages raised while sending are shown; subscribed once per _comm, as it serves every send.
       _comm.StatusUpdated += (s, status) => { SendProtocolsStatus = status; };
       Actions.Clear();
-      Actions.Add(new ViewAction("Import Prescription", false, (a, o) => DoImportPrescription(), (a, o) => ButtonsEnabled && DBInitialised, id: _prescriptionId)
+      Actions.Add(new ViewAction("Import Prescription", false, (a, o) => DoImportPrescription(), (a, o) => ButtonsEnabled && DBInitialised, id: _importActionId)
       {
         Significance = ViewActionSignificance.Normal,
         StandardIcon = StandardIcons.Open
@@ -367,16 +367,16 @@ namespace CalriRen.Patient.Models.Home
 
         if (directory.Name.Equals("system32", System.StringComparison.OrdinalIgnoreCase))
         {
-          var manifestParent = Directory.GetParent(assembly.Location);
-          LoggingMediator.Log($"\r\nCalriRen 3.0 Patient:\r\nParent: {manifestParent.FullName}", LogEventType.Information);
+          var assemblyParent = Directory.GetParent(assembly.Location);
+          LoggingMediator.Log($"\r\nCalriRen 3.0 Patient:\r\nParent: {assemblyParent.FullName}", LogEventType.Information);
 
-          if (manifestParent != null && manifestParent.Exists)
+          if (assemblyParent != null && assemblyParent.Exists)
           {
-            var assemblyParent = Directory.GetParent(manifestParent.FullName);
+            var manifestParent = Directory.GetParent(assemblyParent.FullName);
 
-            if (assemblyParent != null && assemblyParent.Exists)
+            if (manifestParent != null && manifestParent.Exists)
             {
-              var xmlFile = Path.Combine(assemblyParent.FullName, "AppxManifest.xml");
+              var xmlFile = Path.Combine(manifestParent.FullName, "AppxManifest.xml");
 
               if (File.Exists(xmlFile)) { doc = XDocument.Load(xmlFile); }
             }
@@ -466,7 +466,7 @@ namespace CalriRen.Patient.Models.Home
 
     private void DoImportPrescription()
     {
-      OpenFileDialog dig = new OpenFileDialog
+      OpenFileDialog dialog = new OpenFileDialog
       {
         DefaultExt = "ccprot",
         Filter = "CalriRen Prescription (*.ccpres) | *.ccpres",
@@ -476,7 +476,7 @@ namespace CalriRen.Patient.Models.Home
       };
 
       // ShowDialog returns bool?, and null is treated as cancel.
-      if (dig.ShowDialog() ?? false)
+      if (dialog.ShowDialog() ?? false)
       {
         Busy = true;
         ButtonsEnabled = false;
@@ -497,7 +497,7 @@ namespace CalriRen.Patient.Models.Home
           var request = new ClientProtocolImportRequest()
           {
             ClientID = clientID,
-            FilePath = dig.FileName,
+            FilePath = dialog.FileName,
             IsPatient = true
           };
 
@@ -671,11 +671,11 @@ namespace CalriRen.Patient.Models.Home
           {
             // The cast holds because the expiry date was checked for null before the send began.
             return _comm.SendProtocols(ProtocolModelMapper.MapProtocols(protocols), (DateTime)ExpirationDate);
-          }, response2 =>
+          }, sendResponse =>
           {
-            if (response2 == null || !response2.Success)
+            if (sendResponse == null || !sendResponse.Success)
             {
-              Controller.Message(response2 == null ? "Failed to send protocols." : response2.FailureInformation, "Message", MessageBoxButtons.Ok, MessageBoxImages.Warning, MessageBoxResults.Ok);
+              Controller.Message(sendResponse == null ? "Failed to send protocols." : sendResponse.FailureInformation, "Message", MessageBoxButtons.Ok, MessageBoxImages.Warning, MessageBoxResults.Ok);
             }
             else
             {
@@ -797,7 +797,7 @@ namespace CalriRen.Patient.Models.Home
         LoadingVisibility = Visibility.Hidden;
         LoadingText = string.Empty;
         DBInitialised = true;
-        Actions[_prescriptionId].InvalidateCanExecute();
+        Actions[_importActionId].InvalidateCanExecute();
 
         GetPrescription(false);
 
