@@ -29,7 +29,7 @@ namespace CalriRen.WPF.Models.Clients
 
             _parent = parent;
 
-            Actions.Add(new ViewAction("Close", execute: new Action<IViewAction, object>((a, o) => DoCancel()), standardIcon: StandardIcons.Close));
+            Actions.Add(new ViewAction("Close", execute: (a, o) => DoCancel(), standardIcon: StandardIcons.Close));
 
             // The parent protocol's ID and its client's ID. When editing, Mapper.Map below may
             // overwrite them.
@@ -45,7 +45,7 @@ namespace CalriRen.WPF.Models.Clients
                 ID = -1;
                 // Places the new pair after the given sequence, for example 3 becomes 4.
                 Sequence = sequence + 1;
-                Actions.Insert(0, new ViewAction("Add", execute: new Action<IViewAction, object>((a, o) => DoSave()), canExecute: (a, o) => HasChanges, standardIcon: StandardIcons.Save));
+                Actions.Insert(0, new ViewAction("Add", execute: (a, o) => DoSave(), canExecute: (a, o) => HasChanges, standardIcon: StandardIcons.Save));
                 Edited = true;
             }
             else
@@ -54,7 +54,7 @@ namespace CalriRen.WPF.Models.Clients
                 // _parent is already set at this point, so each mapped frequency or duration
                 // setter also resets its border to DefaultColor.
                 Mapper.Map(frequencyPair, this);
-                Actions.Insert(0, new ViewAction("Update", execute: new Action<IViewAction, object>((a, o) => DoSave()), canExecute: (a, o) => HasChanges, standardIcon: StandardIcons.Save));
+                Actions.Insert(0, new ViewAction("Update", execute: (a, o) => DoSave(), canExecute: (a, o) => HasChanges, standardIcon: StandardIcons.Save));
                 Edited = true;
             }
             // Set after mapping so all three borders end on the theme brush whatever the setters
