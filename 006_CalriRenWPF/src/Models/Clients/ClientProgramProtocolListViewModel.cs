@@ -181,43 +181,43 @@ namespace CalriRen.WPF.Models.Clients
             // Filter passes null here, so the current header and direction are reapplied to the
             // new filtered list unchanged.
             UpdateSortOrder(o);
-            IOrderedEnumerable<ProtocolBankEditViewModel> test = null;
+            IOrderedEnumerable<ProtocolBankEditViewModel> sorted = null;
             switch (CurrentSortHeader)
             {
                 case "Code":
                     if (CurrentSortOrder == SortOrder.Descending)
                     {
-                        test = from t in FilteredProtocols orderby t.ProtocolCode descending select t;
+                        sorted = from t in FilteredProtocols orderby t.ProtocolCode descending select t;
                     }
                     else
                     {
-                        test = from t in FilteredProtocols orderby t.ProtocolCode select t;
+                        sorted = from t in FilteredProtocols orderby t.ProtocolCode select t;
                     }
                     break;
                 case "Protocol Name":
                     if (CurrentSortOrder == SortOrder.Descending)
                     {
-                        test = from t in FilteredProtocols orderby t.ProtocolName descending select t;
+                        sorted = from t in FilteredProtocols orderby t.ProtocolName descending select t;
                     }
                     else
                     {
-                        test = from t in FilteredProtocols orderby t.ProtocolName select t;
+                        sorted = from t in FilteredProtocols orderby t.ProtocolName select t;
                     }
                     break;
                 case "Select":
                     if (CurrentSortOrder == SortOrder.Descending)
                     {
-                        test = from x in FilteredProtocols orderby x.IsSelect descending, x.ProtocolName descending select x;
+                        sorted = from x in FilteredProtocols orderby x.IsSelect descending, x.ProtocolName descending select x;
                     }
                     else
                     {
                         // Ascending puts unselected rows first, because false sorts before true.
                         // Ties are ordered by name.
-                        test = from x in FilteredProtocols orderby x.IsSelect, x.ProtocolName select x;
+                        sorted = from x in FilteredProtocols orderby x.IsSelect, x.ProtocolName select x;
                     }
                     break;
             }
-            if (test != null) FilteredProtocols = new ObservableCollection<ProtocolBankEditViewModel>(test);
+            if (sorted != null) FilteredProtocols = new ObservableCollection<ProtocolBankEditViewModel>(sorted);
             foreach (var button in _buttons)
             {
                 if (CurrentSortOrder != SortOrder.None && button.Key.Equals(CurrentSortHeader, StringComparison.InvariantCultureIgnoreCase))
