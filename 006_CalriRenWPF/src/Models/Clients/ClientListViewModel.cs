@@ -195,11 +195,10 @@ namespace CalriRen.WPF.Models.Clients
                         var search = SearchText.ToLower().Trim();
                         // A client matches when the text appears, ignoring case, in the first
                         // name, last name, doctor name or patient number.
-                        var response = clients.Where(s => (s.FirstName.Contains(search, StringComparison.OrdinalIgnoreCase) 
+                        return clients.Where(s => (s.FirstName.Contains(search, StringComparison.OrdinalIgnoreCase) 
                             || s.LastName.Contains(search, StringComparison.OrdinalIgnoreCase) 
                             || s.DoctorName.Contains(search, StringComparison.OrdinalIgnoreCase)) 
                             || s.PatientNumber.Contains(search, StringComparison.OrdinalIgnoreCase)).ToList();
-                        return response;
                     }, response =>
                     {
                         if (run != _filterRun) return;

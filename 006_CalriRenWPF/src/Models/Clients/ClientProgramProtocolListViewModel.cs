@@ -343,11 +343,9 @@ namespace CalriRen.WPF.Models.Clients
                     var search = SearchText.Trim();
                     // Name, full name and code are each matched as case-insensitive substrings of
                     // the trimmed search text.
-                    var results = Protocols.Where(s => s.ProtocolName.Contains(search, StringComparison.OrdinalIgnoreCase) ||
-                                                       s.ProtocolFullName.Contains(search, StringComparison.OrdinalIgnoreCase) ||
-                                                       s.ProtocolCode.Contains(search, StringComparison.OrdinalIgnoreCase)).ToList();
-
-                    return results;
+                    return Protocols.Where(s => s.ProtocolName.Contains(search, StringComparison.OrdinalIgnoreCase) ||
+                                                s.ProtocolFullName.Contains(search, StringComparison.OrdinalIgnoreCase) ||
+                                                s.ProtocolCode.Contains(search, StringComparison.OrdinalIgnoreCase)).ToList();
                 }, response =>
                 {
                     FilteredProtocols = new ObservableCollection<ProtocolBankEditViewModel>(response);
