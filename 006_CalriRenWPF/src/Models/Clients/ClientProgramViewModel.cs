@@ -280,7 +280,7 @@ namespace CalriRen.WPF.Models.Clients
                 // Sequence is 1-based, so index - 1 is the selected item's own slot. This holds
                 // only because Resequence keeps Sequence equal to position + 1.
                 var index = SelectedProtocol.Sequence;
-                var placeHolder1 = Protocols[(index - 1)];
+                var protocol = Protocols[(index - 1)];
                 if (up)
                 {
                     if (index == 1)
@@ -291,7 +291,7 @@ namespace CalriRen.WPF.Models.Clients
                     Protocols.Remove(SelectedProtocol);
                     // After removal, index - 2 is one slot above where the item was. For example,
                     // sequence 3 sits at slot 2 and is reinserted at slot 1.
-                    Protocols.Insert(index - 2, placeHolder1);
+                    Protocols.Insert(index - 2, protocol);
                 }
                 else
                 {
@@ -304,13 +304,13 @@ namespace CalriRen.WPF.Models.Clients
                     Protocols.Remove(SelectedProtocol);
                     // After removal, inserting at index puts the item one slot below where it was.
                     // For example, sequence 3 moves from slot 2 to slot 3.
-                    Protocols.Insert(index, placeHolder1);
+                    Protocols.Insert(index, protocol);
                 }
                 Resequence();
                 NotifyChanged(nameof(Protocols));
                 HasChanges = true;
                 // Selection is set after Resequence because Resequence swaps in a new collection.
-                SelectedProtocol = placeHolder1;
+                SelectedProtocol = protocol;
             }
         }
 
@@ -864,8 +864,8 @@ namespace CalriRen.WPF.Models.Clients
 
                     #region Copying
 
-                    var placeHolder1 = new ClientProtocolViewModel();
-                    Mapper.Map(item, placeHolder1);
+                    var protocol = new ClientProtocolViewModel();
+                    Mapper.Map(item, protocol);
 
                     #region Get FrequencyPair
 
@@ -888,7 +888,7 @@ namespace CalriRen.WPF.Models.Clients
                     // Bank pairs become new client rows: ID and ProtocolID are -1, Edited is true,
                     // Active is true, Mode is "Auto", and ClientID is this client. The bank
                     // Sequence is kept.
-                    foreach (var placeHolder2 in response.FrequencyPairs.Select(fp => new ClientProtocolFrequencyPairViewModel
+                    foreach (var frequencyPair in response.FrequencyPairs.Select(fp => new ClientProtocolFrequencyPairViewModel
                     {
                         Active = true,
                         ClientID = ID,
@@ -909,24 +909,24 @@ namespace CalriRen.WPF.Models.Clients
                         Waveshape = fp.Waveshape,
                     }).ToList())
                     {
-                        placeHolder1.Frequencies.Add(placeHolder2);
+                        protocol.Frequencies.Add(frequencyPair);
                     }
 
                     #endregion Add frequencies to protocol
 
                     #endregion Get FrequencyPair
 
-                    addList.Add(placeHolder1);
+                    addList.Add(protocol);
 
                     #endregion Copying
                 }
 
                 Protocols.AddRange(addList);
 
-                foreach (var placeHolder1 in Protocols)
+                foreach (var protocol in Protocols)
                 {
-                    placeHolder1.Duration =
-                        Utilities.HourMinuteFormat(ProtocolUtilities.GetProtocolDuration(placeHolder1));
+                    protocol.Duration =
+                        Utilities.HourMinuteFormat(ProtocolUtilities.GetProtocolDuration(protocol));
                 }
 
                 Duration = ProtocolUtilities.GetProtocolsDuration(Protocols.ToList());
@@ -944,7 +944,7 @@ namespace CalriRen.WPF.Models.Clients
             {
                 // The highest existing Sequence, or 0 for an empty list, is passed to the add
                 // view. For example, sequences 1, 2, 3 give 3.
-                var startSequence = Protocols.Count > 0 ? Protocols.Aggregate((i1, i2) => i1.Sequence > i2.Sequence ? i1 : i2).Sequence : 0;
+                var startSequence = Protocols.Count > 0 ? Protocols.Aggregate((highest, next) => highest.Sequence > next.Sequence ? highest : next).Sequence : 0;
                 Controller.Action("Clients", nameof(ClientProgramAdd), new { Parent = this, StartSequence = startSequence }, forceNewInstance: true);
             }
             else
@@ -1012,38 +1012,38 @@ namespace CalriRen.WPF.Models.Clients
             AsyncWorker.Execute(() =>
             {
                 SaveClientProtocolsResponse response = null;
-                var placeHolder1 = new List<ClientProtocolInformation>();
-                foreach (var i in Protocols)
+                var saveList = new List<ClientProtocolInformation>();
+                foreach (var item in Protocols)
                 {
                     var protocol = new ClientProtocolInformation();
-                    Mapper.Map(i, protocol);
-                    foreach (var f in i.Frequencies)
+                    Mapper.Map(item, protocol);
+                    foreach (var f in item.Frequencies)
                     {
                         var freqPair = new ClientFrequencyPairInformation();
                         Mapper.Map(f, freqPair);
                         protocol.Frequencies.Add(freqPair);
                     }
-                    placeHolder1.Add(protocol);
+                    saveList.Add(protocol);
                 }
 
                 var deleteList = new List<ClientProtocolInformation>();
                 foreach (var item in _forDelete)
                 {
-                    var i = new ClientProtocolInformation();
-                    Mapper.Map(item, i);
+                    var protocol = new ClientProtocolInformation();
+                    Mapper.Map(item, protocol);
                     foreach (var f in item.Frequencies)
                     {
                         var freqPair = new ClientFrequencyPairInformation();
                         Mapper.Map(f, freqPair);
-                        i.Frequencies.Add(freqPair);
+                        protocol.Frequencies.Add(freqPair);
                     }
 
-                    deleteList.Add(i);
+                    deleteList.Add(protocol);
                 }
 
                 var request = new SaveClientProtocolsRequest
                 {
-                    Protocols = filterById ? new List<ClientProtocolInformation>(placeHolder1.Where(x => x.ID > 0).OrderBy(y => y.Sequence).Union(deleteList)) : new List<ClientProtocolInformation>(placeHolder1.Union(deleteList)),
+                    Protocols = filterById ? new List<ClientProtocolInformation>(saveList.Where(x => x.ID > 0).OrderBy(y => y.Sequence).Union(deleteList)) : new List<ClientProtocolInformation>(saveList.Union(deleteList)),
                     ClientID = ID,
                 };
                 ServiceClient.Call<ICalriRenService>(s => response = s.SaveClientProtocols(request));
@@ -1241,7 +1241,7 @@ namespace CalriRen.WPF.Models.Clients
                 Protocols.AddRange(response.Protocols.OrderBy(x => x.Sequence));
                 HasError = false;
                 var msg = string.Empty;
-                var s = 0;
+                var emptyCount = 0;
 
                 foreach (var protocol in Protocols)
                 {
@@ -1252,7 +1252,7 @@ namespace CalriRen.WPF.Models.Clients
                     {
                         HasError = true;
                         msg += $"{Environment.NewLine}  - {protocol.ProtocolName}";
-                        s++;
+                        emptyCount++;
                     }
                 }
 
@@ -1295,7 +1295,7 @@ namespace CalriRen.WPF.Models.Clients
 
                 if (HasError)
                 {
-                    Controller.Message($"Cannot program this prescription, due to the presence of {s} Protocol{(s == 1 ? string.Empty : "s")} without Frequencies.{msg}", "Message");
+                    Controller.Message($"Cannot program this prescription, due to the presence of {emptyCount} Protocol{(emptyCount == 1 ? string.Empty : "s")} without Frequencies.{msg}", "Message");
                 }
                 else
                 {
@@ -1364,7 +1364,7 @@ namespace CalriRen.WPF.Models.Clients
             // Renumbers the protocols 1, 2, 3 … in list order, skipping items flagged Deleted. For
             // example, loaded sequences 2, 5, 9 become 1, 2, 3. MoveUp, MoveDown and DoMove rely
             // on Sequence matching list position (Sequence = index + 1).
-            int s = 1;
+            int sequence = 1;
 
             foreach (var item in Protocols)
             {
@@ -1372,11 +1372,11 @@ namespace CalriRen.WPF.Models.Clients
                 {
                     // HasChanges is raised only when a number actually moves. Every remaining item
                     // is still flagged Edited.
-                    if (item.Sequence != s)
+                    if (item.Sequence != sequence)
                     {
                         HasChanges = true;
                     }
-                    item.Sequence = s++;
+                    item.Sequence = sequence++;
                     item.Edited = true;
                 }
             }
