@@ -117,8 +117,8 @@ namespace CalriRen.WPF.Utility
             // Value carry the same number.
             for (int i = 2; i <= 67; i++)
 	        {
-                int p = i * 10;
-                currents.Add(new SelectListItemInt() { Value = p, Text = p.ToString() });
+                int current = i * 10;
+                currents.Add(new SelectListItemInt() { Value = current, Text = current.ToString() });
 	        }
             return currents;
         }
@@ -138,9 +138,9 @@ namespace CalriRen.WPF.Utility
             {
                 // Only the merged dictionaries one level under each given dictionary are searched.
                 // Source must match fileName exactly, case included.
-                foreach (var dictName in resDictionary.MergedDictionaries)
+                foreach (var mergedDictionary in resDictionary.MergedDictionaries)
                 {
-                    if (dictName.Source?.OriginalString != fileName)
+                    if (mergedDictionary.Source?.OriginalString != fileName)
                         continue;
 
                     // The key's position in Keys is used to pick the entry from Values, so this
@@ -148,7 +148,7 @@ namespace CalriRen.WPF.Utility
                     int index = -1;
                     bool found = false;
                     // ReSharper disable once LoopCanBeConvertedToQuery
-                    foreach (var keyName in dictName.Keys)
+                    foreach (var keyName in mergedDictionary.Keys)
                     {
                         index++;
                         if (keyName.ToString() == valueName)
@@ -161,7 +161,7 @@ namespace CalriRen.WPF.Utility
                         continue;
                     List<string> list = new List<string>();
                     // ReSharper disable once LoopCanBeConvertedToQuery
-                    foreach (var val in dictName.Values)
+                    foreach (var val in mergedDictionary.Values)
                     {
                         // ToString on a Color or SolidColorBrush gives the "#AARRGGBB" form, e.g.
                         // "#FF336699".
@@ -239,15 +239,15 @@ namespace CalriRen.WPF.Utility
 
                 MessageBoxViewAction buttonAction = new MessageBoxViewAction(action, false, (a, o) =>
                 {
-                    var test = a as MessageBoxViewAction;
-                    if (test != null)
+                    var viewAction = a as MessageBoxViewAction;
+                    if (viewAction != null)
                     {
                         reply = action;
                         // The first button maps to Yes, the last to Cancel and any in between to
                         // None; a single action maps to Yes. The caller gets the button's text,
                         // not this result.
-                        test.Model.Result = index == 0 ? MessageBoxResults.Yes : index == actions.Length - 1 ? MessageBoxResults.Cancel : MessageBoxResults.None;
-                        Controller.CloseViewForModel(test.Model);
+                        viewAction.Model.Result = index == 0 ? MessageBoxResults.Yes : index == actions.Length - 1 ? MessageBoxResults.Cancel : MessageBoxResults.None;
+                        Controller.CloseViewForModel(viewAction.Model);
                     }
                 });
                 actionsToUse.Add(buttonAction);
