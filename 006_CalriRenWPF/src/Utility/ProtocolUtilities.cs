@@ -62,9 +62,9 @@ namespace CalriRen.WPF.Utility
                     // Add all frequency durations together for the chip duration
                     if (protocol.Frequencies != null && protocol.Frequencies.Count > 0)
                     {
-                        foreach (ClientProtocolFrequencyPairViewModel trim in protocol.Frequencies)
+                        foreach (ClientProtocolFrequencyPairViewModel frequencyPair in protocol.Frequencies)
                         {
-                            duration += trim.Duration;
+                            duration += frequencyPair.Duration;
                         }
                     }
                 }
