@@ -111,54 +111,54 @@ namespace CalriRen.WPF.Models.Clients
 		/// </summary>
 		private bool Validate()
 		{
-			var errors = 0;
-			var errorMessage = new System.Collections.Generic.List<string>();
+			var errorCount = 0;
+			var errorMessages = new System.Collections.Generic.List<string>();
 
 			// The range is 0.1 to 999 inclusive. For example, 0.05 turns the border red and adds
 			// one message, while 999 passes.
 			if (Frequency1 < 0.1m)
 			{
-				errors++;
+				errorCount++;
 				Freq1BorderColour = System.Windows.Media.Brushes.Red;
-				errorMessage.Add(nameof(Frequency1).SplitCamelCase() + ": needs to be greater than 0.0.");
+				errorMessages.Add(nameof(Frequency1).SplitCamelCase() + ": needs to be greater than 0.0.");
 			}
 
 			if (Frequency1 > 999)
 			{
-				errors++;
+				errorCount++;
 				Freq1BorderColour = System.Windows.Media.Brushes.Red;
-				errorMessage.Add(nameof(Frequency1).SplitCamelCase() + ": needs to be fewer than 999.");
+				errorMessages.Add(nameof(Frequency1).SplitCamelCase() + ": needs to be fewer than 999.");
 			}
 
 			if (Frequency2 < 0.1m)
 			{
-				errors++;
+				errorCount++;
 				Freq2BorderColour = System.Windows.Media.Brushes.Red;
-				errorMessage.Add(nameof(Frequency2).SplitCamelCase() + ": needs to be greater than 0.0.");
+				errorMessages.Add(nameof(Frequency2).SplitCamelCase() + ": needs to be greater than 0.0.");
 			}
 
 			if (Frequency2 > 999)
 			{
-				errors++;
+				errorCount++;
 				Freq2BorderColour = System.Windows.Media.Brushes.Red;
-				errorMessage.Add(nameof(Frequency2).SplitCamelCase() + ": needs to be fewer than 999.");
+				errorMessages.Add(nameof(Frequency2).SplitCamelCase() + ": needs to be fewer than 999.");
 			}
 
 			if (Duration < 1)
 			{
-				errors++;
+				errorCount++;
 				DurationBorderColour = System.Windows.Media.Brushes.Red;
-				errorMessage.Add("Duration: needs to be greater than 0.");
+				errorMessages.Add("Duration: needs to be greater than 0.");
 			}
 
 			// One failure gives "field is" and two or more give "fields are". A value cannot break
 			// both limits, so each field adds at most one line.
-			if (errors > 0)
+			if (errorCount > 0)
 				Controller.Message(
-					$"The following input field{(errors > 1 ? "s are" : " is")} invalid:{System.Environment.NewLine + errorMessage.ToDotPointList(indentDepth:1)}",
+					$"The following input field{(errorCount > 1 ? "s are" : " is")} invalid:{System.Environment.NewLine + errorMessages.ToDotPointList(indentDepth:1)}",
 					"Invalid input", icon: MessageBoxImages.Warning);
 
-			return errors == 0;
+			return errorCount == 0;
 		}
 
 		#endregion
