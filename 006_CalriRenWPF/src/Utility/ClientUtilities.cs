@@ -189,8 +189,7 @@ namespace CalriRen.WPF.Utility
             // Unit letters are stripped, not converted: "45m" gives 45 and "2H" gives 2. Anything
             // left that is not a whole number, such as "1h 30m" becoming "1 30", makes
             // Convert.ToInt32 throw FormatException.
-            string temp = value.ToLower().Replace("m", string.Empty).Replace("h", string.Empty);
-            return Convert.ToInt32(temp);
+            return Convert.ToInt32(value.ToLower().Replace("m", string.Empty).Replace("h", string.Empty));
         }
 
         /// <summary>
