@@ -401,21 +401,21 @@ namespace CalriRen.WPF.Models.ProtocolBank
             if (SelectedFrequency == null)
                 return;
             // When no pairs are ticked, the highlighted pair alone is deleted.
-            var seletcedItems = Frequencies.Where(x => x.IsSelected).ToList();
-            string resourceString;
-            if (seletcedItems.Count == 0 && SelectedFrequency != null)
+            var selectedItems = Frequencies.Where(x => x.IsSelected).ToList();
+            string message;
+            if (selectedItems.Count == 0 && SelectedFrequency != null)
             {
-                seletcedItems.Add(SelectedFrequency);
+                selectedItems.Add(SelectedFrequency);
             }
-            if (seletcedItems.Count == 1)
+            if (selectedItems.Count == 1)
             {
-                resourceString = "Are you sure you want to remove this frequency pair?";
+                message = "Are you sure you want to remove this frequency pair?";
             }
             else
             {
-                resourceString = "Are you sure you want to remove these frequency pairs?";
+                message = "Are you sure you want to remove these frequency pairs?";
             }
-            Controller.Message(resourceString, Resources.MessageHeader_DeleteFrequency,
+            Controller.Message(message, Resources.MessageHeader_DeleteFrequency,
                 MessageBoxButtons.YesNo, MessageBoxImages.Information,
                 callback: x =>
                 {
@@ -427,7 +427,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
                             // Deleted pairs leave the list but are kept in _forDelete with Deleted
                             // set, so the next save still sends them. The pairs were captured
                             // before the dialog opened.
-                            foreach (var fpvm in seletcedItems)
+                            foreach (var fpvm in selectedItems)
                             {
                                 var map = new FrequencyPairInformation();
                                 Mapper.Map(fpvm, map);
