@@ -267,9 +267,8 @@ namespace CalriRen.WPF.Models.ProtocolBank
 
         private void DoSetAll()
         {
-            var vm = this;
             Controller.Action("FrequencyPair", "FrequencyPairSetAll",
-                new { Parent = vm }, null, true);
+                new { Parent = this }, null, true);
         }
 
         /// <summary>
@@ -368,8 +367,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
             // keeps the first pair on ties.
             var maxSequenceItem = Frequencies.Count > 0 ? Frequencies.Aggregate((i1, i2) => i1.Sequence > i2.Sequence ? i1 : i2) : null;
             var max = maxSequenceItem?.Sequence ?? 0;
-            var vm = this;
-            Controller.Action("FrequencyPair", "FrequencyPairEdit", new { ProtocolViewModel = vm, FrequencyPairViewModel = new FrequencyPairViewModel(), MaxSequence = max }, null, true);
+            Controller.Action("FrequencyPair", "FrequencyPairEdit", new { ProtocolViewModel = this, FrequencyPairViewModel = new FrequencyPairViewModel(), MaxSequence = max }, null, true);
         }
 
         /// <summary>
