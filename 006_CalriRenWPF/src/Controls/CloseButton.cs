@@ -78,8 +78,8 @@ namespace CalriRen.WPF.Controls
                 // it open.
                 canExit = false;
                 var actions = new List<IViewAction> { 
-                    new MessageBoxViewAction("OK", false, (a1, o1) => { if (a1 is MessageBoxViewAction a) { a.Model.Result = MessageBoxResults.OK; Controller.CloseViewForModel(a.Model); canExit = false; }}),
-                    new MessageBoxViewAction("Discard All", false, (a2, o2) => { if (a2 is MessageBoxViewAction a) { a.Model.Result = MessageBoxResults.No; Controller.CloseViewForModel(a.Model); canExit = true; }}) 
+                    new MessageBoxViewAction("OK", false, (action, o) => { if (action is MessageBoxViewAction a) { a.Model.Result = MessageBoxResults.OK; Controller.CloseViewForModel(a.Model); canExit = false; }}),
+                    new MessageBoxViewAction("Discard All", false, (action, o) => { if (action is MessageBoxViewAction a) { a.Model.Result = MessageBoxResults.No; Controller.CloseViewForModel(a.Model); canExit = true; }}) 
                 };
                 Controller.Message("Please Save or Discard the changes made to the following:" + Environment.NewLine + names.ToDotPointList("-", 1),
                     "Warning",

@@ -680,18 +680,18 @@ namespace CalriRen.WPF.Models.Home
                 var results = new List<IViewAction>
                 {
                     new MessageBoxViewAction("Check Again",
-                        viewActionHandler: (a1, o1) =>
+                        viewActionHandler: (a, o) =>
                         {
-                            if (a1 is MessageBoxViewAction action)
+                            if (a is MessageBoxViewAction action)
                             {
                                 action.Model.Result = MessageBoxResults.OK;
                                 Controller.CloseViewForModel(action.Model);
                             }
                         }),
                     new MessageBoxViewAction("Quit",
-                        viewActionHandler: (a2, o2) =>
+                        viewActionHandler: (a, o) =>
                         {
-                            if (a2 is MessageBoxViewAction action)
+                            if (a is MessageBoxViewAction action)
                             {
                                 action.Model.Result = MessageBoxResults.Cancel;
                                 Controller.CloseViewForModel(action.Model);

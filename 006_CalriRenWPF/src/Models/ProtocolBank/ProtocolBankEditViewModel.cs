@@ -365,7 +365,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
             }
             // MaxSequence is the highest existing Sequence, or 0 for an empty list; Aggregate
             // keeps the first pair on ties.
-            var maxSequenceItem = Frequencies.Count > 0 ? Frequencies.Aggregate((i1, i2) => i1.Sequence > i2.Sequence ? i1 : i2) : null;
+            var maxSequenceItem = Frequencies.Count > 0 ? Frequencies.Aggregate((highest, next) => highest.Sequence > next.Sequence ? highest : next) : null;
             var max = maxSequenceItem?.Sequence ?? 0;
             Controller.Action("FrequencyPair", "FrequencyPairEdit", new { ProtocolViewModel = this, FrequencyPairViewModel = new FrequencyPairViewModel(), MaxSequence = max }, null, true);
         }
