@@ -24,9 +24,7 @@ namespace CalriRen.WPF.Models.Common
             // Frequencies).
             get
             {
-                var originalFrequencies = StartViewModel.Current.CopiedFrequencyPairs;
-                var returnValue = new ObservableCollection<ClientProtocolFrequencyPairViewModel>(originalFrequencies);
-                return returnValue;
+                return new ObservableCollection<ClientProtocolFrequencyPairViewModel>(StartViewModel.Current.CopiedFrequencyPairs);
             }
         }
 

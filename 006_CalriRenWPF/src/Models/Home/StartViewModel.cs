@@ -278,10 +278,9 @@ namespace CalriRen.WPF.Models.Home
 
                 if (document != null)
                 {
-                    var result = new Version(document.Descendants()
+                    return new Version(document.Descendants()
                         .First(e => e.Name.LocalName == "Identity")
                         .Attributes().First(a => a.Name.LocalName == "Version").Value);
-                    return result;
                 }
 
                 LoggingMediator.Log($@"{Environment.NewLine}Unable to fetch version.{Environment.NewLine}{Environment.NewLine}Assembly: {assembly.Location}{Environment.NewLine}Main Directory: {new DirectoryInfo(mainDirectoryPath).Name}", LogEventType.Information);

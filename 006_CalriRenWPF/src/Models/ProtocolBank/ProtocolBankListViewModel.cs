@@ -540,8 +540,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
                 break;
             }
 
-            string newCode = number.ToString("0000");
-            return newCode;
+            return number.ToString("0000");
         }
 
 
@@ -606,8 +605,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
                     string search = SearchText.Trim();
                     // The match is case-insensitive on either name or code, using the trimmed
                     // search text.
-                    var list = protocols.Where(s => s.ProtocolName.Contains(search, StringComparison.OrdinalIgnoreCase) || s.ProtocolCode.Contains(search, StringComparison.OrdinalIgnoreCase)).ToList();
-                    return list;
+                    return protocols.Where(s => s.ProtocolName.Contains(search, StringComparison.OrdinalIgnoreCase) || s.ProtocolCode.Contains(search, StringComparison.OrdinalIgnoreCase)).ToList();
                 }, response =>
                 {
                     if (run != _filterRun) return;

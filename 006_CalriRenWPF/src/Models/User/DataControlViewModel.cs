@@ -502,8 +502,7 @@ namespace CalriRen.WPF.Models.User
                                                 }
                                                 // Success is reported only when the copy ran without
                                                 // error and the target file exists after it.
-                                                var result = new { BackupSuccess = canSave && File.Exists(newLoc), NewLoc = newLoc };
-                                                return result;
+                                                return new { BackupSuccess = canSave && File.Exists(newLoc), NewLoc = newLoc };
                                             }, response =>
                                                {
                                                    if (response.BackupSuccess)
@@ -732,8 +731,7 @@ namespace CalriRen.WPF.Models.User
                                                         LoggingMediator.Log(ex);
                                                         canBackup = false;
                                                     }
-                                                    var result = new { CanBackup = canBackup, NewLoc = newLoc };
-                                                    return result;
+                                                    return new { CanBackup = canBackup, NewLoc = newLoc };
                                                 }, response =>
                                                    {
                                                        if (response.CanBackup)
@@ -1068,8 +1066,7 @@ namespace CalriRen.WPF.Models.User
                                                     LoggingMediator.Log(ex);
                                                     canSave = false;
                                                 }
-                                                var result = new { BackupSuccess = canSave && File.Exists(newLoc), NewLoc = newLoc };
-                                                return result;
+                                                return new { BackupSuccess = canSave && File.Exists(newLoc), NewLoc = newLoc };
                                             }, response =>
                                                {
                                                    if (response.BackupSuccess)
