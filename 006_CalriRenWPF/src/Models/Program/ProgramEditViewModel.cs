@@ -130,15 +130,15 @@ namespace CalriRen.WPF.Models.Program
 
         private void AddActions()
         {
-            CheckUnit = new ViewAction("Check Unit", false, (IViewAction a, object o) => DoCheck());
-            GetProtocols = new ViewAction("Get Protocols", false, (IViewAction a, object o) => DoGetProtocols());
-            SendProtocols = new ViewAction("Send Protocols", false, (IViewAction a, object o) => DoSendProtocols());
-            FindDevice = new ViewAction("Find Device", false, (IViewAction a, object o) => FindSelector());
+            CheckUnit = new ViewAction("Check Unit", false, (a, o) => DoCheck());
+            GetProtocols = new ViewAction("Get Protocols", false, (a, o) => DoGetProtocols());
+            SendProtocols = new ViewAction("Send Protocols", false, (a, o) => DoSendProtocols());
+            FindDevice = new ViewAction("Find Device", false, (a, o) => FindSelector());
             // Enabled only after a failed send has set ShowCollectError, and only while the form
             // is enabled.
-            CollectErrorData = new ViewAction("Collect", false, (IViewAction a, object o) => DoCollectErrorData(), (IViewAction a, object o) => ShowCollectError && IsFormEnabled, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.None);
+            CollectErrorData = new ViewAction("Collect", false, (a, o) => DoCollectErrorData(), (a, o) => ShowCollectError && IsFormEnabled, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.None);
             // Close is blocked while a search or a send has the form disabled.
-            Actions.Add(new ViewAction("Close", false, (IViewAction a, object o) => DoClose(this), (IViewAction a, object o) => CanClose(), "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.Close));
+            Actions.Add(new ViewAction("Close", false, (a, o) => DoClose(this), (a, o) => CanClose(), "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.Close));
         }
         private void LoadDropdown()
         {
