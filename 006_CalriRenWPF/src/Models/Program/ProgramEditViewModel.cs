@@ -41,7 +41,7 @@ namespace CalriRen.WPF.Models.Program
         private bool _dataHasLoaded;
         private SelectListItemInt _selectedPort;
 
-        private string _portInvalidMessage = string.Empty;
+        private string _portMessage = string.Empty;
         private readonly int _maxPortNumber = 6;
         private bool _canSearch = false;
         private DateTime? _expirationDate = DateTime.Now;
@@ -377,8 +377,8 @@ namespace CalriRen.WPF.Models.Program
                     {
                         // The message from ManualDevice is shown to the user when the device is
                         // not found.
-                        var response = _comm.ManualDevice(SelectedPort.Value, out string message);
-                        return new { Found = response, Message = message };
+                        var found = _comm.ManualDevice(SelectedPort.Value, out string message);
+                        return new { Found = found, Message = message };
                     },
                     response =>
                     {
@@ -741,8 +741,8 @@ namespace CalriRen.WPF.Models.Program
         /// </summary>
         public string PortMessage
         {
-            get => _portInvalidMessage;
-            set { _portInvalidMessage = value; NotifyChanged("PortMessage"); }
+            get => _portMessage;
+            set { _portMessage = value; NotifyChanged("PortMessage"); }
         }
         /// <summary>
         /// Border for the color of the PortMessage
