@@ -283,58 +283,58 @@ namespace CalriRen.WPF.Models.FrequencyPair
             // frequency 2 > 0
             // duration > 0
 
-            int nbr = 0;
+            int invalidCount = 0;
             var invalidFields = new List<string>();
 
-            // A frequency can fail only one of its two checks, so nbr counts bad fields. One gives
-            // "field is", two or more give "fields are".
+            // A frequency can fail only one of its two checks, so invalidCount counts bad fields. One
+            // gives "field is", two or more give "fields are".
             if (Frequency1 < 0.1M)
             {
-                nbr += 1;
+                invalidCount += 1;
                 Freq1BorderColour = Brushes.Red;
                 invalidFields.Add($"{nameof(Frequency1).SplitCamelCase()}: needs to be greater than 0.0.");
             }
 
             if (Frequency1 > 999)
             {
-                nbr += 1;
+                invalidCount += 1;
                 Freq1BorderColour = Brushes.Red;
                 invalidFields.Add($"{nameof(Frequency1).SplitCamelCase()}: needs to be fewer than 999.");
             }
 
             if (Frequency2 < 0.1M)
             {
-                nbr += 1;
+                invalidCount += 1;
                 Freq2BorderColour = Brushes.Red;
                 invalidFields.Add($"{nameof(Frequency2).SplitCamelCase()}: needs to be greater than 0.0.");
             }
 
             if (Frequency2 > 999)
             {
-                nbr += 1;
+                invalidCount += 1;
                 Freq2BorderColour = Brushes.Red;
                 invalidFields.Add($"{nameof(Frequency2).SplitCamelCase()}: needs to be fewer than 999.");
             }
 
             if (Duration < 1)
             {
-                nbr += 1;
+                invalidCount += 1;
                 DurationBorderColour = Brushes.Red;
                 invalidFields.Add("Duration: needs to be greater than 0.");
             }
 
-            // if nbr > 0 then
-            if (nbr > 0)
+            // if invalidCount > 0 then
+            if (invalidCount > 0)
             {
                 // message with list of invalids
                 Controller.Message(
-                    $@"The following input field{(nbr > 1 ? "s are" : " is")} invalid:{Environment.NewLine}{invalidFields.ToDotPointList("-")}",
+                    $@"The following input field{(invalidCount > 1 ? "s are" : " is")} invalid:{Environment.NewLine}{invalidFields.ToDotPointList("-")}",
                     "Invalid input", MessageBoxButtons.OK, MessageBoxImages.Information,
                     MessageBoxResults.Ok, null);
             }
 
             // return 't' or 'f' depending on invalids
-            return nbr == 0;
+            return invalidCount == 0;
         }
 
         public int ID
