@@ -676,7 +676,7 @@ namespace CalriRen.WPF.Models.Home
                 }
                 catch { }
 
-                var results = new List<IViewAction>
+                var actions = new List<IViewAction>
                 {
                     new MessageBoxViewAction("Check Again",
                         viewActionHandler: (a, o) =>
@@ -707,7 +707,7 @@ namespace CalriRen.WPF.Models.Home
 
                 const string message = "How would you like to proceed?\r\n\r\nOptions:\r\n- Check Again: CalriRen 3.0 will check for read and write access to your Documents directory again.\r\n- Quit: CalriRen 3.0 will close.";
                 Controller.Message(message, errorHeadline, MessageBoxButtons.OK,
-                    MessageBoxImages.Error, MessageBoxResults.OK, null, results, null);
+                    MessageBoxImages.Error, MessageBoxResults.OK, null, actions, null);
             }
         }
 
@@ -1092,9 +1092,9 @@ namespace CalriRen.WPF.Models.Home
 
             if (!colorDisplay.IsNullOrWhiteSpace())
             {
-                if (ColorConverter.ConvertFromString(colorDisplay) is Color sColor)
+                if (ColorConverter.ConvertFromString(colorDisplay) is Color color)
                 {
-                    ThemeColors.BackgroundBrush4 = sColor;
+                    ThemeColors.BackgroundBrush4 = color;
                 }
             }
         }
