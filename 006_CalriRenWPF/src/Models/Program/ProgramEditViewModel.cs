@@ -136,9 +136,9 @@ namespace CalriRen.WPF.Models.Program
             FindDevice = new ViewAction("Find Device", false, (a, o) => FindSelector());
             // Enabled only after a failed send has set ShowCollectError, and only while the form
             // is enabled.
-            CollectErrorData = new ViewAction("Collect", false, (a, o) => DoCollectErrorData(), (a, o) => ShowCollectError && IsFormEnabled, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.None);
+            CollectErrorData = new ViewAction("Collect", false, (a, o) => DoCollectErrorData(), (a, o) => ShowCollectError && IsFormEnabled);
             // Close is blocked while a search or a send has the form disabled.
-            Actions.Add(new ViewAction("Close", false, (a, o) => DoClose(this), (a, o) => CanClose(), "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.Close));
+            Actions.Add(new ViewAction("Close", false, (a, o) => DoClose(this), (a, o) => CanClose(), standardIcon: StandardIcons.Close));
         }
         private void LoadDropdown()
         {

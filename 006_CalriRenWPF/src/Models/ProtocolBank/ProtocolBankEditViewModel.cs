@@ -202,23 +202,23 @@ namespace CalriRen.WPF.Models.ProtocolBank
             // Cleared first because GetProtocol calls this again once IsStandard is known from the
             // loaded protocol.
             Actions.Clear();
-            Actions.Add(new ViewAction(IsStandard ? "View" : "Edit", false, (a, o) => DoEdit(), (a, o) => SelectedFrequency != null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "Edit", IsStandard ? StandardIcons.Preview : StandardIcons.Edit));
+            Actions.Add(new ViewAction(IsStandard ? "View" : "Edit", false, (a, o) => DoEdit(), (a, o) => SelectedFrequency != null, id: "Edit", standardIcon: IsStandard ? StandardIcons.Preview : StandardIcons.Edit));
             //Copy
-            Actions.Add(new ViewAction("Copy", false, (a, o) => DoCopy(), null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.Copy));
+            Actions.Add(new ViewAction("Copy", false, (a, o) => DoCopy(), standardIcon: StandardIcons.Copy));
             //Paste
-            Actions.Add(new ViewAction("Paste", false, (a, o) => DoPaste(), (a, o) => CanPaste(), "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.Paste));
-            Actions.Add(new ViewAction("Close", false, (a, o) => DoCancel(), null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.Close));
+            Actions.Add(new ViewAction("Paste", false, (a, o) => DoPaste(), (a, o) => CanPaste(), standardIcon: StandardIcons.Paste));
+            Actions.Add(new ViewAction("Close", false, (a, o) => DoCancel(), standardIcon: StandardIcons.Close));
             if (!IsStandard)
             {
                 // The insert indexes depend on the four actions added above. The final order is
                 // Add, Edit, Delete, Copy, Paste, Save, Close. Standard protocols get only View,
                 // Copy, Paste and Close, and MoveUp, MoveDown and SetAll stay null.
-                Actions.Insert(0, new ViewAction("Add", false, (a, o) => DoAdd(), (a, o) => !IsStandard && StartViewModel.Current.MaxFrequencyPairs > Frequencies.Count, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "Add", StandardIcons.Add));
-                Actions.Insert(2, new ViewAction("Delete", false, (a, o) => DoDelete(), (a, o) => SelectedFrequency != null && !IsStandard, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "Delete", StandardIcons.Delete));
-                Actions.Insert(5, new ViewAction("Save", false, (a, o) => DoSave(), (a, o) => HasChanges && !IsStandard, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.Save));
-                MoveUp = new ViewAction("Move Up", false, (a, o) => DoMove(true), null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.None);
-                MoveDown = new ViewAction("Move Down", false, (a, o) => DoMove(false), null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.None);
-                SetAll = new ViewAction("Set All", false, (a, o) => DoSetAll(), null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "SetAll", StandardIcons.None);
+                Actions.Insert(0, new ViewAction("Add", false, (a, o) => DoAdd(), (a, o) => !IsStandard && StartViewModel.Current.MaxFrequencyPairs > Frequencies.Count, id: "Add", standardIcon: StandardIcons.Add));
+                Actions.Insert(2, new ViewAction("Delete", false, (a, o) => DoDelete(), (a, o) => SelectedFrequency != null && !IsStandard, id: "Delete", standardIcon: StandardIcons.Delete));
+                Actions.Insert(5, new ViewAction("Save", false, (a, o) => DoSave(), (a, o) => HasChanges && !IsStandard, standardIcon: StandardIcons.Save));
+                MoveUp = new ViewAction("Move Up", false, (a, o) => DoMove(true));
+                MoveDown = new ViewAction("Move Down", false, (a, o) => DoMove(false));
+                SetAll = new ViewAction("Set All", false, (a, o) => DoSetAll(), id: "SetAll");
             }
         }
         
