@@ -52,12 +52,12 @@ namespace CalriRen.WPF.Models.FrequencyPair
         private int _protocolID;
         private string _ctop = string.Empty;
         private int _sequence;
-        private int _waveshape = 2;
+        private int _waveshape = (int)Services.Contracts.WaveShape.Sharp;
         private decimal _frequency1 = 0.1M;
         private decimal _frequency2 = 0.1M;
         private int _current = 100;
         private int _duration = 10;
-        private int _polarity = 2;
+        private int _polarity = (int)Services.Contracts.Polarity.Alternating;
         private DateTime _dateCreated;
         private DateTime _dateModified;
         private bool _edited = true;
@@ -106,7 +106,7 @@ namespace CalriRen.WPF.Models.FrequencyPair
             {
                 FormTitle = "Add Frequency Pair";
                 // Nothing is mapped in, so a new pair starts from the field defaults: wave shape
-                // 2, frequencies 0.1, current 100, duration 10, polarity 2.
+                // Sharp, frequencies 0.1, current 100, duration 10, polarity Alternating.
                 ID = -1;
                 // Places the new pair after the one given; a sequence of 4 gives 5.
                 Sequence = sequence + 1;

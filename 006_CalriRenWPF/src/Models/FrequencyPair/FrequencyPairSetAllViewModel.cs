@@ -59,7 +59,7 @@ namespace CalriRen.WPF.Models.FrequencyPair
         /// The defaults sit inside the accepted ranges: 0.1 is the lowest frequency allowed and 10
         /// is a valid duration.
         /// </summary>
-        private int _waveshape = 2;
+        private int _waveshape = (int)Services.Contracts.WaveShape.Sharp;
 
         private decimal _frequency1 = 0.1M;
 
@@ -69,7 +69,7 @@ namespace CalriRen.WPF.Models.FrequencyPair
 
         private int _duration = 10;
 
-        private int _polarity = 2;
+        private int _polarity = (int)Services.Contracts.Polarity.Alternating;
 
         public FrequencyPairSetAllViewModel(ProtocolBankEditViewModel parent)
         {
