@@ -146,10 +146,10 @@ namespace CalriRen.WPF.Models.FrequencyPair
 
         private void DoSave()
         {
-            SaveClientData();
+            SaveFrequencyPairData();
         }
 
-        private void SaveClientData()
+        private void SaveFrequencyPairData()
         {
             // validate fields
             if (Validate())

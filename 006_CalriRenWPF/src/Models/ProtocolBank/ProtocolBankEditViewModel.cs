@@ -388,7 +388,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
         private void DoSave()
         {
             if (Validate())
-                SaveClientData();
+                SaveProtocolData();
         }
 
         /// <summary>
@@ -647,7 +647,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
         /// <summary>
         /// Initiates save form data. Sends a call to the service
         /// </summary>
-        private void SaveClientData()
+        private void SaveProtocolData()
         {
             AsyncWorker.Execute(() =>
             {
