@@ -152,23 +152,23 @@ namespace CalriRen.WPF.Models.ProtocolBank
             // Protocol: Knee", and with neither, "Add Protocol".
             if (ID == -1)
             {
-                string separator = string.Empty;
+                string titleSuffix = string.Empty;
                 if (!ProtocolCode.IsNullOrWhiteSpace())
                 {
-                    separator = $": {ProtocolCode}";
+                    titleSuffix = $": {ProtocolCode}";
                 }
                 if (!ProtocolName.IsNullOrWhiteSpace())
                 {
-                    if (separator.IsNullOrWhiteSpace())
+                    if (titleSuffix.IsNullOrWhiteSpace())
                     {
-                        separator = $": {ProtocolName}";
+                        titleSuffix = $": {ProtocolName}";
                     }
                     else
                     {
-                        separator = $": {ProtocolCode} - {ProtocolName}";
+                        titleSuffix = $": {ProtocolCode} - {ProtocolName}";
                     }
                 }
-                FormTitle = $"Add Protocol{separator}";
+                FormTitle = $"Add Protocol{titleSuffix}";
             }
         }
 
