@@ -278,10 +278,9 @@ namespace CalriRen.WPF.Models.Home
 
                 if (document != null)
                 {
-                    var result = new Version(document.Descendants()
+                    return new Version(document.Descendants()
                         .First(e => e.Name.LocalName == "Identity")
                         .Attributes().First(a => a.Name.LocalName == "Version").Value);
-                    return result;
                 }
 
                 LoggingMediator.Log($@"{Environment.NewLine}Unable to fetch version.{Environment.NewLine}{Environment.NewLine}Assembly: {assembly.Location}{Environment.NewLine}Main Directory: {new DirectoryInfo(mainDirectoryPath).Name}", LogEventType.Information);
@@ -677,21 +676,21 @@ namespace CalriRen.WPF.Models.Home
                 }
                 catch { }
 
-                var results = new List<IViewAction>
+                var actions = new List<IViewAction>
                 {
                     new MessageBoxViewAction("Check Again",
-                        viewActionHandler: (a1, o1) =>
+                        viewActionHandler: (a, o) =>
                         {
-                            if (a1 is MessageBoxViewAction action)
+                            if (a is MessageBoxViewAction action)
                             {
                                 action.Model.Result = MessageBoxResults.OK;
                                 Controller.CloseViewForModel(action.Model);
                             }
                         }),
                     new MessageBoxViewAction("Quit",
-                        viewActionHandler: (a2, o2) =>
+                        viewActionHandler: (a, o) =>
                         {
-                            if (a2 is MessageBoxViewAction action)
+                            if (a is MessageBoxViewAction action)
                             {
                                 action.Model.Result = MessageBoxResults.Cancel;
                                 Controller.CloseViewForModel(action.Model);
@@ -708,7 +707,7 @@ namespace CalriRen.WPF.Models.Home
 
                 const string message = "How would you like to proceed?\r\n\r\nOptions:\r\n- Check Again: CalriRen 3.0 will check for read and write access to your Documents directory again.\r\n- Quit: CalriRen 3.0 will close.";
                 Controller.Message(message, errorHeadline, MessageBoxButtons.OK,
-                    MessageBoxImages.Error, MessageBoxResults.OK, null, results, null);
+                    MessageBoxImages.Error, MessageBoxResults.OK, null, actions, null);
             }
         }
 
@@ -1093,9 +1092,9 @@ namespace CalriRen.WPF.Models.Home
 
             if (!colorDisplay.IsNullOrWhiteSpace())
             {
-                if (ColorConverter.ConvertFromString(colorDisplay) is Color sColor)
+                if (ColorConverter.ConvertFromString(colorDisplay) is Color color)
                 {
-                    ThemeColors.BackgroundBrush4 = sColor;
+                    ThemeColors.BackgroundBrush4 = color;
                 }
             }
         }

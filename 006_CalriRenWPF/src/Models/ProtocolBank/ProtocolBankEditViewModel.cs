@@ -152,23 +152,23 @@ namespace CalriRen.WPF.Models.ProtocolBank
             // Protocol: Knee", and with neither, "Add Protocol".
             if (ID == -1)
             {
-                string separator = string.Empty;
+                string titleSuffix = string.Empty;
                 if (!ProtocolCode.IsNullOrWhiteSpace())
                 {
-                    separator = $": {ProtocolCode}";
+                    titleSuffix = $": {ProtocolCode}";
                 }
                 if (!ProtocolName.IsNullOrWhiteSpace())
                 {
-                    if (separator.IsNullOrWhiteSpace())
+                    if (titleSuffix.IsNullOrWhiteSpace())
                     {
-                        separator = $": {ProtocolName}";
+                        titleSuffix = $": {ProtocolName}";
                     }
                     else
                     {
-                        separator = $": {ProtocolCode} - {ProtocolName}";
+                        titleSuffix = $": {ProtocolCode} - {ProtocolName}";
                     }
                 }
-                FormTitle = $"Add Protocol{separator}";
+                FormTitle = $"Add Protocol{titleSuffix}";
             }
         }
 
@@ -202,23 +202,23 @@ namespace CalriRen.WPF.Models.ProtocolBank
             // Cleared first because GetProtocol calls this again once IsStandard is known from the
             // loaded protocol.
             Actions.Clear();
-            Actions.Add(new ViewAction(IsStandard ? "View" : "Edit", false, (a, o) => DoEdit(), (a, o) => SelectedFrequency != null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "Edit", IsStandard ? StandardIcons.Preview : StandardIcons.Edit));
+            Actions.Add(new ViewAction(IsStandard ? "View" : "Edit", false, (a, o) => DoEdit(), (a, o) => SelectedFrequency != null, id: "Edit", standardIcon: IsStandard ? StandardIcons.Preview : StandardIcons.Edit));
             //Copy
-            Actions.Add(new ViewAction("Copy", false, (a, o) => DoCopy(), null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.Copy));
+            Actions.Add(new ViewAction("Copy", false, (a, o) => DoCopy(), standardIcon: StandardIcons.Copy));
             //Paste
-            Actions.Add(new ViewAction("Paste", false, (a, o) => DoPaste(), (a, o) => CanPaste(), "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.Paste));
-            Actions.Add(new ViewAction("Close", false, (a, o) => DoCancel(), null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.Close));
+            Actions.Add(new ViewAction("Paste", false, (a, o) => DoPaste(), (a, o) => CanPaste(), standardIcon: StandardIcons.Paste));
+            Actions.Add(new ViewAction("Close", false, (a, o) => DoCancel(), standardIcon: StandardIcons.Close));
             if (!IsStandard)
             {
                 // The insert indexes depend on the four actions added above. The final order is
                 // Add, Edit, Delete, Copy, Paste, Save, Close. Standard protocols get only View,
                 // Copy, Paste and Close, and MoveUp, MoveDown and SetAll stay null.
-                Actions.Insert(0, new ViewAction("Add", false, (a, o) => DoAdd(), (a, o) => !IsStandard && StartViewModel.Current.MaxFrequencyPairs > Frequencies.Count, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "Add", StandardIcons.Add));
-                Actions.Insert(2, new ViewAction("Delete", false, (a, o) => DoDelete(), (a, o) => SelectedFrequency != null && !IsStandard, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "Delete", StandardIcons.Delete));
-                Actions.Insert(5, new ViewAction("Save", false, (a, o) => DoSave(), (a, o) => HasChanges && !IsStandard, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.Save));
-                MoveUp = new ViewAction("Move Up", false, (a, o) => DoMove(true), null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.None);
-                MoveDown = new ViewAction("Move Down", false, (a, o) => DoMove(false), null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "", StandardIcons.None);
-                SetAll = new ViewAction("Set All", false, (a, o) => DoSetAll(), null, "", "", "", 0, false, false, ViewActionSignificance.Normal, null, "", "", "", 10000, ' ', Key.None, ModifierKeys.None, ' ', false, false, "SetAll", StandardIcons.None);
+                Actions.Insert(0, new ViewAction("Add", false, (a, o) => DoAdd(), (a, o) => !IsStandard && StartViewModel.Current.MaxFrequencyPairs > Frequencies.Count, id: "Add", standardIcon: StandardIcons.Add));
+                Actions.Insert(2, new ViewAction("Delete", false, (a, o) => DoDelete(), (a, o) => SelectedFrequency != null && !IsStandard, id: "Delete", standardIcon: StandardIcons.Delete));
+                Actions.Insert(5, new ViewAction("Save", false, (a, o) => DoSave(), (a, o) => HasChanges && !IsStandard, standardIcon: StandardIcons.Save));
+                MoveUp = new ViewAction("Move Up", false, (a, o) => DoMove(true));
+                MoveDown = new ViewAction("Move Down", false, (a, o) => DoMove(false));
+                SetAll = new ViewAction("Set All", false, (a, o) => DoSetAll(), id: "SetAll");
             }
         }
         
@@ -267,9 +267,8 @@ namespace CalriRen.WPF.Models.ProtocolBank
 
         private void DoSetAll()
         {
-            var vm = this;
             Controller.Action("FrequencyPair", "FrequencyPairSetAll",
-                new { Parent = vm }, null, true);
+                new { Parent = this }, null, true);
         }
 
         /// <summary>
@@ -366,10 +365,9 @@ namespace CalriRen.WPF.Models.ProtocolBank
             }
             // MaxSequence is the highest existing Sequence, or 0 for an empty list; Aggregate
             // keeps the first pair on ties.
-            var maxSequenceItem = Frequencies.Count > 0 ? Frequencies.Aggregate((i1, i2) => i1.Sequence > i2.Sequence ? i1 : i2) : null;
+            var maxSequenceItem = Frequencies.Count > 0 ? Frequencies.Aggregate((highest, next) => highest.Sequence > next.Sequence ? highest : next) : null;
             var max = maxSequenceItem?.Sequence ?? 0;
-            var vm = this;
-            Controller.Action("FrequencyPair", "FrequencyPairEdit", new { ProtocolViewModel = vm, FrequencyPairViewModel = new FrequencyPairViewModel(), MaxSequence = max }, null, true);
+            Controller.Action("FrequencyPair", "FrequencyPairEdit", new { ProtocolViewModel = this, FrequencyPairViewModel = new FrequencyPairViewModel(), MaxSequence = max }, null, true);
         }
 
         /// <summary>
@@ -390,7 +388,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
         private void DoSave()
         {
             if (Validate())
-                SaveClientData();
+                SaveProtocolData();
         }
 
         /// <summary>
@@ -401,21 +399,21 @@ namespace CalriRen.WPF.Models.ProtocolBank
             if (SelectedFrequency == null)
                 return;
             // When no pairs are ticked, the highlighted pair alone is deleted.
-            var seletcedItems = Frequencies.Where(x => x.IsSelected).ToList();
-            string resourceString;
-            if (seletcedItems.Count == 0 && SelectedFrequency != null)
+            var selectedItems = Frequencies.Where(x => x.IsSelected).ToList();
+            string message;
+            if (selectedItems.Count == 0 && SelectedFrequency != null)
             {
-                seletcedItems.Add(SelectedFrequency);
+                selectedItems.Add(SelectedFrequency);
             }
-            if (seletcedItems.Count == 1)
+            if (selectedItems.Count == 1)
             {
-                resourceString = "Are you sure you want to remove this frequency pair?";
+                message = "Are you sure you want to remove this frequency pair?";
             }
             else
             {
-                resourceString = "Are you sure you want to remove these frequency pairs?";
+                message = "Are you sure you want to remove these frequency pairs?";
             }
-            Controller.Message(resourceString, Resources.MessageHeader_DeleteFrequency,
+            Controller.Message(message, Resources.MessageHeader_DeleteFrequency,
                 MessageBoxButtons.YesNo, MessageBoxImages.Information,
                 callback: x =>
                 {
@@ -427,7 +425,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
                             // Deleted pairs leave the list but are kept in _forDelete with Deleted
                             // set, so the next save still sends them. The pairs were captured
                             // before the dialog opened.
-                            foreach (var fpvm in seletcedItems)
+                            foreach (var fpvm in selectedItems)
                             {
                                 var map = new FrequencyPairInformation();
                                 Mapper.Map(fpvm, map);
@@ -649,7 +647,7 @@ namespace CalriRen.WPF.Models.ProtocolBank
         /// <summary>
         /// Initiates save form data. Sends a call to the service
         /// </summary>
-        private void SaveClientData()
+        private void SaveProtocolData()
         {
             AsyncWorker.Execute(() =>
             {
