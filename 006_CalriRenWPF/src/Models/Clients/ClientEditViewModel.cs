@@ -74,7 +74,7 @@ namespace CalriRen.WPF.Models.Clients
 
             Actions.Add(new ViewAction("Add Device",
                 action: (a, o) => AddDevice(),
-                name: nameof(ClientEditViewModel.AddDevice), icon: StandardIcons.Pill));
+                name: nameof(ClientEditViewModel.AddDevice), icon: (StandardIcons)20));
 
           // Not added to Actions; reachable only through the UpdateDevice property, and enabled
           // only while a device is selected.
