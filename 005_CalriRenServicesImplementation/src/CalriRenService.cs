@@ -974,16 +974,16 @@ namespace CalriRen.Services.Implementation
         /// <returns></returns>
         public WriteAccessResponse GetWriteAccess(WriteAccessRequest request)
         {
-            string failureLogMessage = "Failed to access local database path.";
+            string logMessage = "Failed to access local database path.";
             WriteAccessResponse response = new WriteAccessResponse();
             if (DatabaseUtilities.HasWriteAccess(DatabaseUtilities.GetLocalAppDataPath()))
             {
-                failureLogMessage = "Application able to access Database.";
+                logMessage = "Application able to access Database.";
                 response.HasWriteAccess = true;
             }
 
             response.Success = true;
-            LoggingMediator.Log("\r\n" + failureLogMessage + Environment.NewLine, LogEventType.Critical);
+            LoggingMediator.Log("\r\n" + logMessage + Environment.NewLine, LogEventType.Critical);
             return response;
         }
 
