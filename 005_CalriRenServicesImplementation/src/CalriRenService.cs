@@ -857,8 +857,8 @@ namespace CalriRen.Services.Implementation
                 {
                     connection.Open();
 
-                    bool deletionsReset = connection.ClearClientProtocolRecords(request.ClientID, out int _);
-                    if (deletionsReset)
+                    bool protocolsCleared = connection.ClearClientProtocolRecords(request.ClientID, out int _);
+                    if (protocolsCleared)
                     {
                         bool frequencyPairsCleared = connection.ClearClientFrequencyPairs(request.ClientID, out int _);
                         if (frequencyPairsCleared)
