@@ -1415,7 +1415,7 @@ namespace CalriRen.Services.Implementation
                 using (SQLiteConnection connection = DatabaseUtilities.ConnectToDataBase())
                 {
                     connection.Open();
-                    protocolResponse = connection.InsertProtocolsWithFrequencyPairs(protocols, out int microProtocolCount);
+                    protocolResponse = connection.InsertProtocolsWithFrequencyPairs(protocols, out int insertedCount);
                     connection.Close();
                 }
 
