@@ -1717,8 +1717,8 @@ namespace CalriRen.Services.Implementation
                     cmd.CommandText = "UPDATE Profile SET ComPort = " + portParameter + " WHERE ID = 1";
                     cmd.Parameters.Add(new SQLiteParameter(portParameter, DbType.Int32) { Value = request.Port });
 
-                    int count2 = cmd.ExecuteNonQuery();
-                    if (count2 > 0)
+                    int updatedCount = cmd.ExecuteNonQuery();
+                    if (updatedCount > 0)
                     {
                         // get the updated value
                         var updatedProfile = GetComPortPreference(new GetComPortPreferenceRequest());
