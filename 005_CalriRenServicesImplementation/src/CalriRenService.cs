@@ -1184,7 +1184,7 @@ namespace CalriRen.Services.Implementation
                 return new StandardProtocolUpdateResponse { Success = false, FailureInformation = "Unable to upgrade standard protocols." };
             }
 
-            if (!InsertStandardProtocolsViaSqliteFile(latestFile.Value.Item2))
+            if (!InsertStandardProtocolsViaSqliteFile(latestFile.Value.SqliteFile))
             {
                 DatabaseUtilities.RestoreBackupDatabase(backupLocation);
                 return new StandardProtocolUpdateResponse { Success = false, FailureInformation = "Unable to upgrade standard protocols." };
@@ -1207,7 +1207,7 @@ namespace CalriRen.Services.Implementation
 
             // all completed, finish up
             response.Updated = response.Success = true;
-            LoggingMediator.Log($"\r\nSuccessfully Updated Standard Protocols to version: '{latestFile.Key}', '{latestFile.Value.Item1}'", LogEventType.Success);
+            LoggingMediator.Log($"\r\nSuccessfully Updated Standard Protocols to version: '{latestFile.Key}', '{latestFile.Value.FileDate}'", LogEventType.Success);
             return response;
         }
 
@@ -1263,7 +1263,7 @@ namespace CalriRen.Services.Implementation
 
                 var highestVersion = standardProtocolVersions.OrderByDescending(f => f.Key);
                 var latestVersion = highestVersion.FirstOrDefault();
-                if (latestVersion.Key < 1 || string.IsNullOrWhiteSpace(latestVersion.Value.Item2))
+                if (latestVersion.Key < 1 || string.IsNullOrWhiteSpace(latestVersion.Value.SqliteFile))
                 {
                     LoggingMediator.Log("Unable to determine latest standard protocol file.");
                     return false;
