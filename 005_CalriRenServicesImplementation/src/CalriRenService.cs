@@ -1007,8 +1007,7 @@ namespace CalriRen.Services.Implementation
                     response.Initialised = true;
                     response.New = created;
 
-                    string locationDetails = string.Empty;
-                    locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.DataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ConnectionString}'";
+                    string locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.DataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ConnectionString}'";
                     string installationDetails = $"\r\nSuccessfully {(request.Resetting ? "re-" : "")}initialized Database." + $"{(locationDetails.IsNullOrWhiteSpace() ? string.Empty : locationDetails)}" + $"\r\nInitialisation Type: {(created ? "Database was created in this instance." : "Existing Database was found for this instance.")}" + $"\r\nDate: {DateTime.Now}\r\n";
                     LoggingMediator.Log(installationDetails, LogEventType.Success);
                 }
@@ -1042,8 +1041,7 @@ namespace CalriRen.Services.Implementation
                     response.Initialised = true;
                     response.New = created;
 
-                    string locationDetails = string.Empty;
-                    locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.ClientDataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.ClientDataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ClientConnectionString}'";
+                    string locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.ClientDataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.ClientDataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ClientConnectionString}'";
                     string installationDetails = $"\r\nSuccessfully initialised Database." + $"{(locationDetails.IsNullOrWhiteSpace() ? string.Empty : locationDetails)}" + $"\r\nInitialisation Type: {(created ? "Database was created in this instance." : "Existing Database was found for this instance.")}" + $"\r\nDate: {DateTime.Now}\r\n";
                     LoggingMediator.Log(installationDetails, LogEventType.Success);
                 }
@@ -1083,8 +1081,7 @@ namespace CalriRen.Services.Implementation
                     response.Success = true;
                     response.Initialised = true;
 
-                    string locationDetails = string.Empty;
-                    locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.DataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ConnectionString}'";
+                    string locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.DataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ConnectionString}'";
                     string installationDetails = $"\r\nSuccessfully initialized Network Database." + $"{(locationDetails.IsNullOrWhiteSpace() ? string.Empty : locationDetails)}" + $"\r\nInitialisation Type: {(created ? "Database was created in this instance." : "Existing Database was found for this instance.")}" + $"\r\nDate: {DateTime.Now}\r\n";
                     LoggingMediator.Log(installationDetails, LogEventType.Success);
                 }
