@@ -410,15 +410,15 @@ namespace CalriRen.Services.Implementation
                 var s = fallbackIterator.ToString().Length + 1;
                 // Keeps the result at 15 characters or fewer by cutting the base. For example,
                 // base "ABCDEFGHIJKLMN" with counter 12 becomes "ABCDEFGHIJKL#12".
-                if (15 <= potentialNameInner.Length + s)
+                if (DatabaseUtilities.MaxProtocolNameCharacters <= potentialNameInner.Length + s)
                 {
-                    if (s >= 15)
+                    if (s >= DatabaseUtilities.MaxProtocolNameCharacters)
                     {
                         LoggingMediator.Log($"Protocol Name, {fallbackIterator}, reached maximum possible appended digits.", LogEventType.Critical);
                         return string.Empty;
                     }
 
-                    potentialNameInner = potentialNameInner.Substring(0, 15 - s);
+                    potentialNameInner = potentialNameInner.Substring(0, DatabaseUtilities.MaxProtocolNameCharacters - s);
                 }
 
                 potentialNameInner = $"{potentialNameInner}#{fallbackIterator}";
