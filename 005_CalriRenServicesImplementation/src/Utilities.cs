@@ -407,18 +407,18 @@ namespace CalriRen.Services.Implementation
                 }
 
                 fallbackIterator++;
-                var s = fallbackIterator.ToString().Length + 1;
+                var suffixLength = fallbackIterator.ToString().Length + 1;
                 // Keeps the result at 15 characters or fewer by cutting the base. For example,
                 // base "ABCDEFGHIJKLMN" with counter 12 becomes "ABCDEFGHIJKL#12".
-                if (DatabaseUtilities.MaxProtocolNameCharacters <= potentialNameInner.Length + s)
+                if (DatabaseUtilities.MaxProtocolNameCharacters <= potentialNameInner.Length + suffixLength)
                 {
-                    if (s >= DatabaseUtilities.MaxProtocolNameCharacters)
+                    if (suffixLength >= DatabaseUtilities.MaxProtocolNameCharacters)
                     {
                         LoggingMediator.Log($"Protocol Name, {fallbackIterator}, reached maximum possible appended digits.", LogEventType.Critical);
                         return string.Empty;
                     }
 
-                    potentialNameInner = potentialNameInner.Substring(0, DatabaseUtilities.MaxProtocolNameCharacters - s);
+                    potentialNameInner = potentialNameInner.Substring(0, DatabaseUtilities.MaxProtocolNameCharacters - suffixLength);
                 }
 
                 potentialNameInner = $"{potentialNameInner}#{fallbackIterator}";
