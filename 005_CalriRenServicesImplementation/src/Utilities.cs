@@ -375,14 +375,14 @@ namespace CalriRen.Services.Implementation
                 var charEnd = potentialNameInner.Last();
                 if (char.IsDigit(charEnd))
                 {
-                    var sub = string.Empty;
+                    var digits = string.Empty;
                     var cToRemove = 0;
                     var iterator = potentialNameInner.Length;
                     while (iterator-- > 0)
                     {
                         if (char.IsDigit(potentialNameInner[iterator]))
                         {
-                            sub = potentialNameInner[iterator] + sub;
+                            digits = potentialNameInner[iterator] + digits;
                             cToRemove++;
                         }
                         else
@@ -396,7 +396,7 @@ namespace CalriRen.Services.Implementation
                         }
                     }
 
-                    if (!int.TryParse(sub, out fallbackIterator))
+                    if (!int.TryParse(digits, out fallbackIterator))
                     {
                         LoggingMediator.Log($"Failed to parse name digit for '{currentName}'.", LogEventType.Critical);
                         return string.Empty;
