@@ -167,11 +167,11 @@ namespace CalriRen.Services.Implementation
         /// </summary>
         public static string InvalidProtocolCharacters()
         {
-            var s = new List<string>
+            var characters = new List<string>
             {
                 "[", "]", "<", ">"
             };
-            return s.ToDotPointList("-", 1);
+            return characters.ToDotPointList("-", 1);
         }
 
         /// <summary>
