@@ -52,9 +52,7 @@ namespace CalriRen.Services.Implementation
         /// </summary>
         public static DateTime GetValidDate(this object dt)
         {
-            var output = dt.ToString();
-
-            return CalriRenDateParse(output);
+            return CalriRenDateParse(dt.ToString());
         }
 
         /// <summary>
