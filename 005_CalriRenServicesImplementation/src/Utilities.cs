@@ -588,7 +588,7 @@ namespace CalriRen.Services.Implementation
                 result = value.Replace("IsPrint", "IsSelect");
             }
 
-            if (System.Text.RegularExpressions.Regex.Matches(result, "ProtocolCode").Count == 1 && result[0] != '[')
+            if (Regex.Matches(result, "ProtocolCode").Count == 1 && result[0] != '[')
             {
                 result = "[" + result + "]";
             }
