@@ -3718,7 +3718,7 @@ namespace CalriRen.Services.Implementation
                 }
 
                 SaveClientRequest saveClientReq = new SaveClientRequest();
-                CODE.Framework.Core.Utilities.Mapper.Map(request.Prescription.Client, saveClientReq.Client);
+                Mapper.Map(request.Prescription.Client, saveClientReq.Client);
                 saveClientReq.Client.ID = -1;
                 SaveClientResponse saveClientResponse = SaveClient(saveClientReq);
 
