@@ -155,9 +155,8 @@ namespace CalriRen.Services.Implementation
 
             if (points.Count > 0)
             {
-                // This actually means "a line has already been written"; it controls placing
-                // newlines only between items.
-                bool isFirstLine = false;
+                // Set once a line has been written, so newlines go only between items.
+                bool lineWritten = false;
                 string indentCharacter = @"    ";
                 string indent = string.Empty;
 
@@ -170,11 +169,11 @@ namespace CalriRen.Services.Implementation
 
                 foreach (var point in points)
                 {
-                    if (isFirstLine)
+                    if (lineWritten)
                         result += Environment.NewLine;
 
                     result += $"{indent}{character} {point}";
-                    isFirstLine = true;
+                    lineWritten = true;
                 }
             }
 
