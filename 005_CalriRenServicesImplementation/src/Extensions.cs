@@ -134,11 +134,11 @@ namespace CalriRen.Services.Implementation
         /// becomes "HTML Parser"; the second pass splits lower-to-upper boundaries, e.g.
         /// "camelCase" becomes "camel Case".
         /// </summary>
-        public static string SplitCamelCase(this string str)
+        public static string SplitCamelCase(this string input)
         {
             return Regex.Replace(
                 Regex.Replace(
-                    str,
+                    input,
                     @"(\P{Ll})(\P{Ll}\p{Ll})",
                     "$1 $2"),
                 @"(\p{Ll})(\P{Ll})",
