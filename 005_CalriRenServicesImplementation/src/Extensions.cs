@@ -205,11 +205,11 @@ namespace CalriRen.Services.Implementation
             if (input.HasLineBreaks())
             {
                 var split = input.Split(new string[]
-{
+                {
                     "\r\n",
                     "\r",
                     "\n"
-}, StringSplitOptions.RemoveEmptyEntries);
+                }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (split.Length > 0)
                 {
@@ -245,11 +245,11 @@ namespace CalriRen.Services.Implementation
         }
 
         public static bool HasLineBreaks(this string expression) => expression.Split(new string[]
-{
+            {
                 "\r\n",
                 "\r",
                 "\n"
-}, StringSplitOptions.None).Length > 1;
+            }, StringSplitOptions.None).Length > 1;
 
         #endregion Printing Extensions
 
