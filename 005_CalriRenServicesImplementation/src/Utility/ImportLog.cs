@@ -47,16 +47,16 @@ namespace CalriRen.Services.Implementation.Utility
             // spaces and a "-  " bullet; only depth 1 uses "*  ".
             indentDepth = indentDepth < 1 ? 1 : indentDepth;
             string toLog = message ?? "";
-            string delimitter = string.Empty;
+            string indent = string.Empty;
             string indentString = "    ";
             for (int i = 0; i < indentDepth; i++) {
-                delimitter += indentString;
+                indent += indentString;
             }
             string prefix = "*  ";
             if (indentDepth != 1) {
                 prefix = "-  ";
             }
-            _sb.AppendLine((includeTime ? $"{System.DateTime.Now:yyyy/MM/dd HH:mm:ss}: " : string.Empty) + delimitter + prefix + toLog);
+            _sb.AppendLine((includeTime ? $"{System.DateTime.Now:yyyy/MM/dd HH:mm:ss}: " : string.Empty) + indent + prefix + toLog);
         }
         public void FinaliseLog(string lastMessage = "Log Finalised") {
             if (!Initialised || Terminated) return;
