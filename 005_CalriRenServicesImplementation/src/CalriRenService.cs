@@ -857,8 +857,8 @@ namespace CalriRen.Services.Implementation
                 {
                     connection.Open();
 
-                    bool deletionsReset = connection.ClearClientProtocolRecords(request.ClientID, out int _);
-                    if (deletionsReset)
+                    bool protocolsCleared = connection.ClearClientProtocolRecords(request.ClientID, out int _);
+                    if (protocolsCleared)
                     {
                         bool frequencyPairsCleared = connection.ClearClientFrequencyPairs(request.ClientID, out int _);
                         if (frequencyPairsCleared)
@@ -974,16 +974,16 @@ namespace CalriRen.Services.Implementation
         /// <returns></returns>
         public WriteAccessResponse GetWriteAccess(WriteAccessRequest request)
         {
-            string failureLogMessage = "Failed to access local database path.";
+            string logMessage = "Failed to access local database path.";
             WriteAccessResponse response = new WriteAccessResponse();
             if (DatabaseUtilities.HasWriteAccess(DatabaseUtilities.GetLocalAppDataPath()))
             {
-                failureLogMessage = "Application able to access Database.";
+                logMessage = "Application able to access Database.";
                 response.HasWriteAccess = true;
             }
 
             response.Success = true;
-            LoggingMediator.Log("\r\n" + failureLogMessage + Environment.NewLine, LogEventType.Critical);
+            LoggingMediator.Log("\r\n" + logMessage + Environment.NewLine, LogEventType.Critical);
             return response;
         }
 
@@ -1007,8 +1007,7 @@ namespace CalriRen.Services.Implementation
                     response.Initialised = true;
                     response.New = created;
 
-                    string locationDetails = string.Empty;
-                    locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.DataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ConnectionString}'";
+                    string locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.DataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ConnectionString}'";
                     string installationDetails = $"\r\nSuccessfully {(request.Resetting ? "re-" : "")}initialized Database." + $"{(locationDetails.IsNullOrWhiteSpace() ? string.Empty : locationDetails)}" + $"\r\nInitialisation Type: {(created ? "Database was created in this instance." : "Existing Database was found for this instance.")}" + $"\r\nDate: {DateTime.Now}\r\n";
                     LoggingMediator.Log(installationDetails, LogEventType.Success);
                 }
@@ -1042,8 +1041,7 @@ namespace CalriRen.Services.Implementation
                     response.Initialised = true;
                     response.New = created;
 
-                    string locationDetails = string.Empty;
-                    locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.ClientDataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.ClientDataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ClientConnectionString}'";
+                    string locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.ClientDataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.ClientDataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ClientConnectionString}'";
                     string installationDetails = $"\r\nSuccessfully initialised Database." + $"{(locationDetails.IsNullOrWhiteSpace() ? string.Empty : locationDetails)}" + $"\r\nInitialisation Type: {(created ? "Database was created in this instance." : "Existing Database was found for this instance.")}" + $"\r\nDate: {DateTime.Now}\r\n";
                     LoggingMediator.Log(installationDetails, LogEventType.Success);
                 }
@@ -1083,8 +1081,7 @@ namespace CalriRen.Services.Implementation
                     response.Success = true;
                     response.Initialised = true;
 
-                    string locationDetails = string.Empty;
-                    locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.DataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ConnectionString}'";
+                    string locationDetails = $"\r\nDetails:" + $"\r\n  - Name: {DatabaseUtilities.DataBaseName}" + $"\r\n  - Location: {DatabaseUtilities.GetDatabasePath(DatabaseUtilities.DataBaseName)}" + $"\r\n  - Connection String: '{DatabaseUtilities.ConnectionString}'";
                     string installationDetails = $"\r\nSuccessfully initialized Network Database." + $"{(locationDetails.IsNullOrWhiteSpace() ? string.Empty : locationDetails)}" + $"\r\nInitialisation Type: {(created ? "Database was created in this instance." : "Existing Database was found for this instance.")}" + $"\r\nDate: {DateTime.Now}\r\n";
                     LoggingMediator.Log(installationDetails, LogEventType.Success);
                 }
@@ -1184,7 +1181,7 @@ namespace CalriRen.Services.Implementation
                 return new StandardProtocolUpdateResponse { Success = false, FailureInformation = "Unable to upgrade standard protocols." };
             }
 
-            if (!InsertStandardProtocolsViaSqliteFile(latestFile.Value.Item2))
+            if (!InsertStandardProtocolsViaSqliteFile(latestFile.Value.SqliteFile))
             {
                 DatabaseUtilities.RestoreBackupDatabase(backupLocation);
                 return new StandardProtocolUpdateResponse { Success = false, FailureInformation = "Unable to upgrade standard protocols." };
@@ -1207,7 +1204,7 @@ namespace CalriRen.Services.Implementation
 
             // all completed, finish up
             response.Updated = response.Success = true;
-            LoggingMediator.Log($"\r\nSuccessfully Updated Standard Protocols to version: '{latestFile.Key}', '{latestFile.Value.Item1}'", LogEventType.Success);
+            LoggingMediator.Log($"\r\nSuccessfully Updated Standard Protocols to version: '{latestFile.Key}', '{latestFile.Value.FileDate}'", LogEventType.Success);
             return response;
         }
 
@@ -1263,7 +1260,7 @@ namespace CalriRen.Services.Implementation
 
                 var highestVersion = standardProtocolVersions.OrderByDescending(f => f.Key);
                 var latestVersion = highestVersion.FirstOrDefault();
-                if (latestVersion.Key < 1 || string.IsNullOrWhiteSpace(latestVersion.Value.Item2))
+                if (latestVersion.Key < 1 || string.IsNullOrWhiteSpace(latestVersion.Value.SqliteFile))
                 {
                     LoggingMediator.Log("Unable to determine latest standard protocol file.");
                     return false;
@@ -1415,7 +1412,7 @@ namespace CalriRen.Services.Implementation
                 using (SQLiteConnection connection = DatabaseUtilities.ConnectToDataBase())
                 {
                     connection.Open();
-                    protocolResponse = connection.InsertProtocolsWithFrequencyPairs(protocols, out int microProtocolCount);
+                    protocolResponse = connection.InsertProtocolsWithFrequencyPairs(protocols, out int insertedCount);
                     connection.Close();
                 }
 
@@ -1717,8 +1714,8 @@ namespace CalriRen.Services.Implementation
                     cmd.CommandText = "UPDATE Profile SET ComPort = " + portParameter + " WHERE ID = 1";
                     cmd.Parameters.Add(new SQLiteParameter(portParameter, DbType.Int32) { Value = request.Port });
 
-                    int count2 = cmd.ExecuteNonQuery();
-                    if (count2 > 0)
+                    int updatedCount = cmd.ExecuteNonQuery();
+                    if (updatedCount > 0)
                     {
                         // get the updated value
                         var updatedProfile = GetComPortPreference(new GetComPortPreferenceRequest());
@@ -3721,7 +3718,7 @@ namespace CalriRen.Services.Implementation
                 }
 
                 SaveClientRequest saveClientReq = new SaveClientRequest();
-                CODE.Framework.Core.Utilities.Mapper.Map(request.Prescription.Client, saveClientReq.Client);
+                Mapper.Map(request.Prescription.Client, saveClientReq.Client);
                 saveClientReq.Client.ID = -1;
                 SaveClientResponse saveClientResponse = SaveClient(saveClientReq);
 

@@ -134,11 +134,11 @@ namespace CalriRen.Services.Implementation
         /// becomes "HTML Parser"; the second pass splits lower-to-upper boundaries, e.g.
         /// "camelCase" becomes "camel Case".
         /// </summary>
-        public static string SplitCamelCase(this string str)
+        public static string SplitCamelCase(this string input)
         {
             return Regex.Replace(
                 Regex.Replace(
-                    str,
+                    input,
                     @"(\P{Ll})(\P{Ll}\p{Ll})",
                     "$1 $2"),
                 @"(\p{Ll})(\P{Ll})",
@@ -155,9 +155,8 @@ namespace CalriRen.Services.Implementation
 
             if (points.Count > 0)
             {
-                // This actually means "a line has already been written"; it controls placing
-                // newlines only between items.
-                bool isFirstLine = false;
+                // Set once a line has been written, so newlines go only between items.
+                bool lineWritten = false;
                 string indentCharacter = @"    ";
                 string indent = string.Empty;
 
@@ -170,11 +169,11 @@ namespace CalriRen.Services.Implementation
 
                 foreach (var point in points)
                 {
-                    if (isFirstLine)
+                    if (lineWritten)
                         result += Environment.NewLine;
 
                     result += $"{indent}{character} {point}";
-                    isFirstLine = true;
+                    lineWritten = true;
                 }
             }
 
@@ -206,11 +205,11 @@ namespace CalriRen.Services.Implementation
             if (input.HasLineBreaks())
             {
                 var split = input.Split(new string[]
-{
+                {
                     "\r\n",
                     "\r",
                     "\n"
-}, StringSplitOptions.RemoveEmptyEntries);
+                }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (split.Length > 0)
                 {
@@ -246,11 +245,11 @@ namespace CalriRen.Services.Implementation
         }
 
         public static bool HasLineBreaks(this string expression) => expression.Split(new string[]
-{
+            {
                 "\r\n",
                 "\r",
                 "\n"
-}, StringSplitOptions.None).Length > 1;
+            }, StringSplitOptions.None).Length > 1;
 
         #endregion Printing Extensions
 

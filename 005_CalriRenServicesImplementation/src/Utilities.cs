@@ -52,9 +52,7 @@ namespace CalriRen.Services.Implementation
         /// </summary>
         public static DateTime GetValidDate(this object dt)
         {
-            var output = dt.ToString();
-
-            return CalriRenDateParse(output);
+            return CalriRenDateParse(dt.ToString());
         }
 
         /// <summary>
@@ -167,11 +165,11 @@ namespace CalriRen.Services.Implementation
         /// </summary>
         public static string InvalidProtocolCharacters()
         {
-            var s = new List<string>
+            var characters = new List<string>
             {
                 "[", "]", "<", ">"
             };
-            return s.ToDotPointList("-", 1);
+            return characters.ToDotPointList("-", 1);
         }
 
         /// <summary>
@@ -375,14 +373,14 @@ namespace CalriRen.Services.Implementation
                 var charEnd = potentialNameInner.Last();
                 if (char.IsDigit(charEnd))
                 {
-                    var sub = string.Empty;
+                    var digits = string.Empty;
                     var cToRemove = 0;
                     var iterator = potentialNameInner.Length;
                     while (iterator-- > 0)
                     {
                         if (char.IsDigit(potentialNameInner[iterator]))
                         {
-                            sub = potentialNameInner[iterator] + sub;
+                            digits = potentialNameInner[iterator] + digits;
                             cToRemove++;
                         }
                         else
@@ -396,7 +394,7 @@ namespace CalriRen.Services.Implementation
                         }
                     }
 
-                    if (!int.TryParse(sub, out fallbackIterator))
+                    if (!int.TryParse(digits, out fallbackIterator))
                     {
                         LoggingMediator.Log($"Failed to parse name digit for '{currentName}'.", LogEventType.Critical);
                         return string.Empty;
@@ -407,18 +405,18 @@ namespace CalriRen.Services.Implementation
                 }
 
                 fallbackIterator++;
-                var s = fallbackIterator.ToString().Length + 1;
+                var suffixLength = fallbackIterator.ToString().Length + 1;
                 // Keeps the result at 15 characters or fewer by cutting the base. For example,
                 // base "ABCDEFGHIJKLMN" with counter 12 becomes "ABCDEFGHIJKL#12".
-                if (15 <= potentialNameInner.Length + s)
+                if (DatabaseUtilities.MaxProtocolNameCharacters <= potentialNameInner.Length + suffixLength)
                 {
-                    if (s >= 15)
+                    if (suffixLength >= DatabaseUtilities.MaxProtocolNameCharacters)
                     {
                         LoggingMediator.Log($"Protocol Name, {fallbackIterator}, reached maximum possible appended digits.", LogEventType.Critical);
                         return string.Empty;
                     }
 
-                    potentialNameInner = potentialNameInner.Substring(0, 15 - s);
+                    potentialNameInner = potentialNameInner.Substring(0, DatabaseUtilities.MaxProtocolNameCharacters - suffixLength);
                 }
 
                 potentialNameInner = $"{potentialNameInner}#{fallbackIterator}";
@@ -590,7 +588,7 @@ namespace CalriRen.Services.Implementation
                 result = value.Replace("IsPrint", "IsSelect");
             }
 
-            if (System.Text.RegularExpressions.Regex.Matches(result, "ProtocolCode").Count == 1 && result[0] != '[')
+            if (Regex.Matches(result, "ProtocolCode").Count == 1 && result[0] != '[')
             {
                 result = "[" + result + "]";
             }
