@@ -44,8 +44,8 @@ namespace CalriRen.WPF.Models.Clients
 		private void AddActions()
 		{
 			// Update is enabled only while HasChanges is true.
-			Actions.Add(new ViewAction("Update", false, (a, o) => DoSave(), (a, o) => HasChanges, "", "", "", 0, IconImage: StandardIcons.Save));
-			Actions.Add(new ViewAction("Close", false, (a, o) => DoCancel(), null, "", "", "", 0, IconImage: StandardIcons.Exit));
+			Actions.Add(new ViewAction("Update", false, (a, o) => DoSave(), (a, o) => HasChanges, IconImage: StandardIcons.Save));
+			Actions.Add(new ViewAction("Close", false, (a, o) => DoCancel(), IconImage: StandardIcons.Exit));
 		}
 		#endregion
 	
