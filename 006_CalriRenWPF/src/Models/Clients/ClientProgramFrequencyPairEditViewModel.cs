@@ -301,7 +301,7 @@ namespace CalriRen.WPF.Models.Clients
             }
         }
 
-        private int _waveshape = 2;
+        private int _waveshape = (int)Services.Contracts.WaveShape.Sharp;
         public int Waveshape
         {
             get => _waveshape;
@@ -371,7 +371,7 @@ namespace CalriRen.WPF.Models.Clients
             }
         }
 
-        private int _polarity = 2;
+        private int _polarity = (int)Services.Contracts.Polarity.Alternating;
         public int Polarity
         {
             get => _polarity;

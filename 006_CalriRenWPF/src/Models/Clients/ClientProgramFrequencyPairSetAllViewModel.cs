@@ -274,7 +274,7 @@ namespace CalriRen.WPF.Models.Clients
 		/// Defaults go to the backing fields, so their change flags stay false until the user edits
 		/// the field.
 		/// </summary>
-		private int _waveshape = 2;
+		private int _waveshape = (int)Services.Contracts.WaveShape.Sharp;
 		public int Waveshape
 		{
 			get => _waveshape;
@@ -348,7 +348,7 @@ namespace CalriRen.WPF.Models.Clients
 		#endregion
 
 		#region Polarity
-		private int _polarity = 2;
+		private int _polarity = (int)Services.Contracts.Polarity.Alternating;
 		public int Polarity
 		{
 			get => _polarity;
