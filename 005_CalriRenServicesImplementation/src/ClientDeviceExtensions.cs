@@ -181,11 +181,11 @@ FROM ClientDevice";
 
                     using (var reader = command.ExecuteReader())
                     {
-                        ClientDeviceInformation temp;
+                        ClientDeviceInformation device;
 
                         while (reader.Read())
                         {
-                            temp = new ClientDeviceInformation()
+                            device = new ClientDeviceInformation()
                             {
                                 ID = reader.GetInt32(0),
                                 DeviceID = reader.GetString(1),
@@ -197,15 +197,15 @@ FROM ClientDevice";
                             DateTime dt;
                             if (!reader.IsDBNull(4) && DateTime.TryParse(reader.GetString(4), out dt))
                             {
-                                temp.DateCreated = dt;
+                                device.DateCreated = dt;
                             }
 
                             if (!reader.IsDBNull(5) && DateTime.TryParse(reader.GetString(5), out dt))
                             {
-                                temp.DateModified = dt;
+                                device.DateModified = dt;
                             }
 
-                            response.Devices.Add(temp);
+                            response.Devices.Add(device);
                         }
                     }
                 }
@@ -252,11 +252,11 @@ WHERE ClientID=@ClientID";
                     command.Parameters.Add(new SQLiteParameter("@ClientID", DbType.Int32) { Value = clientID });
                     using (var reader = command.ExecuteReader())
                     {
-                        ClientDeviceInformation temp;
+                        ClientDeviceInformation device;
 
                         while (reader.Read())
                         {
-                            temp = new ClientDeviceInformation()
+                            device = new ClientDeviceInformation()
                             {
                                 ID = reader.GetInt32(0),
                                 DeviceID = reader.GetString(1),
@@ -268,15 +268,15 @@ WHERE ClientID=@ClientID";
                             DateTime dt;
                             if (!reader.IsDBNull(4) && DateTime.TryParse(reader.GetString(4), out dt))
                             {
-                                temp.DateCreated = dt;
+                                device.DateCreated = dt;
                             }
 
                             if (!reader.IsDBNull(5) && DateTime.TryParse(reader.GetString(5), out dt))
                             {
-                                temp.DateModified = dt;
+                                device.DateModified = dt;
                             }
 
-                            response.Devices.Add(temp);
+                            response.Devices.Add(device);
                         }
                     }
                 }
@@ -374,10 +374,10 @@ VALUES
                                 clientid.Value = clientDevice.ClientID;
                                 deviceName.Value = string.Format(cultureProvider, "{0}", clientDevice.DeviceName.ToNonEmptyTrimmedString());
 
-                                int tempinserted;
-                                if (command.ExecuteNonQuery(out tempinserted))
+                                int affected;
+                                if (command.ExecuteNonQuery(out affected))
                                 {
-                                    inserted += tempinserted;
+                                    inserted += affected;
                                     recordInserted = true;
                                 }
 
@@ -489,10 +489,10 @@ WHERE ID=@ID";
                                     clientid.Value = clientDevice.ClientID;
                                     deviceName.Value = string.Format(cultureProvider, "{0}", clientDevice.DeviceName.ToNonEmptyTrimmedString());
 
-                                    int inserted;
-                                    if (command.ExecuteNonQuery(out inserted))
+                                    int updated;
+                                    if (command.ExecuteNonQuery(out updated))
                                     {
-                                        clientDevicesUpdated += inserted;
+                                        clientDevicesUpdated += updated;
                                         recordUpdated = true;
                                     }
                                 }
