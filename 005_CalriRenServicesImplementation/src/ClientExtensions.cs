@@ -887,7 +887,7 @@ WHERE ID=@ID";
             // null means the patient number was blank and no query ran. true means the number was
             // found, and false means it was not found or it belongs to this same client.
             bool? idExists = null;
-            var val = false;
+            var rejected = false;
             var returnMessage = string.Empty;
             try
             {
@@ -936,7 +936,7 @@ WHERE PatientNumber=@PatientNumber";
                 }
                 // Rejection is the default here. The else branch below is the only path that
                 // clears it.
-                val = true;
+                rejected = true;
                 returnMessage = "The provided input had issues:";
                 if (idExists.HasValue && idExists.Value)
                     returnMessage += Environment.NewLine + "  - The provided Patient Number already exists. Please provide a unique Patient Number.";
@@ -944,11 +944,11 @@ WHERE PatientNumber=@PatientNumber";
                     returnMessage += Environment.NewLine + "  - The provided Patient Number was blank. Please provide a unique Patient Number.";
                 else
                 {
-                    val = false;
+                    rejected = false;
                     returnMessage = string.Empty;
                 }
 
-                return new KeyValuePair<string, bool>(returnMessage, val);
+                return new KeyValuePair<string, bool>(returnMessage, rejected);
             }
             catch (Exception ex)
             {
@@ -968,7 +968,7 @@ WHERE PatientNumber=@PatientNumber";
         {
             DatabaseUtilities.ConnectionIsValid(connection);
             var exists = false;
-            var returnMessage = string.Empty;
+            var nextPatientCode = string.Empty;
             try
             {
                 using (var cmd = new SQLiteCommand(connection))
@@ -989,8 +989,8 @@ FROM Client";
                     }
                     // The number is zero-padded to at least four digits. An empty table gives
                     // "0001", a maximum of 41 gives "0042", and 9999 gives "10000".
-                    returnMessage = (highestMrn + 1).ToString("0000");
-                    exists = !returnMessage.IsNullOrWhiteSpace();
+                    nextPatientCode = (highestMrn + 1).ToString("0000");
+                    exists = !nextPatientCode.IsNullOrWhiteSpace();
                 }
             }
             catch (Exception ex)
@@ -998,7 +998,7 @@ FROM Client";
                 LoggingMediator.Log(ex, LogEventType.Error);
             }
 
-            return new KeyValuePair<bool, string>(exists, returnMessage);
+            return new KeyValuePair<bool, string>(exists, nextPatientCode);
         }
 
         /// <summary>
@@ -1013,7 +1013,7 @@ FROM Client";
                 || client.FirstName.IsNullOrWhiteSpace() 
                 ||  client.LastName.IsNullOrWhiteSpace())
                 return "Name was empty";
-            var val = true;
+            var nameExists = true;
             try
             {
                 using (var cmd = new SQLiteCommand(connection))
@@ -1028,9 +1028,9 @@ FROM Client";
 FROM Client
 WHERE FirstName=@FirstName
 AND LastName=@LastName";
-                    val = Convert.ToInt32(cmd.ExecuteScalar()) > 0;
+                    nameExists = Convert.ToInt32(cmd.ExecuteScalar()) > 0;
                 }
-                return val ? "Client already exists" : string.Empty;
+                return nameExists ? "Client already exists" : string.Empty;
             }
             catch (Exception ex)
             {
