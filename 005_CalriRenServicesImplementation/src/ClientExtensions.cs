@@ -719,14 +719,11 @@ WHERE ID=@ID";
                             }
                             if (!hasUpdated)
                             {
-                                if (!hasUpdated)
-                                {
-                                    LoggingMediator.Log($@"Unable to update record. Details:
+                                LoggingMediator.Log($@"Unable to update record. Details:
 ID: {client.ID}
 First Name: {client.FirstName}
 Last Name: {client.LastName}
 Doctor's Name: {client.DoctorName}", LogEventType.Warning);
-                                }
                             }
                         }
 
