@@ -254,25 +254,25 @@ VALUES
                         // prepared statement. Clearing first keeps the command from holding any
                         // parameter twice.
                         command.Parameters.Clear();
-                        SQLiteParameter p0 = new SQLiteParameter("@ClientID", System.Data.DbType.Int32);
-                        SQLiteParameter p1 = new SQLiteParameter("@ClientProtocolID", System.Data.DbType.Int32);
-                        SQLiteParameter p2 = new SQLiteParameter("@Ctop", System.Data.DbType.String);
-                        SQLiteParameter p3 = new SQLiteParameter("@Sequence", System.Data.DbType.Int32);
-                        SQLiteParameter p4 = new SQLiteParameter("@Active", System.Data.DbType.Boolean);
-                        SQLiteParameter p5 = new SQLiteParameter("@Waveshape", System.Data.DbType.String);
-                        SQLiteParameter p6 = new SQLiteParameter("@Freq1", System.Data.DbType.Decimal);
-                        SQLiteParameter p7 = new SQLiteParameter("@Freq2", System.Data.DbType.Decimal);
-                        SQLiteParameter p8 = new SQLiteParameter("@Current", System.Data.DbType.Int32);
-                        SQLiteParameter p9 = new SQLiteParameter("@Duration", System.Data.DbType.Int32);
-                        SQLiteParameter p10 = new SQLiteParameter("@Polarity", System.Data.DbType.String);
-                        SQLiteParameter p11 = new SQLiteParameter("@Mode", System.Data.DbType.String);
+                        SQLiteParameter clientIDParameter = new SQLiteParameter("@ClientID", System.Data.DbType.Int32);
+                        SQLiteParameter clientProtocolIDParameter = new SQLiteParameter("@ClientProtocolID", System.Data.DbType.Int32);
+                        SQLiteParameter ctopParameter = new SQLiteParameter("@Ctop", System.Data.DbType.String);
+                        SQLiteParameter sequenceParameter = new SQLiteParameter("@Sequence", System.Data.DbType.Int32);
+                        SQLiteParameter activeParameter = new SQLiteParameter("@Active", System.Data.DbType.Boolean);
+                        SQLiteParameter waveshapeParameter = new SQLiteParameter("@Waveshape", System.Data.DbType.String);
+                        SQLiteParameter freq1Parameter = new SQLiteParameter("@Freq1", System.Data.DbType.Decimal);
+                        SQLiteParameter freq2Parameter = new SQLiteParameter("@Freq2", System.Data.DbType.Decimal);
+                        SQLiteParameter currentParameter = new SQLiteParameter("@Current", System.Data.DbType.Int32);
+                        SQLiteParameter durationParameter = new SQLiteParameter("@Duration", System.Data.DbType.Int32);
+                        SQLiteParameter polarityParameter = new SQLiteParameter("@Polarity", System.Data.DbType.String);
+                        SQLiteParameter modeParameter = new SQLiteParameter("@Mode", System.Data.DbType.String);
                         // Both timestamps are taken once, before the loop, so every row in one
                         // batch gets the same creation and modification text.
                         // DateTime.Now.ToString() uses the current culture's format, and the read
                         // methods parse it back through Utilities.CalriRenDateParse.
-                        SQLiteParameter p12 = new SQLiteParameter("@DateCreated", System.Data.DbType.String) { Value = DateTime.Now.ToString() };
-                        SQLiteParameter p13 = new SQLiteParameter("@DateModified", System.Data.DbType.String) { Value = DateTime.Now.ToString() };
-                        command.Parameters.AddParamRange(p0, p1, p2, p3, p4, p5, p6, p7, p8, p9, p10, p11, p12, p13);
+                        SQLiteParameter dateCreatedParameter = new SQLiteParameter("@DateCreated", System.Data.DbType.String) { Value = DateTime.Now.ToString() };
+                        SQLiteParameter dateModifiedParameter = new SQLiteParameter("@DateModified", System.Data.DbType.String) { Value = DateTime.Now.ToString() };
+                        command.Parameters.AddParamRange(clientIDParameter, clientProtocolIDParameter, ctopParameter, sequenceParameter, activeParameter, waveshapeParameter, freq1Parameter, freq2Parameter, currentParameter, durationParameter, polarityParameter, modeParameter, dateCreatedParameter, dateModifiedParameter);
 
                         // The en-US culture is passed to string.Format so the stored Ctop,
                         // waveshape and polarity text is formatted the same way whatever the
@@ -301,18 +301,18 @@ VALUES
                                 continue;
                             }
 
-                            p0.Value = pair.ClientID;
-                            p1.Value = pair.ProtocolID;
-                            p2.Value = string.Format(culture, "{0}", pair.Ctop.ToNonEmptyTrimmedString());
-                            p3.Value = pair.Sequence;
-                            p4.Value = pair.Active;
-                            p5.Value = string.Format(culture, pair.Waveshape.ToWaveshapeString());
-                            p6.Value = pair.Frequency1;
-                            p7.Value = pair.Frequency2;
-                            p8.Value = pair.Current;
-                            p9.Value = pair.Duration;
-                            p10.Value = string.Format(culture, pair.Polarity.ToPolarityString());
-                            p11.Value = pair.Mode;
+                            clientIDParameter.Value = pair.ClientID;
+                            clientProtocolIDParameter.Value = pair.ProtocolID;
+                            ctopParameter.Value = string.Format(culture, "{0}", pair.Ctop.ToNonEmptyTrimmedString());
+                            sequenceParameter.Value = pair.Sequence;
+                            activeParameter.Value = pair.Active;
+                            waveshapeParameter.Value = string.Format(culture, pair.Waveshape.ToWaveshapeString());
+                            freq1Parameter.Value = pair.Frequency1;
+                            freq2Parameter.Value = pair.Frequency2;
+                            currentParameter.Value = pair.Current;
+                            durationParameter.Value = pair.Duration;
+                            polarityParameter.Value = string.Format(culture, pair.Polarity.ToPolarityString());
+                            modeParameter.Value = pair.Mode;
 
                             // A failed write is only logged here. The batch is not abandoned at
                             // this point; the count check after the loop decides whether to
@@ -399,24 +399,24 @@ VALUES
     DateModified=@DateModified
 WHERE ID=@ID";
                         command.Parameters.Clear();
-                        SQLiteParameter p0 = new SQLiteParameter("@ID", System.Data.DbType.Int32);
-                        SQLiteParameter p1 = new SQLiteParameter("@ClientID", System.Data.DbType.Int32);
-                        SQLiteParameter p2 = new SQLiteParameter("@ClientProtocolID", System.Data.DbType.Int32);
-                        SQLiteParameter p3 = new SQLiteParameter("@Ctop", System.Data.DbType.String);
-                        SQLiteParameter p4 = new SQLiteParameter("@Sequence", System.Data.DbType.Int32);
-                        SQLiteParameter p5 = new SQLiteParameter("@Active", System.Data.DbType.Boolean);
-                        SQLiteParameter p6 = new SQLiteParameter("@Waveshape", System.Data.DbType.String);
-                        SQLiteParameter p7 = new SQLiteParameter("@Freq1", System.Data.DbType.Decimal);
-                        SQLiteParameter p8 = new SQLiteParameter("@Freq2", System.Data.DbType.Decimal);
-                        SQLiteParameter p9 = new SQLiteParameter("@Current", System.Data.DbType.Int32);
-                        SQLiteParameter p10 = new SQLiteParameter("@Duration", System.Data.DbType.Int32);
-                        SQLiteParameter p11 = new SQLiteParameter("@Polarity", System.Data.DbType.String);
-                        SQLiteParameter p12 = new SQLiteParameter("@Mode", System.Data.DbType.String);
+                        SQLiteParameter idParameter = new SQLiteParameter("@ID", System.Data.DbType.Int32);
+                        SQLiteParameter clientIDParameter = new SQLiteParameter("@ClientID", System.Data.DbType.Int32);
+                        SQLiteParameter clientProtocolIDParameter = new SQLiteParameter("@ClientProtocolID", System.Data.DbType.Int32);
+                        SQLiteParameter ctopParameter = new SQLiteParameter("@Ctop", System.Data.DbType.String);
+                        SQLiteParameter sequenceParameter = new SQLiteParameter("@Sequence", System.Data.DbType.Int32);
+                        SQLiteParameter activeParameter = new SQLiteParameter("@Active", System.Data.DbType.Boolean);
+                        SQLiteParameter waveshapeParameter = new SQLiteParameter("@Waveshape", System.Data.DbType.String);
+                        SQLiteParameter freq1Parameter = new SQLiteParameter("@Freq1", System.Data.DbType.Decimal);
+                        SQLiteParameter freq2Parameter = new SQLiteParameter("@Freq2", System.Data.DbType.Decimal);
+                        SQLiteParameter currentParameter = new SQLiteParameter("@Current", System.Data.DbType.Int32);
+                        SQLiteParameter durationParameter = new SQLiteParameter("@Duration", System.Data.DbType.Int32);
+                        SQLiteParameter polarityParameter = new SQLiteParameter("@Polarity", System.Data.DbType.String);
+                        SQLiteParameter modeParameter = new SQLiteParameter("@Mode", System.Data.DbType.String);
                         // DateCreated is not in the SET list, so an update keeps the original
                         // creation time and only the modification time changes. As with insert,
                         // every row in the batch gets the same modification time.
-                        SQLiteParameter p13 = new SQLiteParameter("@DateModified", System.Data.DbType.String) { Value = DateTime.Now.ToString() };
-                        command.Parameters.AddParamRange(p0, p1, p2, p3, p4, p5, p6, p7, p8, p9, p10, p11, p12, p13);
+                        SQLiteParameter dateModifiedParameter = new SQLiteParameter("@DateModified", System.Data.DbType.String) { Value = DateTime.Now.ToString() };
+                        command.Parameters.AddParamRange(idParameter, clientIDParameter, clientProtocolIDParameter, ctopParameter, sequenceParameter, activeParameter, waveshapeParameter, freq1Parameter, freq2Parameter, currentParameter, durationParameter, polarityParameter, modeParameter, dateModifiedParameter);
 
                         var culture = new System.Globalization.CultureInfo("en-US");
                         foreach (var pair in frequencyPairs)
@@ -436,19 +436,19 @@ WHERE ID=@ID";
                                 // inserted.
                                 if (pair.ID > 0)
                             {
-                                p0.Value = pair.ID;
-                                p1.Value = pair.ClientID;
-                                p2.Value = pair.ProtocolID;
-                                p3.Value = string.Format(culture, "{0}", pair.Ctop.ToNonEmptyTrimmedString());
-                                p4.Value = pair.Sequence;
-                                p5.Value = pair.Active;
-                                p6.Value = string.Format(culture, pair.Waveshape.ToWaveshapeString());
-                                p7.Value = pair.Frequency1;
-                                p8.Value = pair.Frequency2;
-                                p9.Value = pair.Current;
-                                p10.Value = pair.Duration;
-                                p11.Value = string.Format(culture, pair.Polarity.ToPolarityString());
-                                p12.Value = pair.Mode;
+                                idParameter.Value = pair.ID;
+                                clientIDParameter.Value = pair.ClientID;
+                                clientProtocolIDParameter.Value = pair.ProtocolID;
+                                ctopParameter.Value = string.Format(culture, "{0}", pair.Ctop.ToNonEmptyTrimmedString());
+                                sequenceParameter.Value = pair.Sequence;
+                                activeParameter.Value = pair.Active;
+                                waveshapeParameter.Value = string.Format(culture, pair.Waveshape.ToWaveshapeString());
+                                freq1Parameter.Value = pair.Frequency1;
+                                freq2Parameter.Value = pair.Frequency2;
+                                currentParameter.Value = pair.Current;
+                                durationParameter.Value = pair.Duration;
+                                polarityParameter.Value = string.Format(culture, pair.Polarity.ToPolarityString());
+                                modeParameter.Value = pair.Mode;
 
                                 if (command.ExecuteNonQuery(out int innerInserted))
                                     clientDevicesUpdated += innerInserted;
@@ -511,8 +511,8 @@ WHERE ID=@ID";
 @"DELETE FROM ClientFrequencyPair
 WHERE ID=@ID";
                     command.Parameters.Clear();
-                    SQLiteParameter p0 = new SQLiteParameter("@ID", System.Data.DbType.Int32) { Value = protocolId };
-                    command.Parameters.AddParamRange(p0);
+                    SQLiteParameter idParameter = new SQLiteParameter("@ID", System.Data.DbType.Int32) { Value = protocolId };
+                    command.Parameters.AddParamRange(idParameter);
 
                     // Success depends only on the result of ExecuteNonQuery. If no row had this
                     // ID, deleted is 0, so callers must check frequencyPairsDeleted to tell
@@ -555,8 +555,8 @@ WHERE ID=@ID";
                     command.CommandText =
 @"DELETE FROM ClientFrequencyPair WHERE ClientID=@ID";
                     command.Parameters.Clear();
-                    SQLiteParameter p0 = new SQLiteParameter("@ID", System.Data.DbType.Int32) { Value = clientID };
-                    command.Parameters.AddParamRange(p0);
+                    SQLiteParameter idParameter = new SQLiteParameter("@ID", System.Data.DbType.Int32) { Value = clientID };
+                    command.Parameters.AddParamRange(idParameter);
 
                     // The row count is written straight into the out parameter. Zero cleared rows
                     // can still come with a true result.
