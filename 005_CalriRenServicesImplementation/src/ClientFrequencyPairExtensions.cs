@@ -357,13 +357,13 @@ VALUES
         /// </summary>
         /// <param name="connection">The SQLite connection.</param>
         /// <param name="frequencyPairs">List of Client Frequency Pairs to update records for.</param>
-        /// <param name="clientDevicesUpdated">Output updated record count.</param>
+        /// <param name="frequencyPairsUpdated">Output updated record count.</param>
         /// <returns><see cref="SaveClientFrequencyPairsResponse"/>.</returns>
-        public static SaveClientFrequencyPairsResponse UpdateClientFrequencyPairRecords(this SQLiteConnection connection, List<ClientFrequencyPairInformation> frequencyPairs, out int clientDevicesUpdated)
+        public static SaveClientFrequencyPairsResponse UpdateClientFrequencyPairRecords(this SQLiteConnection connection, List<ClientFrequencyPairInformation> frequencyPairs, out int frequencyPairsUpdated)
         {
             // Set before validation for the same reason as insert. After a rollback the count
             // still reflects rows that were undone.
-            clientDevicesUpdated = 0;
+            frequencyPairsUpdated = 0;
             DatabaseUtilities.ConnectionIsValid(connection);
 
             if (frequencyPairs == null)
@@ -450,8 +450,8 @@ WHERE ID=@ID";
                                 polarityParameter.Value = string.Format(culture, pair.Polarity.ToPolarityString());
                                 modeParameter.Value = pair.Mode;
 
-                                if (command.ExecuteNonQuery(out int innerInserted))
-                                    clientDevicesUpdated += innerInserted;
+                                if (command.ExecuteNonQuery(out int updated))
+                                    frequencyPairsUpdated += updated;
                                 else
                                     LoggingMediator.Log($"Unable to update record. Details:\r\nID: {pair.ID}\r\nClient ID: {pair.ClientID}\r\nProtocol ID: {pair.ProtocolID}", LogEventType.Warning);
                             }
@@ -461,7 +461,7 @@ WHERE ID=@ID";
                         // still count in frequencyPairs.Count. A list holding any such entry
                         // therefore always rolls back. Every entry must have a positive ID for the
                         // update to commit.
-                        if (clientDevicesUpdated != frequencyPairs.Count)
+                        if (frequencyPairsUpdated != frequencyPairs.Count)
                         {
                             transaction.Rollback();
                             return new SaveClientFrequencyPairsResponse() { Success = false, FailureInformation = "Unable to update all provided Client Frequency Pairs. No changes were made." };
@@ -489,17 +489,15 @@ WHERE ID=@ID";
         /// Extension method to delete a <see cref="ClientFrequencyPairInformation"/> record from the SQLite database.
         /// </summary>
         /// <param name="connection">The SQLite connection.</param>
-        /// <param name="protocolId">The ID of the Client Frequency Pair record to delete.</param>
+        /// <param name="frequencyPairId">The ID of the Client Frequency Pair record to delete.</param>
         /// <param name="frequencyPairsDeleted">Indicates how many Client Frequency Pair records were deleted.</param>
         /// <returns><see cref="DeleteClientFrequencyPairResponse"/>.</returns>
-        public static DeleteClientFrequencyPairResponse DeleteClientFrequencyPairRecord(this SQLiteConnection connection, int protocolId, out int frequencyPairsDeleted)
+        public static DeleteClientFrequencyPairResponse DeleteClientFrequencyPairRecord(this SQLiteConnection connection, int frequencyPairId, out int frequencyPairsDeleted)
         {
             frequencyPairsDeleted = 0;
             DatabaseUtilities.ConnectionIsValid(connection);
 
-            // Despite its name, protocolId is matched against the pair's own ID column, not
-            // ClientProtocolID.
-            if (protocolId < 1)
+            if (frequencyPairId < 1)
                 return new DeleteClientFrequencyPairResponse() { Success = false, FailureInformation = "Provided Client Frequency Pair ID was invalid." };
 
             DeleteClientFrequencyPairResponse response = new DeleteClientFrequencyPairResponse();
@@ -511,7 +509,7 @@ WHERE ID=@ID";
 @"DELETE FROM ClientFrequencyPair
 WHERE ID=@ID";
                     command.Parameters.Clear();
-                    SQLiteParameter idParameter = new SQLiteParameter("@ID", System.Data.DbType.Int32) { Value = protocolId };
+                    SQLiteParameter idParameter = new SQLiteParameter("@ID", System.Data.DbType.Int32) { Value = frequencyPairId };
                     command.Parameters.AddParamRange(idParameter);
 
                     // Success depends only on the result of ExecuteNonQuery. If no row had this
