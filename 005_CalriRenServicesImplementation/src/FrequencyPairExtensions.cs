@@ -467,9 +467,9 @@ VALUES
         /// Updates a batch inside one transaction. It commits only when the summed affected-row
         /// count equals the list count, and databaseInserted does not relax that check.
         /// </summary>
-        public static SaveFrequencyPairsResponse UpdateFrequencyPairRecords(this SQLiteConnection connection, List<FrequencyPairInformation> frequencyPairs, out int clientDevicesUpdated, bool databaseInserted = false)
+        public static SaveFrequencyPairsResponse UpdateFrequencyPairRecords(this SQLiteConnection connection, List<FrequencyPairInformation> frequencyPairs, out int frequencyPairsUpdated, bool databaseInserted = false)
         {
-            clientDevicesUpdated = 0;
+            frequencyPairsUpdated = 0;
 
             DatabaseUtilities.ConnectionIsValid(connection);
 
@@ -555,7 +555,7 @@ WHERE ID=@ID";
                                         // the final count fall short.
                                         if (command.ExecuteNonQuery(out int updated))
                                         {
-                                            clientDevicesUpdated += updated;
+                                            frequencyPairsUpdated += updated;
                                         }
                                         else
                                         {
@@ -572,7 +572,7 @@ WHERE ID=@ID";
                             }
                         }
 
-                        if (clientDevicesUpdated == frequencyPairs.Count)
+                        if (frequencyPairsUpdated == frequencyPairs.Count)
                         {
                             transaction.Commit();
                             response.Success = true;
