@@ -294,11 +294,11 @@ VALUES
                             // readers parse that text back.
                             paramDateCreated.Value = string.Format(enUSFormat, $"{(note.DateCreated.HasValue ? note.DateCreated.Value.ToString() : DateTime.Now.ToString())}");
                             // Executing the command
-                            if (command.ExecuteNonQuery(out int temp))
+                            if (command.ExecuteNonQuery(out int affected))
                             {
                                 // The running total is compared with notes.Count, so a statement
                                 // that affects more than one row also breaks the equality check.
-                                inserted += temp;
+                                inserted += affected;
                             }
                             else
                             {
@@ -392,11 +392,11 @@ WHERE ID=@ID";
                     command.Parameters.AddParamRange(new[] { new SQLiteParameter("@ID", DbType.Int32) { Value = noteID } });
 
                     // Executing and exiting on success
-                    if (command.ExecuteNonQuery(out int temp))
+                    if (command.ExecuteNonQuery(out int affected))
                     {
                         // deleted takes the count reported by ExecuteNonQuery, which can be zero
                         // when no note has that ID.
-                        deleted += temp;
+                        deleted += affected;
                         result.Success = true;
                         return result;
                     }
