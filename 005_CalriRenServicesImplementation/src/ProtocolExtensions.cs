@@ -488,18 +488,18 @@ VALUES
 						command.Parameters.AddParamRange(codeParam, nameParam, fullNameParam, standardParam, createdParam, modifiedParam, clonedParam);
 
 						var cultureInfo = new CultureInfo("en-US");
-						foreach (var frequencyPair in protocols) {
-							if (frequencyPair == null) continue;
+						foreach (var protocol in protocols) {
+							if (protocol == null) continue;
 
 							// A fresh code is read inside the open transaction, so each row sees
 							// the rows inserted before it and the codes run on, e.g. 0042, 0043,
 							// 0044. Any code the caller supplied is overwritten.
 							var nextProtocolCode = connection.GetNextProtocolCode();
-							frequencyPair.ProtocolCode = nextProtocolCode.Value;
+							protocol.ProtocolCode = nextProtocolCode.Value;
 
 							// The code is assigned before this check, so the code part tests the
 							// newly assigned code. The name part tests the caller's name.
-							var protocolExists = connection.ProtocolExists(frequencyPair);
+							var protocolExists = connection.ProtocolExists(protocol);
 							if (protocolExists.Value) {
 								// With databaseInsert, a clash only skips this entry. Otherwise it
 								// undoes the whole batch and returns the clash message.
@@ -509,23 +509,23 @@ VALUES
 								return new SaveProtocolResponse { Success = false, FailureInformation = protocolExists.Key };
 							}
 
-							codeParam.Value = string.Format(cultureInfo, frequencyPair.ProtocolCode.ToNonEmptyTrimmedString());
+							codeParam.Value = string.Format(cultureInfo, protocol.ProtocolCode.ToNonEmptyTrimmedString());
 
-							var protocolName = string.Format(cultureInfo, "{0}", frequencyPair.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
+							var protocolName = string.Format(cultureInfo, "{0}", protocol.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
 							// Names longer than 15 characters are cut to their first 16, e.g. a
 							// 20-character name keeps 16.
 							if (protocolName.Length > 15) protocolName = protocolName.Substring(0, 16);
 							nameParam.Value = string.Format(cultureInfo, "{0}", protocolName);
 
-							fullNameParam.Value = (frequencyPair.ProtocolFullName ?? String.Empty).Trim();
-							standardParam.Value = frequencyPair.IsStandard;
-							clonedParam.Value = frequencyPair.ClonedFromID;
+							fullNameParam.Value = (protocol.ProtocolFullName ?? String.Empty).Trim();
+							standardParam.Value = protocol.IsStandard;
+							clonedParam.Value = protocol.ClonedFromID;
 
 							if (databaseInsert) {
 								// Only in databaseInsert mode do the protocol's own dates replace
 								// the creation-time timestamps set on the parameters.
-								createdParam.Value = string.Format(cultureInfo, frequencyPair.DateCreated.ToString());
-								modifiedParam.Value = string.Format(cultureInfo, frequencyPair.DateModified.ToString());
+								createdParam.Value = string.Format(cultureInfo, protocol.DateCreated.ToString());
+								modifiedParam.Value = string.Format(cultureInfo, protocol.DateModified.ToString());
 							}
 
 							int tempInserted;
@@ -535,7 +535,7 @@ VALUES
 							else {
 								LoggingMediator.Log(
 									string.Format("Unable to insert record. Details:\r\nProtocol Code: {0}\r\nMode: {1}",
-										frequencyPair.ProtocolCode, frequencyPair.ProtocolName), LogEventType.Warning);
+										protocol.ProtocolCode, protocol.ProtocolName), LogEventType.Warning);
 							}
 						}
 
@@ -798,26 +798,26 @@ WHERE ID=@ID";
 						command.Parameters.AddParamRange(idParam, codeParam, nameParam, fullNameParam, modifiedParam, clonedParam);
 
 						var cultureInfo = new CultureInfo("en-US");
-						foreach (var frequencyPair in protocols) {
+						foreach (var protocol in protocols) {
 							var updateProtocol = false;
 
-							if (frequencyPair == null) continue;
+							if (protocol == null) continue;
 
 							// The clash check ignores the row with this protocol's own ID, so
 							// unchanged codes and names pass.
-							var protocolExists = connection.ProtocolExists(frequencyPair);
+							var protocolExists = connection.ProtocolExists(protocol);
 							if (!protocolExists.Value) {
 								// Entries without a positive ID are not updated, only logged.
-								if (frequencyPair.ID > 0) {
-									idParam.Value = frequencyPair.ID;
-									codeParam.Value = string.Format(cultureInfo, frequencyPair.ProtocolCode.ToNonEmptyTrimmedString());
+								if (protocol.ID > 0) {
+									idParam.Value = protocol.ID;
+									codeParam.Value = string.Format(cultureInfo, protocol.ProtocolCode.ToNonEmptyTrimmedString());
 
-									var protocolName = string.Format(cultureInfo, "{0}", frequencyPair.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
+									var protocolName = string.Format(cultureInfo, "{0}", protocol.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
 									if (protocolName.Length > 15) protocolName = protocolName.Substring(0, 16);
 									nameParam.Value = string.Format(cultureInfo, "{0}", protocolName);
 
-									fullNameParam.Value = (frequencyPair.ProtocolFullName ?? String.Empty).Trim();
-									clonedParam.Value = frequencyPair.ClonedFromID;
+									fullNameParam.Value = (protocol.ProtocolFullName ?? String.Empty).Trim();
+									clonedParam.Value = protocol.ClonedFromID;
 
 									int tempUpdated;
 									if (command.ExecuteNonQuery(out tempUpdated)) {
@@ -830,7 +830,7 @@ WHERE ID=@ID";
 									LoggingMediator.Log(
 										string.Format(
 											"\r\nUnable to update record. Details:\r\nID: {0}\r\nProtocol Code: {1}\r\nMode Name: {2}",
-											frequencyPair.ID, frequencyPair.ProtocolCode, frequencyPair.ProtocolName), LogEventType.Warning);
+											protocol.ID, protocol.ProtocolCode, protocol.ProtocolName), LogEventType.Warning);
 							}
 							else {
 								transaction.Rollback();
