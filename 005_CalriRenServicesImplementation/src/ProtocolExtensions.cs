@@ -1016,8 +1016,8 @@ WHERE Name=@Name";
 					}
 				}
 
-				bool success = true;
-				bool failure = true;
+				bool codeRejected = true;
+				bool nameRejected = true;
 				string msg = "The provided input had issues:";
 
 				if (protocolCodeExists == null) {
@@ -1027,7 +1027,7 @@ WHERE Name=@Name";
 					if (protocolCodeExists.Value)
 						msg += Environment.NewLine + "  - The Protocol Code already exists. Please provide a unique code.";
 					else
-						success = false;
+						codeRejected = false;
 				}
 
 				if (protocolNameExists == null) {
@@ -1037,10 +1037,10 @@ WHERE Name=@Name";
 					if (protocolNameExists.Value)
 						msg += Environment.NewLine + "  - The Protocol Name already exists. Please provide a unique name.";
 					else
-						failure = false;
+						nameRejected = false;
 				}
 
-				return new KeyValuePair<string, bool>(msg, success || failure);
+				return new KeyValuePair<string, bool>(msg, codeRejected || nameRejected);
 			}
 			catch (Exception _Exception) {
 				LoggingMediator.Log(_Exception, LogEventType.Error);
