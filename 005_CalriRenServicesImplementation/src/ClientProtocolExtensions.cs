@@ -443,7 +443,7 @@ namespace CalriRen.Services.Implementation
                         // A cleaned name longer than 15 characters is cut to its first 16
                         // characters. A 20-character name is stored as 16 characters, while a
                         // 15-character name is left as it is.
-                        if (name.Length > 15)
+                        if (name.Length > DatabaseUtilities.MaxProtocolNameCharacters)
                         {
                             name = name.Substring(0, 16);
                         }
@@ -453,7 +453,7 @@ namespace CalriRen.Services.Implementation
                         string instr2 = string.Format(culture, "{0}", clientProtocol.Instr2.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
                         // Instr2 goes through the same cleaning and the same cut to 16 characters
                         // as the name.
-                        if (instr2.Length > 15)
+                        if (instr2.Length > DatabaseUtilities.MaxProtocolLine2Characters)
                         {
                             instr2 = instr2.Substring(0, 16);
                         }
@@ -599,7 +599,7 @@ namespace CalriRen.Services.Implementation
                             cliIdParam.Value = clientProtocol.ClientID;
                             protIdParam.Value = clientProtocol.ProtocolID;
                             string name = string.Format(culture, "{0}", clientProtocol.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
-                            if (name.Length > 15)
+                            if (name.Length > DatabaseUtilities.MaxProtocolNameCharacters)
                             {
                                 name = name.Substring(0, 16);
                             }
@@ -607,7 +607,7 @@ namespace CalriRen.Services.Implementation
                             fullNameParam.Value = clientProtocol.ProtocolFullName;
                             sequenceParam.Value = clientProtocol.Sequence;
                             string instr2 = string.Format(culture, "{0}", clientProtocol.Instr2.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
-                            if (instr2.Length > 15)
+                            if (instr2.Length > DatabaseUtilities.MaxProtocolLine2Characters)
                             {
                                 instr2 = instr2.Substring(0, 16);
                             }

@@ -514,7 +514,7 @@ VALUES
 							var protocolName = string.Format(cultureInfo, "{0}", protocol.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
 							// Names longer than 15 characters are cut to their first 16, e.g. a
 							// 20-character name keeps 16.
-							if (protocolName.Length > 15) protocolName = protocolName.Substring(0, 16);
+							if (protocolName.Length > DatabaseUtilities.MaxProtocolNameCharacters) protocolName = protocolName.Substring(0, 16);
 							nameParam.Value = string.Format(cultureInfo, "{0}", protocolName);
 
 							fullNameParam.Value = (protocol.ProtocolFullName ?? String.Empty).Trim();
@@ -671,7 +671,7 @@ VALUES
 							codeParam.Value = string.Format(cultureInfo, protocol.ProtocolCode.ToNonEmptyTrimmedString());
 
                             var protocolName = string.Format(cultureInfo, "{0}", protocol.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
-							if (protocolName.Length > 15) protocolName = protocolName.Substring(0, 16);
+							if (protocolName.Length > DatabaseUtilities.MaxProtocolNameCharacters) protocolName = protocolName.Substring(0, 16);
 							nameParam.Value = string.Format(cultureInfo, "{0}", protocolName);
 
 							fullNameParam.Value = (protocol.ProtocolFullName ?? String.Empty).Trim();
@@ -813,7 +813,7 @@ WHERE ID=@ID";
 									codeParam.Value = string.Format(cultureInfo, protocol.ProtocolCode.ToNonEmptyTrimmedString());
 
 									var protocolName = string.Format(cultureInfo, "{0}", protocol.ProtocolName.RemoveInvalidProtocolNameCharacters().ToNonEmptyTrimmedString());
-									if (protocolName.Length > 15) protocolName = protocolName.Substring(0, 16);
+									if (protocolName.Length > DatabaseUtilities.MaxProtocolNameCharacters) protocolName = protocolName.Substring(0, 16);
 									nameParam.Value = string.Format(cultureInfo, "{0}", protocolName);
 
 									fullNameParam.Value = (protocol.ProtocolFullName ?? String.Empty).Trim();
