@@ -327,8 +327,8 @@ namespace CalriRen.Services.Implementation
                     LoggingMediator.Log($"\r\n{failure}\r\nProvided import path was not found.\r\nProvided pathway:" + request.FilePath, LogEventType.Error);
                     return new ClientProtocolImportResponse() { Success = false, FailureInformation = failure };
                 }
-                string enctyptedString = File.ReadAllText(request.FilePath);
-                if (enctyptedString.IsNullOrWhiteSpace())
+                string encryptedString = File.ReadAllText(request.FilePath);
+                if (encryptedString.IsNullOrWhiteSpace())
                 {
                     LoggingMediator.Log($"\r\n{failure}\r\nProvided file did not contain a valid Protocol.\r\nProvided pathway:" + request.FilePath, LogEventType.Error);
                     return new ClientProtocolImportResponse() { Success = false, FailureInformation = failure };
@@ -336,12 +336,12 @@ namespace CalriRen.Services.Implementation
                 // Import does not know which key wrote the file, so it tries the CalriRen key
                 // first and the iCare/Mobile key second. An empty or whitespace result counts as a
                 // failed decrypt with that key.
-                string deEncryptedString = Cryptography.Decrypt(enctyptedString, _key);
-                if (deEncryptedString.IsNullOrWhiteSpace())
+                string decryptedString = Cryptography.Decrypt(encryptedString, _key);
+                if (decryptedString.IsNullOrWhiteSpace())
                 {
-                    deEncryptedString = Cryptography.Decrypt(enctyptedString, _icareKey);
+                    decryptedString = Cryptography.Decrypt(encryptedString, _icareKey);
                 }
-                if (deEncryptedString.IsNullOrWhiteSpace())
+                if (decryptedString.IsNullOrWhiteSpace())
                 {
                     LoggingMediator.Log($"\r\nFailed to decrypt provided prescription file.", LogEventType.Error);
                     return new ClientProtocolImportResponse() { Success = false, FailureInformation = failure };
@@ -349,11 +349,11 @@ namespace CalriRen.Services.Implementation
                 // This is a plain text search on the decrypted JSON, run before deserialising.
                 // Prescription files that lack a "Client" member are rejected with a message
                 // asking for a newer export. Any occurrence of the quoted word passes the check.
-                if (!deEncryptedString.Contains("\"Client\""))
+                if (!decryptedString.Contains("\"Client\""))
                 {
                     return new ClientProtocolImportResponse() { Success = false, FailureInformation = "Unable to import outdated prescriptions. Please use the latest software to export your prescription." };
                 }
-                PrescriptionInformation prescription = JsonHelper.DeserializeFromRestJson<PrescriptionInformation>(deEncryptedString);
+                PrescriptionInformation prescription = JsonHelper.DeserializeFromRestJson<PrescriptionInformation>(decryptedString);
                 // Client protocols are only checked and returned here, with IDs of -1 and the
                 // caller's ClientID. Nothing in this method writes them to the local database.
                 List<ClientProtocolInformation> protocols = new List<ClientProtocolInformation>(prescription.Protocols);
@@ -499,26 +499,26 @@ namespace CalriRen.Services.Implementation
                     LoggingMediator.Log($"\r\n{failure}\r\nProvided import path was not found.\r\nProvided pathway:" + request.FilePath, LogEventType.Error);
                     return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
                 }
-                string enctyptedString = File.ReadAllText(request.FilePath);
-                if (enctyptedString.IsNullOrWhiteSpace())
+                string encryptedString = File.ReadAllText(request.FilePath);
+                if (encryptedString.IsNullOrWhiteSpace())
                 {
                     LoggingMediator.Log($"\r\n{failure}\r\nProvided file did not contain a valid Protocol.\r\nProvided pathway:" + request.FilePath, LogEventType.Error);
                     return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
                 }
-                string deEncryptedString = Cryptography.Decrypt(enctyptedString, _key);
-                if (deEncryptedString.IsNullOrWhiteSpace())
+                string decryptedString = Cryptography.Decrypt(encryptedString, _key);
+                if (decryptedString.IsNullOrWhiteSpace())
                 {
-                    deEncryptedString = Cryptography.Decrypt(enctyptedString, _icareKey);
+                    decryptedString = Cryptography.Decrypt(encryptedString, _icareKey);
                 }
-                if (deEncryptedString.IsNullOrWhiteSpace())
+                if (decryptedString.IsNullOrWhiteSpace())
                 {
                     LoggingMediator.Log($"\r\nFailed to decrypt provided Protocol file.", LogEventType.Error);
                     return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
                 }
                 // The decrypted text is brought to the current JSON layout before deserialising,
                 // so files from older exports can still be read.
-                deEncryptedString = Utilities.UpdateToCurrentFormat(deEncryptedString);
-                List<ProtocolInformation> protocols = JsonHelper.DeserializeFromRestJson<List<ProtocolInformation>>(deEncryptedString);
+                decryptedString = Utilities.UpdateToCurrentFormat(decryptedString);
+                List<ProtocolInformation> protocols = JsonHelper.DeserializeFromRestJson<List<ProtocolInformation>>(decryptedString);
                 // A null list means the text did not deserialise to a protocol array.
                 if (protocols == null)
                 {
@@ -701,8 +701,8 @@ namespace CalriRen.Services.Implementation
                         LogInformation(runtimeFile.FilePath, $"Provided import path '{runtimeFile.FilePath}' was not found.", information);
                         continue;
                     }
-                    string enctyptedString = File.ReadAllText(runtimeFile.FilePath);
-                    if (enctyptedString.IsNullOrWhiteSpace())
+                    string encryptedString = File.ReadAllText(runtimeFile.FilePath);
+                    if (encryptedString.IsNullOrWhiteSpace())
                     {
                         LogInformation(runtimeFile.FilePath, "Provided file did not contain a valid Protocol.", information);
                         continue;
@@ -710,14 +710,14 @@ namespace CalriRen.Services.Implementation
                     // Only the CalriRen key is tried here, with no iCare/Mobile fallback as in
                     // ImportProtocol. A file written with the other key is recorded as a decrypt
                     // failure and the loop moves on to the next file.
-                    string deEncryptedString = Cryptography.Decrypt(enctyptedString, _key);
-                    if (deEncryptedString.IsNullOrWhiteSpace())
+                    string decryptedString = Cryptography.Decrypt(encryptedString, _key);
+                    if (decryptedString.IsNullOrWhiteSpace())
                     {
                         LogInformation(runtimeFile.FilePath, "Failed to decrypt provided Protocol file.", information);
                         continue;
                     }
-                    deEncryptedString = Utilities.UpdateToCurrentFormat(deEncryptedString);
-                    List<ProtocolInformation> protocols = JsonHelper.DeserializeFromRestJson<List<ProtocolInformation>>(deEncryptedString);
+                    decryptedString = Utilities.UpdateToCurrentFormat(decryptedString);
+                    List<ProtocolInformation> protocols = JsonHelper.DeserializeFromRestJson<List<ProtocolInformation>>(decryptedString);
                     if (protocols == null)
                     {
                         LogInformation(runtimeFile.FilePath, "Unable to deserialise to Protocol.", information);
