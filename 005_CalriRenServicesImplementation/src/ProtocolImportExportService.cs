@@ -606,14 +606,14 @@ namespace CalriRen.Services.Implementation
                         // The insert does not hand back the new ID. The protocol is read back by
                         // name to get it, which relies on the name being unique after the rename
                         // above.
-                        var saveResp = ProtocolExtensions.InsertProtocolRecords(connection, new List<ProtocolInformation>() { newProtocol }, out int returnValue);
+                        var saveResp = ProtocolExtensions.InsertProtocolRecords(connection, new List<ProtocolInformation>() { newProtocol }, out _);
                         if (saveResp == null || !saveResp.Success)
                         {
                             LoggingMediator.Log($"\r\n{failure}\r\nUnable to successfully insert Protocol, and thus Protocol '{newProtocol.ProtocolName}' was not imported.", LogEventType.Error);
                             return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
                         }
-                        var getResp2 = ProtocolExtensions.GetProtocolByName(connection, new GetProtocolByNameRequest() { ProtocolName = newProtocol.ProtocolName.Trim() });
-                        if (getResp2.Protocol == null || getResp2.Protocol.ID < 1)
+                        var insertedResp = ProtocolExtensions.GetProtocolByName(connection, new GetProtocolByNameRequest() { ProtocolName = newProtocol.ProtocolName.Trim() });
+                        if (insertedResp.Protocol == null || insertedResp.Protocol.ID < 1)
                         {
                             LoggingMediator.Log($"\r\n{failure}\r\nUnable to successfully retrieve Protocol after insert. Protocol '{newProtocol.ProtocolName}' was not imported.", LogEventType.Error);
                             return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
@@ -626,16 +626,16 @@ namespace CalriRen.Services.Implementation
                             {
                                 // Each pair must point at the new protocol row before it is
                                 // inserted.
-                                frequency.ProtocolID = getResp2.Protocol.ID;
+                                frequency.ProtocolID = insertedResp.Protocol.ID;
                             }
-                            var resp2 = FrequencyPairExtensions.InsertFrequencyPairRecords(connection, newProtocol.FrequencyPairs, out int retval2);
-                            if (resp2 == null || !resp2.Success)
+                            var pairsResp = FrequencyPairExtensions.InsertFrequencyPairRecords(connection, newProtocol.FrequencyPairs, out _);
+                            if (pairsResp == null || !pairsResp.Success)
                             {
                                 // If the pair insert fails, the protocol row is deleted so a
                                 // protocol without its pairs is not left behind. Protocols already
                                 // imported earlier in the loop stay.
-                                ProtocolExtensions.DeleteProtocolRecord(connection, getResp2.Protocol.ID, out int retVal3);
-                                LoggingMediator.Log($"\r\n{failure}\r\nUnable to successfully insert frequency pairs, and thus Protocol '{getResp2.Protocol.ProtocolName}' was not imported.", LogEventType.Error);
+                                ProtocolExtensions.DeleteProtocolRecord(connection, insertedResp.Protocol.ID, out _);
+                                LoggingMediator.Log($"\r\n{failure}\r\nUnable to successfully insert frequency pairs, and thus Protocol '{insertedResp.Protocol.ProtocolName}' was not imported.", LogEventType.Error);
                                 return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
                             }
                         }
@@ -643,7 +643,7 @@ namespace CalriRen.Services.Implementation
                         // handed back for display.
                         if (!request.StandardImport)
                         {
-                            response.Protocols.Add(getResp2.Protocol);
+                            response.Protocols.Add(insertedResp.Protocol);
                         }
                     }
                 }
@@ -828,21 +828,21 @@ namespace CalriRen.Services.Implementation
                     LogInformation(protocol.ProtocolName, $"Protocol '{protocol.ProtocolName}': " + secCheck + ".", information);
                     return false;
                 }
-                var saveResp = ProtocolExtensions.InsertProtocolRecords(connection, new List<ProtocolInformation>() { newProtocol }, out int returnValue);
+                var saveResp = ProtocolExtensions.InsertProtocolRecords(connection, new List<ProtocolInformation>() { newProtocol }, out _);
                 if (saveResp == null || !saveResp.Success)
                 {
                     LogInformation(protocol.ProtocolName, $"Unable to successfully insert Protocol '{protocol.ProtocolName}'. It was not imported.", information);
                     return false;
                 }
                 // The read-back by trimmed name supplies the new ID that the pair rows need.
-                var getResp2 = ProtocolExtensions.GetProtocolByName(connection, new GetProtocolByNameRequest() { ProtocolName = protocol.ProtocolName.Trim() });
-                if (getResp2.Protocol == null || getResp2.Protocol.ID < 1)
+                var insertedResp = ProtocolExtensions.GetProtocolByName(connection, new GetProtocolByNameRequest() { ProtocolName = protocol.ProtocolName.Trim() });
+                if (insertedResp.Protocol == null || insertedResp.Protocol.ID < 1)
                 {
                     // A row that comes back with an ID below 1 is deleted before the file is given
                     // up.
-                    if (getResp2.Protocol != null)
+                    if (insertedResp.Protocol != null)
                     {
-                        ProtocolExtensions.DeleteProtocolRecord(connection, getResp2.Protocol.ID, out int retVal3);
+                        ProtocolExtensions.DeleteProtocolRecord(connection, insertedResp.Protocol.ID, out _);
                     }
                     LogInformation(protocol.ProtocolName, $"Unable to successfully retrieve Protocol after insert. Protocol '{protocol.ProtocolName}' was not imported.", information);
                     return false;
@@ -851,11 +851,11 @@ namespace CalriRen.Services.Implementation
                 // protocol with no pairs skips the pair insert.
                 if (protocol.FrequencyPairs.Count > 0)
                 {
-                    SetFrequencies(protocol, getResp2.Protocol.ID);
-                    var resp2 = FrequencyPairExtensions.InsertFrequencyPairRecords(connection, protocol.FrequencyPairs, out int retval2);
-                    if (resp2 == null || !resp2.Success)
+                    SetFrequencies(protocol, insertedResp.Protocol.ID);
+                    var pairsResp = FrequencyPairExtensions.InsertFrequencyPairRecords(connection, protocol.FrequencyPairs, out _);
+                    if (pairsResp == null || !pairsResp.Success)
                     {
-                        LogInformation(protocol.ProtocolName, $"Unable to successfully insert frequency pairs for Protocol '{getResp2.Protocol.ProtocolName}'. It was not imported.", information);
+                        LogInformation(protocol.ProtocolName, $"Unable to successfully insert frequency pairs for Protocol '{insertedResp.Protocol.ProtocolName}'. It was not imported.", information);
                         return false;
                     }
                 }
