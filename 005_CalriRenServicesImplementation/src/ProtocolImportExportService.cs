@@ -869,9 +869,9 @@ namespace CalriRen.Services.Implementation
         /// <summary>
         /// Entries are keyed by file path or protocol name; a repeated key gets its message appended.
         /// </summary>
-        private static void LogInformation(string filePath, string errorMessage, Dictionary<string, string> info)
+        private static void LogInformation(string key, string errorMessage, Dictionary<string, string> info)
         {
-            info[filePath] = info.TryGetValue(filePath, out var earlier) ? earlier + "\r\n" + errorMessage : errorMessage;
+            info[key] = info.TryGetValue(key, out var earlier) ? earlier + "\r\n" + errorMessage : errorMessage;
         }
 
         /// <summary>
