@@ -1402,7 +1402,7 @@ namespace CalriRen.Services.Implementation
                 return new DatabaseValidationResult(false, false);
             }
 
-            bool hasLocalTables = names.Cast<string>().Any(table => localDatabaseTables.Contains(table));
+            bool hasLocalTables = names.Any(table => localDatabaseTables.Contains(table));
 
             // A seven-table file that holds any of the local-only tables (Profile,
             // DatabaseDetails, Downloads, Usage) passes the first check but fails the second.
