@@ -327,8 +327,8 @@ namespace CalriRen.Services.Implementation
                     LoggingMediator.Log($"\r\n{failure}\r\nProvided import path was not found.\r\nProvided pathway:" + request.FilePath, LogEventType.Error);
                     return new ClientProtocolImportResponse() { Success = false, FailureInformation = failure };
                 }
-                string enctyptedString = File.ReadAllText(request.FilePath);
-                if (enctyptedString.IsNullOrWhiteSpace())
+                string encryptedString = File.ReadAllText(request.FilePath);
+                if (encryptedString.IsNullOrWhiteSpace())
                 {
                     LoggingMediator.Log($"\r\n{failure}\r\nProvided file did not contain a valid Protocol.\r\nProvided pathway:" + request.FilePath, LogEventType.Error);
                     return new ClientProtocolImportResponse() { Success = false, FailureInformation = failure };
@@ -336,12 +336,12 @@ namespace CalriRen.Services.Implementation
                 // Import does not know which key wrote the file, so it tries the CalriRen key
                 // first and the iCare/Mobile key second. An empty or whitespace result counts as a
                 // failed decrypt with that key.
-                string deEncryptedString = Cryptography.Decrypt(enctyptedString, _key);
-                if (deEncryptedString.IsNullOrWhiteSpace())
+                string decryptedString = Cryptography.Decrypt(encryptedString, _key);
+                if (decryptedString.IsNullOrWhiteSpace())
                 {
-                    deEncryptedString = Cryptography.Decrypt(enctyptedString, _icareKey);
+                    decryptedString = Cryptography.Decrypt(encryptedString, _icareKey);
                 }
-                if (deEncryptedString.IsNullOrWhiteSpace())
+                if (decryptedString.IsNullOrWhiteSpace())
                 {
                     LoggingMediator.Log($"\r\nFailed to decrypt provided prescription file.", LogEventType.Error);
                     return new ClientProtocolImportResponse() { Success = false, FailureInformation = failure };
@@ -349,11 +349,11 @@ namespace CalriRen.Services.Implementation
                 // This is a plain text search on the decrypted JSON, run before deserialising.
                 // Prescription files that lack a "Client" member are rejected with a message
                 // asking for a newer export. Any occurrence of the quoted word passes the check.
-                if (!deEncryptedString.Contains("\"Client\""))
+                if (!decryptedString.Contains("\"Client\""))
                 {
                     return new ClientProtocolImportResponse() { Success = false, FailureInformation = "Unable to import outdated prescriptions. Please use the latest software to export your prescription." };
                 }
-                PrescriptionInformation prescription = JsonHelper.DeserializeFromRestJson<PrescriptionInformation>(deEncryptedString);
+                PrescriptionInformation prescription = JsonHelper.DeserializeFromRestJson<PrescriptionInformation>(decryptedString);
                 // Client protocols are only checked and returned here, with IDs of -1 and the
                 // caller's ClientID. Nothing in this method writes them to the local database.
                 List<ClientProtocolInformation> protocols = new List<ClientProtocolInformation>(prescription.Protocols);
@@ -499,26 +499,26 @@ namespace CalriRen.Services.Implementation
                     LoggingMediator.Log($"\r\n{failure}\r\nProvided import path was not found.\r\nProvided pathway:" + request.FilePath, LogEventType.Error);
                     return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
                 }
-                string enctyptedString = File.ReadAllText(request.FilePath);
-                if (enctyptedString.IsNullOrWhiteSpace())
+                string encryptedString = File.ReadAllText(request.FilePath);
+                if (encryptedString.IsNullOrWhiteSpace())
                 {
                     LoggingMediator.Log($"\r\n{failure}\r\nProvided file did not contain a valid Protocol.\r\nProvided pathway:" + request.FilePath, LogEventType.Error);
                     return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
                 }
-                string deEncryptedString = Cryptography.Decrypt(enctyptedString, _key);
-                if (deEncryptedString.IsNullOrWhiteSpace())
+                string decryptedString = Cryptography.Decrypt(encryptedString, _key);
+                if (decryptedString.IsNullOrWhiteSpace())
                 {
-                    deEncryptedString = Cryptography.Decrypt(enctyptedString, _icareKey);
+                    decryptedString = Cryptography.Decrypt(encryptedString, _icareKey);
                 }
-                if (deEncryptedString.IsNullOrWhiteSpace())
+                if (decryptedString.IsNullOrWhiteSpace())
                 {
                     LoggingMediator.Log($"\r\nFailed to decrypt provided Protocol file.", LogEventType.Error);
                     return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
                 }
                 // The decrypted text is brought to the current JSON layout before deserialising,
                 // so files from older exports can still be read.
-                deEncryptedString = Utilities.UpdateToCurrentFormat(deEncryptedString);
-                List<ProtocolInformation> protocols = JsonHelper.DeserializeFromRestJson<List<ProtocolInformation>>(deEncryptedString);
+                decryptedString = Utilities.UpdateToCurrentFormat(decryptedString);
+                List<ProtocolInformation> protocols = JsonHelper.DeserializeFromRestJson<List<ProtocolInformation>>(decryptedString);
                 // A null list means the text did not deserialise to a protocol array.
                 if (protocols == null)
                 {
@@ -606,14 +606,14 @@ namespace CalriRen.Services.Implementation
                         // The insert does not hand back the new ID. The protocol is read back by
                         // name to get it, which relies on the name being unique after the rename
                         // above.
-                        var saveResp = ProtocolExtensions.InsertProtocolRecords(connection, new List<ProtocolInformation>() { newProtocol }, out int returnValue);
+                        var saveResp = ProtocolExtensions.InsertProtocolRecords(connection, new List<ProtocolInformation>() { newProtocol }, out _);
                         if (saveResp == null || !saveResp.Success)
                         {
                             LoggingMediator.Log($"\r\n{failure}\r\nUnable to successfully insert Protocol, and thus Protocol '{newProtocol.ProtocolName}' was not imported.", LogEventType.Error);
                             return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
                         }
-                        var getResp2 = ProtocolExtensions.GetProtocolByName(connection, new GetProtocolByNameRequest() { ProtocolName = newProtocol.ProtocolName.Trim() });
-                        if (getResp2.Protocol == null || getResp2.Protocol.ID < 1)
+                        var insertedResp = ProtocolExtensions.GetProtocolByName(connection, new GetProtocolByNameRequest() { ProtocolName = newProtocol.ProtocolName.Trim() });
+                        if (insertedResp.Protocol == null || insertedResp.Protocol.ID < 1)
                         {
                             LoggingMediator.Log($"\r\n{failure}\r\nUnable to successfully retrieve Protocol after insert. Protocol '{newProtocol.ProtocolName}' was not imported.", LogEventType.Error);
                             return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
@@ -626,16 +626,16 @@ namespace CalriRen.Services.Implementation
                             {
                                 // Each pair must point at the new protocol row before it is
                                 // inserted.
-                                frequency.ProtocolID = getResp2.Protocol.ID;
+                                frequency.ProtocolID = insertedResp.Protocol.ID;
                             }
-                            var resp2 = FrequencyPairExtensions.InsertFrequencyPairRecords(connection, newProtocol.FrequencyPairs, out int retval2);
-                            if (resp2 == null || !resp2.Success)
+                            var pairsResp = FrequencyPairExtensions.InsertFrequencyPairRecords(connection, newProtocol.FrequencyPairs, out _);
+                            if (pairsResp == null || !pairsResp.Success)
                             {
                                 // If the pair insert fails, the protocol row is deleted so a
                                 // protocol without its pairs is not left behind. Protocols already
                                 // imported earlier in the loop stay.
-                                ProtocolExtensions.DeleteProtocolRecord(connection, getResp2.Protocol.ID, out int retVal3);
-                                LoggingMediator.Log($"\r\n{failure}\r\nUnable to successfully insert frequency pairs, and thus Protocol '{getResp2.Protocol.ProtocolName}' was not imported.", LogEventType.Error);
+                                ProtocolExtensions.DeleteProtocolRecord(connection, insertedResp.Protocol.ID, out _);
+                                LoggingMediator.Log($"\r\n{failure}\r\nUnable to successfully insert frequency pairs, and thus Protocol '{insertedResp.Protocol.ProtocolName}' was not imported.", LogEventType.Error);
                                 return new ProtocolImportResponse() { Success = false, FailureInformation = failure };
                             }
                         }
@@ -643,7 +643,7 @@ namespace CalriRen.Services.Implementation
                         // handed back for display.
                         if (!request.StandardImport)
                         {
-                            response.Protocols.Add(getResp2.Protocol);
+                            response.Protocols.Add(insertedResp.Protocol);
                         }
                     }
                 }
@@ -701,8 +701,8 @@ namespace CalriRen.Services.Implementation
                         LogInformation(runtimeFile.FilePath, $"Provided import path '{runtimeFile.FilePath}' was not found.", information);
                         continue;
                     }
-                    string enctyptedString = File.ReadAllText(runtimeFile.FilePath);
-                    if (enctyptedString.IsNullOrWhiteSpace())
+                    string encryptedString = File.ReadAllText(runtimeFile.FilePath);
+                    if (encryptedString.IsNullOrWhiteSpace())
                     {
                         LogInformation(runtimeFile.FilePath, "Provided file did not contain a valid Protocol.", information);
                         continue;
@@ -710,14 +710,14 @@ namespace CalriRen.Services.Implementation
                     // Only the CalriRen key is tried here, with no iCare/Mobile fallback as in
                     // ImportProtocol. A file written with the other key is recorded as a decrypt
                     // failure and the loop moves on to the next file.
-                    string deEncryptedString = Cryptography.Decrypt(enctyptedString, _key);
-                    if (deEncryptedString.IsNullOrWhiteSpace())
+                    string decryptedString = Cryptography.Decrypt(encryptedString, _key);
+                    if (decryptedString.IsNullOrWhiteSpace())
                     {
                         LogInformation(runtimeFile.FilePath, "Failed to decrypt provided Protocol file.", information);
                         continue;
                     }
-                    deEncryptedString = Utilities.UpdateToCurrentFormat(deEncryptedString);
-                    List<ProtocolInformation> protocols = JsonHelper.DeserializeFromRestJson<List<ProtocolInformation>>(deEncryptedString);
+                    decryptedString = Utilities.UpdateToCurrentFormat(decryptedString);
+                    List<ProtocolInformation> protocols = JsonHelper.DeserializeFromRestJson<List<ProtocolInformation>>(decryptedString);
                     if (protocols == null)
                     {
                         LogInformation(runtimeFile.FilePath, "Unable to deserialise to Protocol.", information);
@@ -828,21 +828,21 @@ namespace CalriRen.Services.Implementation
                     LogInformation(protocol.ProtocolName, $"Protocol '{protocol.ProtocolName}': " + secCheck + ".", information);
                     return false;
                 }
-                var saveResp = ProtocolExtensions.InsertProtocolRecords(connection, new List<ProtocolInformation>() { newProtocol }, out int returnValue);
+                var saveResp = ProtocolExtensions.InsertProtocolRecords(connection, new List<ProtocolInformation>() { newProtocol }, out _);
                 if (saveResp == null || !saveResp.Success)
                 {
                     LogInformation(protocol.ProtocolName, $"Unable to successfully insert Protocol '{protocol.ProtocolName}'. It was not imported.", information);
                     return false;
                 }
                 // The read-back by trimmed name supplies the new ID that the pair rows need.
-                var getResp2 = ProtocolExtensions.GetProtocolByName(connection, new GetProtocolByNameRequest() { ProtocolName = protocol.ProtocolName.Trim() });
-                if (getResp2.Protocol == null || getResp2.Protocol.ID < 1)
+                var insertedResp = ProtocolExtensions.GetProtocolByName(connection, new GetProtocolByNameRequest() { ProtocolName = protocol.ProtocolName.Trim() });
+                if (insertedResp.Protocol == null || insertedResp.Protocol.ID < 1)
                 {
                     // A row that comes back with an ID below 1 is deleted before the file is given
                     // up.
-                    if (getResp2.Protocol != null)
+                    if (insertedResp.Protocol != null)
                     {
-                        ProtocolExtensions.DeleteProtocolRecord(connection, getResp2.Protocol.ID, out int retVal3);
+                        ProtocolExtensions.DeleteProtocolRecord(connection, insertedResp.Protocol.ID, out _);
                     }
                     LogInformation(protocol.ProtocolName, $"Unable to successfully retrieve Protocol after insert. Protocol '{protocol.ProtocolName}' was not imported.", information);
                     return false;
@@ -851,11 +851,11 @@ namespace CalriRen.Services.Implementation
                 // protocol with no pairs skips the pair insert.
                 if (protocol.FrequencyPairs.Count > 0)
                 {
-                    SetFrequencies(protocol, getResp2.Protocol.ID);
-                    var resp2 = FrequencyPairExtensions.InsertFrequencyPairRecords(connection, protocol.FrequencyPairs, out int retval2);
-                    if (resp2 == null || !resp2.Success)
+                    SetFrequencies(protocol, insertedResp.Protocol.ID);
+                    var pairsResp = FrequencyPairExtensions.InsertFrequencyPairRecords(connection, protocol.FrequencyPairs, out _);
+                    if (pairsResp == null || !pairsResp.Success)
                     {
-                        LogInformation(protocol.ProtocolName, $"Unable to successfully insert frequency pairs for Protocol '{getResp2.Protocol.ProtocolName}'. It was not imported.", information);
+                        LogInformation(protocol.ProtocolName, $"Unable to successfully insert frequency pairs for Protocol '{insertedResp.Protocol.ProtocolName}'. It was not imported.", information);
                         return false;
                     }
                 }
@@ -869,9 +869,9 @@ namespace CalriRen.Services.Implementation
         /// <summary>
         /// Entries are keyed by file path or protocol name; a repeated key gets its message appended.
         /// </summary>
-        private static void LogInformation(string filePath, string errorMessage, Dictionary<string, string> info)
+        private static void LogInformation(string key, string errorMessage, Dictionary<string, string> info)
         {
-            info[filePath] = info.TryGetValue(filePath, out var earlier) ? earlier + "\r\n" + errorMessage : errorMessage;
+            info[key] = info.TryGetValue(key, out var earlier) ? earlier + "\r\n" + errorMessage : errorMessage;
         }
 
         /// <summary>
