@@ -602,7 +602,7 @@ namespace CalriRen.Serial
                 // Usage history is optional: if the J reply lacks a terminating OK, the protocols
                 // are still returned without usage.
                 response = SendString("J", sp);
-                string separator = $"{'\r'}{'\n'}";
+                string separator = "\r\n";
                 if (response.Contains(separator + "OK", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Only lines starting with '(' are usage records; each one is a single run.
@@ -890,7 +890,7 @@ namespace CalriRen.Serial
                 }
 
                 // Each command ends with a carriage return.
-                sp.Write($"{formattedRequest}{'\r'}");
+                sp.Write(formattedRequest + "\r");
                 // An empty string means no reply, a timeout or an error; callers look only for
                 // "OK".
                 return GetString(sp, timeout);
@@ -925,7 +925,7 @@ namespace CalriRen.Serial
 
                 count = 0;
                 StringBuilder builder = new StringBuilder();
-                var separator = $"{'\r'}{'\n'}";
+                var separator = "\r\n";
                 // Reading stops at a line ending in OK or ??, or after maxWait + 300 ms; a ??
                 // reply is returned, not treated as empty.
                 var waitLimit = maxWait + 300;
