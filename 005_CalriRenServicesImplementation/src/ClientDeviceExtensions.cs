@@ -57,18 +57,18 @@ WHERE ID=@ID";
                             Edited = false,
                         };
 
-                        DateTime temp;
+                        DateTime parsed;
                         // Dates are stored as text, so they are parsed back here. A NULL or
                         // unparseable value leaves the property at its default rather than failing
                         // the read. Both checks are needed because GetString would throw on NULL.
-                        if (!reader.IsDBNull(4) && DateTime.TryParse(reader.GetString(4), out temp))
+                        if (!reader.IsDBNull(4) && DateTime.TryParse(reader.GetString(4), out parsed))
                         {
-                            response.Device.DateCreated = temp;
+                            response.Device.DateCreated = parsed;
                         }
 
-                        if (!reader.IsDBNull(5) && DateTime.TryParse(reader.GetString(5), out temp))
+                        if (!reader.IsDBNull(5) && DateTime.TryParse(reader.GetString(5), out parsed))
                         {
-                            response.Device.DateModified = temp;
+                            response.Device.DateModified = parsed;
                         }
 
                     }
@@ -130,15 +130,15 @@ WHERE DeviceID=@DeviceID";
                             Edited = false
                         };
 
-                        DateTime temp;
-                        if (!reader.IsDBNull(4) && DateTime.TryParse(reader.GetString(4), out temp))
+                        DateTime parsed;
+                        if (!reader.IsDBNull(4) && DateTime.TryParse(reader.GetString(4), out parsed))
                         {
-                            response.Device.DateCreated = temp;
+                            response.Device.DateCreated = parsed;
                         }
 
-                        if (!reader.IsDBNull(5) && DateTime.TryParse(reader.GetString(5), out temp))
+                        if (!reader.IsDBNull(5) && DateTime.TryParse(reader.GetString(5), out parsed))
                         {
-                            response.Device.DateModified = temp;
+                            response.Device.DateModified = parsed;
                         }
 
                     }
