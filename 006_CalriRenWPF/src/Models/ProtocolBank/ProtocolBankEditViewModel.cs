@@ -543,14 +543,14 @@ namespace CalriRen.WPF.Models.ProtocolBank
                 // Added or re-added pairs went to the end, so rebuilding sorted by Sequence moves
                 // them into place and raises the Frequencies change.
                 Frequencies = new ObservableCollection<FrequencyPairViewModel>(Frequencies.OrderBy(x => x.Sequence));
-                var temp = new List<FrequencyPairInformation>();
+                var pairs = new List<FrequencyPairInformation>();
                 foreach (var frequencyPair in Frequencies)
                 {
                     var map = new FrequencyPairInformation();
                     Mapper.Map(frequencyPair, map);
-                    temp.Add(map);
+                    pairs.Add(map);
                 }
-                Duration = Utilities.HourMinuteFormat(Utilities.GetProtocolDuration(temp));
+                Duration = Utilities.HourMinuteFormat(Utilities.GetProtocolDuration(pairs));
                 InvalidateAllActions();
             }
             NotifySelectedFrequencyPairCount();
